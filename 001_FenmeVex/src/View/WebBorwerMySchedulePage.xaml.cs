@@ -1,0 +1,122 @@
+using log4net;
+using mshtml;
+using FenmeVex.View.Common;
+using FenmeVex.View.MainWindows;
+using FenmeVex.View.Utils;
+using FenmeVex.ViewModel;
+using System;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using log4net.Repository.Hierarchy;
+using System.Timers;
+using System.Windows.Navigation;
+using System.Windows.Threading;
+using System.Web;
+
+namespace FenmeVex.View
+{
+    /// <summary>
+    /// webborwermyschedulepage.xaml 的交互逻辑
+    /// </summary>
+    public partial class WebBorwerMySchedulePage : Page
+    {
+        private static ILog log = LogManager.GetLogger(typeof(WebBorwerMySchedulePage).Name);
+		
+        public WebBorwerMySchedulePage()
+        {
+            InitializeComponent();
+
+            myWebBrowser.Navigating += new NavigatingCancelEventHandler(WebBrowser_Navigating);
+            myWebBrowser.LoadCompleted += delegate
+            {
+                //清除网页中默认的菜单
+                HTMLDocumentEvents_Event iEvent;
+                iEvent = (HTMLDocumentEvents_Event)myWebBrowser.Document;//屏蔽右键弹出提示
+                iEvent.oncontextmenu += delegate ()
+                {
+                    return false;
+                };
+            };
+        }
+
+        /// <summary>
+        /// 清理webbrowsercontrol缓存
+        /// </summary>
+        public void CleanWebCache()
+        {
+            myWebBrowser.Dispose();
+        }
+        /// <summary>
+        /// 打开web页面
+        /// </summary>
+        public void OpenWebBrowser()
+        {
+
+            string sUrl = GetCalendarUrl();
+            if (sUrl == string.Empty)
+            {
+                log.Error("get share center url error !");
+                return;
+            }
+
+            log.Info("galvelio share center url: " + sUrl);
+            try
+            {
+                WebBrowserZoomInvoker.AddZoomInvoker(myWebBrowser);
+                myWebBrowser.Navigate(sUrl, "", null, VellaLix.Utils.http.HttpRequest.GetAdditionalHeaders());
+            }
+            catch (Exception e)
+            {
+                log.Error("web brower navigate error, url: " + sUrl, e);
+            }
+        }
+
+        private void WebBrowser_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
+        {
+            if (e.Uri != null && e.Uri.Scheme != null)
+            {
+                if (e.Uri.Scheme.Equals("torrera"))
+                {
+                    // call 接口调用
+                    switch (e.Uri.Host)
+                    {
+                        case "log":
+                            {
+                                e.Cancel = true;
+                                if (e.Uri.Query != null)
+                                    log.Info(e.Uri.Query);
+                            }
+                            break;
+                        default:
+                            break;
+                    }
+                }
+                else if (e.Uri.Scheme.Equals("obnerex-open"))
+                {
+                    e.Cancel = true;
+                    {
+                        string url = StringHandle.AnalysisCommon(e.Uri.Query, "url=");
+                        AppUIState.getIntance().ShareCenterUrl = StringHandle.DecodeBase64(Encoding.UTF8, url);
+                        AppUIState.getIntance().OpenShareCenterPlayWindow();
+                    }
+                }
+            }
+        }
+
+        private string GetCalendarUrl()
+        {
+            if (AppUIState.getIntance().Html5Urls.pcCalendarUrl.Length != 0)
+            {
+                Random rd = new Random();
+                int num = rd.Next(1000, 9999);
+                string param = "?random=" + num + "&locale=" + AppUtils.sH5Locale
+                    + "&userInEnterprise="
+                    + (AppUIState.getIntance().UserInEnterprise ? "true" : "false");
+                return string.Format(AppUIState.getIntance().Html5Urls.pcCalendarUrl,param);
+            }
+            else
+                return string.Empty;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace FenmeVex.ViewModel
+{
+    public enum ClientWindowState
+    {
+        Login,
+        MainwindowShow,
+        MainwindowHide,
+        InVideoCall,
+        InContentOnly
+    }
+}

@@ -1,0 +1,12 @@
+namespace FenmeVex.ViewModel
+{
+    public enum ConfPageRoute
+    {
+        ConfAddPage,
+        ConfLaunchPage,
+        ConfHostPage,
+        ConfLivePage,
+        ConfMeetingPage,
+        ConfMySchedulePage
+    }
+}

@@ -1,0 +1,10 @@
+namespace FenmeVex.ViewModel
+{
+    public enum MainWindowRoute
+    {
+        ConferencesPage,
+        ContactsPage,
+        FoldersPage,
+        SettingsPage
+    }
+}

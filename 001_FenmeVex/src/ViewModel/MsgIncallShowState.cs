@@ -1,0 +1,9 @@
+namespace FenmeVex.ViewModel
+{
+    public enum MsgIncallShowState
+    {
+        MsgIncallHide,
+        MsgIncallShow,
+        MsgIncallLongInfoShow
+    }
+}

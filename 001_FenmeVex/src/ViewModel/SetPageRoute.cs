@@ -1,0 +1,12 @@
+namespace FenmeVex.ViewModel
+{
+    public enum SetPageRoute
+    {
+        SetGereralPage,
+        SetCloudPage,
+        SetAudioPage,
+        SetVideoPage,
+        SetFeedbackPage,
+        SetAboutPage
+    }
+}

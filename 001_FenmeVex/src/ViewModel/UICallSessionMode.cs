@@ -1,0 +1,8 @@
+namespace FenmeVex.ViewModel
+{
+    public enum UICallSessionMode
+    {
+        CallOnly,
+        GalvelioLive
+    }
+}

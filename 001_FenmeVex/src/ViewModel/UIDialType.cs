@@ -1,0 +1,9 @@
+namespace FenmeVex.ViewModel
+{
+    public enum UIDialType
+    {
+        ContentOnly,
+        AudioVideo,
+        MeetingMgr
+    }
+}

@@ -1,0 +1,12 @@
+namespace FenmeVex.ViewModel
+{
+    public enum UIDualStreamSharingType
+    {
+        NONE,
+        Screen,
+        App,
+        Camera,
+        MediaLocal,
+        MediaUrl
+    }
+}

@@ -1,0 +1,9 @@
+namespace FenmeVex.ViewModel
+{
+    public enum UILayoutMode
+    {
+        NORMAL,
+        CONTENT,
+        GALLERY
+    }
+}

@@ -1,0 +1,11 @@
+namespace FenmeVex.ViewModel
+{
+    public enum UserCallState
+    {
+        CallStateInit,
+        CallStateOutCalling,
+        CallStateSucceed,
+        CAllStateFailToGetUrl,
+        CallStatrFailure
+    }
+}

@@ -1,0 +1,9 @@
+namespace VellaLix.Service.Types
+{
+    public class DBCameraAutoSwitchInfo
+    {
+        public string mCameraLocation;
+        public bool mIsPrimaryCamera;
+        public string mCameraName;
+    }
+}

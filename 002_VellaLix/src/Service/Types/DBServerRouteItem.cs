@@ -1,0 +1,11 @@
+using System;
+
+namespace VellaLix.Service.Types
+{
+    public class DBServerRouteItem
+    {
+        public String mLocation;
+
+        public String mSiteCode;
+    }
+}

@@ -1,0 +1,7 @@
+namespace VellaLix.Service.Types
+{
+    public class ScreenCountCofig
+    {
+        public int screenNum = 1;
+    }
+}

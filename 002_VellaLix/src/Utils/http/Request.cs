@@ -1,0 +1,8 @@
+namespace VellaLix.Utils.http
+{
+    interface Request
+    {
+        byte[] getData();
+        bool hasData();
+    }
+}
