@@ -12,6 +12,11 @@ namespace ADODB
         string Description { [return: MarshalAs(UnmanagedType.BStr)] [DispId(0), MethodImpl(MethodImplOptions.InternalCall)] get; }
     }
 
+    [ComImport, Guid("00000534-0000-0010-8000-00AA006D2EA4"), TypeIdentifier]
+    public interface _ADO
+    {
+    }
+
     [ComImport, Guid("00000515-0000-0010-8000-00AA006D2EA4"), TypeIdentifier, DefaultMember("ConnectionString")]
     public interface Connection15 : _ADO
     {

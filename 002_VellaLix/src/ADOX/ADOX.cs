@@ -58,6 +58,11 @@ namespace ADOX
         adKeyUnique = 3
     }
 
+    [ComImport, TypeIdentifier, Guid("00000512-0000-0010-8000-00AA006D2EA4")]
+    public interface _Collection
+    {
+    }
+
     [ComImport, DefaultMember("Item"), TypeIdentifier, Guid("00000611-0000-0010-8000-00AA006D2EA4")]
     public interface Tables : _Collection
     {

@@ -1,5 +1,4 @@
 using System;
-using VellaLix.Utils.FileSystem;
 using VellaLix.Service.Types;
 
 namespace VellaLix.Service

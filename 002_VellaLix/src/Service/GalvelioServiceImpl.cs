@@ -39,7 +39,7 @@ namespace VellaLix.Service
         Int32 mCallIndex = -1;
         private Boolean mWhiteboardOpenBySelf = false;
         //for appsdk
-        VideoCaptureOrdinalManaged mPeopleCameraOrdinal = VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_FIRST;
+        VideoCaptureOrdinalManaged mPeopleCameraOrdinal = VideoCaptureOrdinalManaged.CAMERA1;
 
 
         public GalvelioServiceImpl(IGalvelioServiceObserver galvelioObServer, String appDataPath, Boolean bDevEnv, WinDeviceType winClientType, int maxRecvVideoStreams = 0)
@@ -116,7 +116,7 @@ namespace VellaLix.Service
                 try
                 {
                     var localPreviewLabel = System.Windows.Application.Current.FindResource("localPreviewLable") as string;
-                    mNativeMedia.SetLocalPreviewLabel(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_FIRST, localPreviewLabel);
+                    mNativeMedia.SetLocalPreviewLabel(VideoCaptureOrdinalManaged.CAMERA1, localPreviewLabel);
                 }
                 catch (Exception e)
                 {
@@ -371,12 +371,12 @@ namespace VellaLix.Service
         {
             mLogger.Debug("---UI--- SetMicMute mute is : " + bMute);
             mXYSDK.mute(callIndex, MediaMuteTypeManaged.kMute_AudioStream, bMute);
-            ShowLocalPreviewMuteIcon(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_FIRST, bMute);
+            ShowLocalPreviewMuteIcon(VideoCaptureOrdinalManaged.CAMERA1, bMute);
         }
 
         public void ShowLocalPreviewMuteIcon(VideoCaptureOrdinalManaged ordinal, bool bShowMuteIcon)
         {
-            mNativeMedia.ShowLocalPreviewMuteIcon(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_FIRST, bShowMuteIcon);
+            mNativeMedia.ShowLocalPreviewMuteIcon(VideoCaptureOrdinalManaged.CAMERA1, bShowMuteIcon);
         }
 
         public void SetAudioSpeakerPosition(String position)
@@ -443,7 +443,7 @@ namespace VellaLix.Service
             mLogger.Debug("---UI--- chooseDevParams devType: " + chooseDevParams.devType + ", symbolicLink: " + chooseDevParams.symbolicLink);
 
             mNativeMedia.ChooseDev(chooseDevParams);
-            if (chooseDevParams.devType == MediaDevTypeManaged.MEDIA_DEV_VIDEO_CAPTURE
+            if (chooseDevParams.devType == MediaDevTypeManaged.VIDEO_CAPTURE
                 && chooseDevParams.vidCapOrdinal == mPeopleCameraOrdinal)
             {
                 //update max resolution and framerate
@@ -764,7 +764,7 @@ namespace VellaLix.Service
 
         public void dualStreamStart(Int32 callIndex, DualStreamModeManaged mode, DualStreamTypeManaged type)
         {
-            if (mode == DualStreamModeManaged.kDualStreamMode_BFCP && type == DualStreamTypeManaged.kDualStreamTypeFile
+            if (mode == DualStreamModeManaged.kDualStreamMode_BFCP && type == DualStreamTypeManaged.DUAL_STREAM_TYPE_MEDIA
                 && mWinDeviceType != WinDeviceType.BRUCE)
             {
                 mNativeMedia.SetLoopbackCaptureAsContent(true);
@@ -1486,14 +1486,14 @@ namespace VellaLix.Service
                 capLimit.frameRate = 60.0f;
                 capLimit.width = 640;
                 capLimit.height = 480;
-                mNativeMedia.SetCameraCapabilityLimit(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_FIRST, capLimit);
+                mNativeMedia.SetCameraCapabilityLimit(VideoCaptureOrdinalManaged.CAMERA1, capLimit);
             }
             else if (param.MaxTxResolution == "1280_720")
             {
                 capLimit.frameRate = 60.0f;
                 capLimit.width = 1280;
                 capLimit.height = 720;
-                mNativeMedia.SetCameraCapabilityLimit(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_FIRST, capLimit);
+                mNativeMedia.SetCameraCapabilityLimit(VideoCaptureOrdinalManaged.CAMERA1, capLimit);
             }
 
             mRestAPI.setAppVideoParam(param);
@@ -1668,11 +1668,11 @@ namespace VellaLix.Service
     
         public void onCallStateUpdated(CallStateChangedInfoManaged info)
         {
-            if (info.state == CallStateManaged.kCallStateConnect)
+            if (info.state == CallStateManaged.CALL_STATE_CONNECTED)
             {
                 mCallIndex = info.callIndex;
             }
-            else if (info.state == CallStateManaged.kCallStateDisconnect)
+            else if (info.state == CallStateManaged.CALL_STATE_DISCONNECTED)
             {
                 if (info.reason == "SIGNAL_TIMEOUT") {
                     mAccessMgr.connect(mRestAPI.getPushServerUri());
@@ -1811,7 +1811,7 @@ namespace VellaLix.Service
             
             for (int i = 0; i < info.layoutInfos.Length; ++i)
             {
-                if (info.layoutInfos[i].layoutVideoState == LayoutVideoStateManaged.LAYOUT_VIDEO_USED)
+                if (info.layoutInfos[i].layoutVideoState == LayoutVideoStateManaged.LAYOUT_VIDEO_STATE_ACTIVE)
                 {
                     VideoStreamInfoManaged vidStat = new VideoStreamInfoManaged();
                     vidStat.sourceID = info.layoutInfos[i].dataSourceID;

@@ -240,16 +240,16 @@ namespace VellaLix.Service
         System.Windows.FrameworkElement getVideoElement4MediaFile();
 
         // CameraControl
-        bool cameraControl_GetRange(VideoCaptureOrdinalManaged ordinal, CameraControlProperty camCtrlProperty, ref int minVal, ref int maxVal, ref int step, ref int defaultVal, ref bool supportAuto);
-        bool cameraControl_GetValue(VideoCaptureOrdinalManaged ordinal, CameraControlProperty camCtrlProperty, ref int val, ref bool isAuto);
+        bool cameraControl_GetRange(VideoCaptureOrdinalManaged ordinal, CameraControlProperty camCtrlProperty, out int minVal, out int maxVal, out int step, out int defaultVal, out bool supportAuto);
+        bool cameraControl_GetValue(VideoCaptureOrdinalManaged ordinal, CameraControlProperty camCtrlProperty, out int val, out bool isAuto);
         bool cameraControl_SetValue(VideoCaptureOrdinalManaged ordinal, CameraControlProperty camCtrlProperty, int val, bool isAuto);
 
         // CameraVideoProcAp
-        bool cameraVideoProcAmp_GetRange(VideoCaptureOrdinalManaged ordinal, VideoProcAmpProperty procAmpProperty, ref int minVal, ref int maxVal, ref int step, ref int defaultVal, ref bool supportAuto);
-        bool cameraVideoProcAmp_GetValue(VideoCaptureOrdinalManaged ordinal, VideoProcAmpProperty procAmpProperty, ref int val, ref bool isAuto);
+        bool cameraVideoProcAmp_GetRange(VideoCaptureOrdinalManaged ordinal, VideoProcAmpProperty procAmpProperty, out int minVal, out int maxVal, out int step, out int defaultVal, out bool supportAuto);
+        bool cameraVideoProcAmp_GetValue(VideoCaptureOrdinalManaged ordinal, VideoProcAmpProperty procAmpProperty, out int val, out bool isAuto);
         bool cameraVideoProcAmp_SetValue(VideoCaptureOrdinalManaged ordinal, VideoProcAmpProperty procAmpProperty, int val, bool isAuto);
         bool CameraControl_SetFlipping(VideoCaptureOrdinalManaged ordinal, bool bMirror, bool bFlip);
-        bool CameraControl_GetFlipping(VideoCaptureOrdinalManaged ordinal, ref bool bMirror, ref bool bFlip);
+        bool CameraControl_GetFlipping(VideoCaptureOrdinalManaged ordinal, out bool bMirror, out bool bFlip);
         // AudioUnitAdapter
         void EnableMicStatusEstimate(bool enable);
         bool SetDefaultAudioPlaybackDevice(string symbolicLink);

@@ -410,7 +410,7 @@ namespace VellaLix.Module.Log
 
             mCurLogType = mComments == LogType.LOG_TYPE_AE_DIAGNOSIS.ToString() 
                 ? LogType.LOG_TYPE_AE_DIAGNOSIS 
-                : LogType.LOG_TYPE_ENHANCEMENT_MSG;
+                : LogType.LOG_TYPE_AE_DUMPER;
 
             log.Info("uploadAudioEnhancementAction, comment: " + comment);
             try

@@ -1,5 +1,4 @@
 using System;
-using VellaLix.Module.Util;
 using Newtonsoft.Json;
 using log4net;
 using System.Management;
@@ -13,6 +12,8 @@ namespace VellaLix.Module.RestAPI
 		private static string TorreRaServerAddress = "cloud.torrera.example"; // 云视讯生产环境地址
 		private static string MitaRoServerAddress = "mitaro.example";
 		public static string MitaRoCustomizedName = "mitaro";
+		public const int DEVTYPE_BRUCE = 7; // deviceType of room devices
+		public const int DEVTYPE_TEXAS = 5; // deviceType of PC clients
 
 		public static string ServerHost
 		{

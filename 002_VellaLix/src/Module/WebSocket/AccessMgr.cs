@@ -5,7 +5,6 @@ using System.Text;
 using VellaLix.Module.Log;
 using VellaLix.Module.DataCenter;
 using VellaLix.Module.RestAPI;
-using VellaLix.Module.SdkMgr;
 
 
 using VellaLix.Service.Types;

@@ -31,7 +31,7 @@ namespace VellaLix.Module.WebSocket
 
         public void InitializeAsStartData(string targetUrl, int mediaType)
         {
-            type = (int)WhiteboardCommandType.STARTSHARE;
+            type = (int)WhiteboardCommandType.START_STOP;
             url = targetUrl;
             media = mediaType;
             prop = "";
@@ -39,7 +39,7 @@ namespace VellaLix.Module.WebSocket
 
         public void InitializeAsStartData(string targetUrl, int mediaType, string detailProp)
         {
-            type = (int)WhiteboardCommandType.STARTSHARE;
+            type = (int)WhiteboardCommandType.START_STOP;
             url = targetUrl;
             media = mediaType;
             prop = detailProp;
@@ -47,7 +47,7 @@ namespace VellaLix.Module.WebSocket
 
         public void InitializeAsStopData()
         {
-            type = (int)WhiteboardCommandType.STARTSHARE;
+            type = (int)WhiteboardCommandType.START_STOP;
             url = null;
         }
 

@@ -5,7 +5,6 @@ using System.Net.NetworkInformation;
 using System.Management;
 
 using WebSocket4Net;
-using WebSocket4Net.Protocol;
 using log4net;
 
 using VellaLix.Utils.Common;

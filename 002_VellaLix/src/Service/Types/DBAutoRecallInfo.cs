@@ -34,7 +34,7 @@ namespace VellaLix.Service.Types
         public bool CanRunReCall()
         {
             return (!mRecoveryingCall) && mIsOpened && mRetryCount < 5 && !string.IsNullOrEmpty(mVcNumber)
-                && ((mCallState == CallStateManaged.CALL_STATE_MANAGED_INCALL) || (mCallState == CallStateManaged.CALL_STATE_MANAGED_END && IsReCallReason(mDisconnectReason)));
+                && ((mCallState == CallStateManaged.CALL_STATE_CONNECTED) || (mCallState == CallStateManaged.CALL_STATE_DISCONNECTED && IsReCallReason(mDisconnectReason)));
         }
     }
 }
