@@ -10,9 +10,9 @@ namespace WinXYSDK
 {
     public class NativeMedia
     {
-        public const string CameraName = "WinXYSDK Stand-in Camera";
-        public const string MicrophoneName = "WinXYSDK Stand-in Microphone";
-        public const string SpeakerName = "WinXYSDK Stand-in Speaker";
+        private const string CameraName = "WinXYSDK Stand-in Camera";
+        private const string MicrophoneName = "WinXYSDK Stand-in Microphone";
+        private const string SpeakerName = "WinXYSDK Stand-in Speaker";
 
         private static readonly object sLock = new object();
         private static NativeMedia sInstance;
@@ -130,10 +130,7 @@ namespace WinXYSDK
 
         public AudioDeviceEventManaged GetAudioDeviceVolume(AudioDeviceTypeManaged type)
         {
-            AudioDeviceEventManaged evt = new AudioDeviceEventManaged();
-            evt.volume = type == AudioDeviceTypeManaged.AUDIO_PLAYBACK_DEVICE_SPEAKER ? mSpeakerVolume : mMicVolume;
-            evt.mute = type == AudioDeviceTypeManaged.AUDIO_PLAYBACK_DEVICE_SPEAKER && mSpeakerMute;
-            return evt;
+            return new AudioDeviceEventManaged();
         }
 
         public float GetCapturePeakMeter(AudioEndpointOrdinalManaged ordinal)

@@ -27,8 +27,6 @@ namespace WinXYSDK
     public class IconDataManaged
     {
         public IntPtr data;
-        public int width;
-        public int height;
     }
 
     public class UILayoutResourceManaged
@@ -42,8 +40,6 @@ namespace WinXYSDK
 
     public class AudioDeviceEventManaged
     {
-        public int volume;
-        public bool mute;
     }
 
     public class AudioDeviceParamManaged
@@ -77,7 +73,6 @@ namespace WinXYSDK
 
     public class DisplayDevInfoManaged
     {
-        public string name;
     }
 
     public class ChooseDevParamManaged

@@ -137,10 +137,11 @@ namespace WinXYSDK
         {
             lock (mLock)
             {
-                mCalls.Remove(callIndex);
+                if (!mCalls.Remove(callIndex))
+                    return;
                 mDualStreams.Remove(callIndex);
             }
-            reportCallState(callIndex, CallStateManaged.CALL_STATE_DISCONNECTED, reason);
+            reportCallState(callIndex, CallStateManaged.CALL_STATE_DISCONNECTED, reason ?? "");
         }
 
         public void addOtherCallee(string json) { }
@@ -169,16 +170,21 @@ namespace WinXYSDK
         {
             lock (mLock)
             {
+                if (!mCalls.ContainsKey(callIndex))
+                    return;
                 mDualStreams[callIndex] = mode;
             }
+            post(() => mObserver.onDualStreamStateChanged(callIndex, DualStreamStateManaged.Sending, mode, default(DualStreamReasonManaged)));
         }
 
         public void dualStreamStop(int callIndex, DualStreamModeManaged mode, DualStreamTypeManaged type)
         {
             lock (mLock)
             {
-                mDualStreams.Remove(callIndex);
+                if (!mDualStreams.Remove(callIndex))
+                    return;
             }
+            post(() => mObserver.onDualStreamStateChanged(callIndex, DualStreamStateManaged.Idle, mode, default(DualStreamReasonManaged)));
         }
 
         public void setDualStreamSupport(bool support) { }
@@ -270,6 +276,13 @@ namespace WinXYSDK
             mMediaFileName = fileName;
             mMediaFileVolume = volume;
             mMediaFilePosition = 0;
+            MediaFileInfoManaged fileInfo = new MediaFileInfoManaged();
+            getMediaFileType(fileName, fileInfo);
+            MediaFileEventArgMananged arg = new MediaFileEventArgMananged();
+            arg.eventType = fileInfo.type == MediaFileTypeManaged.MFTM_NONE ? MediaFileEventTypeMananged.MF_Prepare_Error : MediaFileEventTypeMananged.MF_Prepare_Success;
+            arg.hasAudio = fileInfo.type == MediaFileTypeManaged.MEDIAFILE_AUDIO || fileInfo.type == MediaFileTypeManaged.MEDIAFILE_AUDIO_VIDEO;
+            arg.hasVideo = fileInfo.type == MediaFileTypeManaged.MEDIAFILE_AUDIO_VIDEO || fileInfo.type == MediaFileTypeManaged.MEDIAFILE_PICTURE;
+            post(() => mObserver.onMediaFileEvent(arg));
         }
 
         public void mediaFileStart() { }
@@ -293,8 +306,30 @@ namespace WinXYSDK
 
         public void setMediaFileShareOnlyMode() { }
 
+        // the stand-in decodes nothing: the type follows the file name's extension, the size stays unknown (0)
         public void getMediaFileType(string fileName, MediaFileInfoManaged fileInfo)
         {
+            string ext = string.IsNullOrEmpty(fileName) ? "" : System.IO.Path.GetExtension(fileName).ToLowerInvariant();
+            switch (ext)
+            {
+                case "":
+                    fileInfo.type = MediaFileTypeManaged.MFTM_NONE;
+                    break;
+                case ".mp3":
+                case ".wav":
+                case ".wma":
+                    fileInfo.type = MediaFileTypeManaged.MEDIAFILE_AUDIO;
+                    break;
+                case ".jpg":
+                case ".jpeg":
+                case ".png":
+                case ".bmp":
+                    fileInfo.type = MediaFileTypeManaged.MEDIAFILE_PICTURE;
+                    break;
+                default:
+                    fileInfo.type = MediaFileTypeManaged.MEDIAFILE_AUDIO_VIDEO;
+                    break;
+            }
         }
 
         // external streams and surveillance
