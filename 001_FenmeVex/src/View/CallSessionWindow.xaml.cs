@@ -7,16 +7,12 @@ using System.Windows.Threading;
 using FenmeVex.Locator;
 using log4net;
 using FenmeVex.ViewModel;
-using VellaLix.Module.Logger;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using VellaLix.Service;
 using WinXYSDK;
 using TimersTimer = System.Timers.Timer;
-using VellaLix.Common.Util;
 using VellaLix.Module.RestAPI;
 using UICommons;
 using System.Diagnostics;
-using VellaLix.Module.Utils;
 
 namespace FenmeVex.View
 {
@@ -282,6 +278,43 @@ namespace FenmeVex.View
         private void VolumeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
 
+        }
+
+        private void passwordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ViewModelLocator.Instance.CallSessionVM.Password = passwordBox.Password;
+        }
+
+        private void Resize(object sender, MouseButtonEventArgs e)
+        {
+            ViewModelLocator.Instance.CallSessionVM.Resize.Execute(e);
+        }
+
+        private void DisplayResizeCursor(object sender, MouseEventArgs e)
+        {
+            ViewModelLocator.Instance.CallSessionVM.DisplayResizeCursor.Execute(e);
+        }
+
+        private void ResetCursor(object sender, MouseEventArgs e)
+        {
+            ViewModelLocator.Instance.CallSessionVM.ResetCursor.Execute(e);
+        }
+
+        // 挂断时AppUIState关闭窗口，窗口Closed又会挂断并再次关闭窗口：正在关闭时不再关闭
+        private bool mIsClosing = false;
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            mIsClosing = !e.Cancel;
+        }
+
+        public new void Close()
+        {
+            if (!mIsClosing)
+            {
+                base.Close();
+            }
         }
 
         private void root_Closed(object sender, EventArgs e)

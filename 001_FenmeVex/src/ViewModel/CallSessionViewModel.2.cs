@@ -20,7 +20,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using log4net;
 using VellaLix.Service;
-using FenmeVex.Service;
 using FenmeVex.View;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -28,7 +27,6 @@ using System.IO;
 using System.Media;
 using FenmeVex.View.Utils;
 using FenmeVex.Common;
-using FenmeVex.Module;
 using UICommons;
 using System.Windows.Interop;
 using System.Diagnostics;
@@ -959,8 +957,8 @@ namespace FenmeVex.ViewModel
 			log.Info("GetSpeakerVolume value: " + DataManager.GetInstance().VolumeValue);
             if (VolumnValue == 0.0d)
             {
-                CloseVolumeBtn_Visibility = System.Windows.Visibility.Collapsed;
-                OpenVolumeBtn_Visibility = System.Windows.Visibility.Visible;
+                CloseVolumeBtnVisible = System.Windows.Visibility.Collapsed;
+                OpenVolumnBtnVisible = System.Windows.Visibility.Visible;
             }
             // The stored volume is loaded and sent to the service; the int cast drops the
             // fraction, so 57.8 becomes 57.

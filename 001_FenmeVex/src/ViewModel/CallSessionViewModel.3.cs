@@ -8,16 +8,10 @@
  * timers, hold state with avatar images, disconnect error text, and vote and quiz windows that
  * apply only to the current conference.
  */
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Shell;
 using FenmeVex.Controls;
-using FenmeVex.DTMFKeyboard;
-using FenmeVex.Model;
 using FenmeVex.View;
 using FenmeVex.View.Utils;
-using FenmeVex.View.ViewPresenter;
-using VellaLix.Module.CallControl;
-using VellaLix.Module.Device;
 using VellaLix.Module.Log;
 using VellaLix.Module.RestAPI;
 using VellaLix.Service;
@@ -119,7 +113,7 @@ namespace FenmeVex.ViewModel
                 AppUIState.getIntance().OpenMainControlWindow();
 
             //when call ends,stopcamera ,reset  muteSpeaker and muteMic
-            VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_NORMAL);
+            VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.CAMERA1);
             // The speaker is always unmuted, but the mic can only be unmuted when an active
             // session still gives a call index to pass in.
             VellaLix.Service.GalvelioServiceFactory.getGalvelioService().SetSpeakerMute(false);
@@ -194,7 +188,7 @@ namespace FenmeVex.ViewModel
                     Directory.Delete(DataManager.GetInstance().AEDumperPath, true);
 
                     //upload ".log.gz"(AEDumper data) to cloud server
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().restUploadAudioEnhancement(DataManager.GetInstance().AEDumperUploadPath, LogType.AUDIOAEDUMPPER.ToString());
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().restUploadAudioEnhancement(DataManager.GetInstance().AEDumperUploadPath, LogType.LOG_TYPE_AE_DUMPER.ToString());
                     // The text is set before the popup opens, so the progress binding has a value
                     // to show from the start.
                     DataManager.GetInstance().LogUploadProgress = (string)Application.Current.FindResource("PrepareZipLog");// only to activate progress update.
@@ -241,12 +235,12 @@ namespace FenmeVex.ViewModel
                 VellaLix.Service.GalvelioServiceFactory.getGalvelioService().setSeleteScreenRect(rect);
 
                 AppUIState.getIntance().UIDualStreamSharingType = UIDualStreamSharingType.Screen;
-                DualStreamModeManaged type = DualStreamModeManaged.DESKSHARING;
+                DualStreamModeManaged type = DualStreamModeManaged.DUAL_STREAM_MODE_SHARPNESS_FRAME_RATE_PRIORITY;
                 // With content audio enabled, the screen share also carries system audio, using
                 // the DESKSHARING_AUDIO mode.
                 if (AppUIState.getIntance().EnableContentAudio)
-                    type = DualStreamModeManaged.DESKSHARING_AUDIO;
-                VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStart(AppUIState.getIntance().CallIndex, type, DualStreamTypeManaged.CONTENT_LOCAL_SENDING);
+                    type = DualStreamModeManaged.DUAL_STREAM_MODE_FRAME_RATE_PRIORITY;
+                VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStart(AppUIState.getIntance().CallIndex, type, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
             }
             else
             {
@@ -287,7 +281,7 @@ namespace FenmeVex.ViewModel
             UpdateLayoutImageItem(border, elemtName, mlayoutAreaList[0]);
 
             //load default image
-            FrameworkElement elem = GalvelioServiceFactory.getGalvelioService().getVideoElement4Camera(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_NORMAL);
+            FrameworkElement elem = GalvelioServiceFactory.getGalvelioService().getVideoElement4Camera(VideoCaptureOrdinalManaged.CAMERA1);
             // The live camera element replaces whatever the cell was showing, captioned with the
             // user's display name.
             border.UpdateLocalPreview(elem, AppUIState.getIntance().DisplayName, false, false);
@@ -779,7 +773,7 @@ namespace FenmeVex.ViewModel
             if (mWaitRestartDualStream)
             {
                 mWaitRestartDualStream = false;
-                VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStart(AppUIState.getIntance().CallIndex, AppUIState.getIntance().DualStreamMode, DualStreamTypeManaged.CONTENT_LOCAL_SENDING);
+                VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStart(AppUIState.getIntance().CallIndex, AppUIState.getIntance().DualStreamMode, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
                 return true;
             }
             return false;

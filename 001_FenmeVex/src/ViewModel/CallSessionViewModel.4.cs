@@ -7,9 +7,6 @@
  * the remote path never draws area 0. Cells and labels are found by name strings built from the
  * element index, so drawing and clearing must use the same names.
  */
-using FenmeVex.LogServ;
-using FenmeVex.Model;
-using FenmeVex.Persistence;
 using FenmeVex.View;
 using FenmeVex.View.Utils;
 using System;
@@ -1036,7 +1033,7 @@ namespace FenmeVex.ViewModel
                 // The cell is placed into area i+1. An index past the end of mlayoutAreaList, or
                 // any other exception from the update, is logged and swallowed, so one failing
                 // element does not stop the drawing loop.
-                base.UpdateLayoutImageItem(RemoteBdVideoCell, cellname, mlayoutAreaList[i + 1]);
+                this.UpdateLayoutImageItem(RemoteBdVideoCell, cellname, mlayoutAreaList[i + 1]);
             }
             catch (Exception e)
             {

@@ -17,23 +17,16 @@ using FenmeVex.Locator;
 using System.Diagnostics;
 using VellaLix.Module.RestAPI;
 using VellaLix.Service;
-using VellaLix.Util;
 using WinXYSDK;
 using FenmeVex.View;
-using VellaLix.Core;
 using System.Windows.Media;
 using FenmeVex.View.Utils;
 using System.Windows.Media.Effects;
 using System.Windows;
-using FenmeVex.ViewModel.VCContacts;
-using FenmeVex.View.VCConnect;
-using VellaLix.Module.VCCAPI;
 using System.ComponentModel;
 using System.Windows.Threading;
-using FenmeVex.View.vc;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using FenmeVex.Core;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Shell;
 using Newtonsoft.Json;
@@ -265,7 +258,7 @@ namespace FenmeVex.ViewModel
             }
             else
             {
-                var wpfElement = GalvelioServiceFactory.getGalvelioService().getVideoElement4Camera(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_CAMERA);
+                var wpfElement = GalvelioServiceFactory.getGalvelioService().getVideoElement4Camera(VideoCaptureOrdinalManaged.CAMERA1);
                 border.UpdateLocalPreview(wpfElement, AppUIState.getIntance().DisplayName, mAudioMuteState, false);
             }
         }

@@ -53,7 +53,7 @@ namespace FenmeVex.ViewModel
             // it pinned there.
             Topmost = true;
             Topmost = false;
-            if (result != RestAPIResults.RST_OK)
+            if (result != RestAPIResults.NoError)
             {
                 log.Info("onIncomingCallUrlInfo info is null ");
                 State = CallSessionState.eCallFailure;
@@ -207,7 +207,7 @@ namespace FenmeVex.ViewModel
             // space available, the start request goes out right away.
             log.Info("onChargeStorageResult result: " + result.ToString() + " available: " + chargeStorage.available.ToString());
 
-            if (result == RestAPIResults.RST_OK)
+            if (result == RestAPIResults.NoError)
             {
                 // OK with available false does nothing at all: no hint and no button refresh.
                 if (chargeStorage.available)
@@ -221,11 +221,11 @@ namespace FenmeVex.ViewModel
                 // below add a hint, and other error codes show nothing.
                 AdjustRecordBtnVisibility();
 
-                if (result == RestAPIResults.RST_ERR_RECORD_NOT_IN_ENTERPRISE)
+                if (result == RestAPIResults.E_400_3903_NotEnterpriseMeeting)
                 {
                     HintMessageShow("recordNotInEnterprise", MsgIncallShowState.MsgIncallShow);
                 }
-                else if (result == RestAPIResults.RST_ERR_RECORD_SPACE_FULL)
+                else if (result == RestAPIResults.E_400_3904_NoStorageSpace)
                 {
                     HintMessageShow("recordNoStorageSpace", MsgIncallShowState.MsgIncallShow);
                 }
@@ -796,7 +796,7 @@ namespace FenmeVex.ViewModel
                 if (AppUIState.getIntance().CallSessionMode == UICallSessionMode.GalvelioLive)
                     galvelioId = AppUIState.getIntance().GalvelioLiveId;
 
-                AppUIState.getIntance().MakeCall(mCallUrl, CallModeManaged.CallMode_Unicast, "", galvelioId, "", "", Password);
+                AppUIState.getIntance().MakeCall(mCallUrl, CallModeManaged.CALLMODE_AUDIOVIDEO, "", galvelioId, "", "", Password);
                 ShowToolBar();
 
                 // If video is muted for calls, the state becomes audio calling instead of video

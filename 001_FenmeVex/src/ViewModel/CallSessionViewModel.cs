@@ -11,13 +11,10 @@
  */
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using FenmeVex.View;
 using FenmeVex.View.CallWindows;
-using FenmeVex.View.PopMenu;
 using FenmeVex.View.Utils;
 using UICommons;
-using Utils;
 using log4net;
 using VellaLix.Service;
 using Newtonsoft.Json.Linq;
@@ -168,12 +165,12 @@ namespace FenmeVex.ViewModel
                     if (mState == CallSessionState.eCalling)
                     {
                         ChooseDevParamManaged chooseDevView = new ChooseDevParamManaged();
-                        chooseDevView.devType = MediaDevTypeManaged.eVideoIn;
+                        chooseDevView.devType = MediaDevTypeManaged.VIDEO_CAPTURE;
                         chooseDevView.symbolicLink = AppUIState.getIntance().AppSettingsInfo.videoInID;
-                        chooseDevView.vidCapOrdinal = VideoCaptureOrdinalManaged.vidCap_2;
+                        chooseDevView.vidCapOrdinal = VideoCaptureOrdinalManaged.CAMERA1;
                         GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDevView);
-                        GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.vidCap_2);
-                        FrameworkElement localView = GalvelioServiceFactory.getGalvelioService().getVideoElement4Camera(VideoCaptureOrdinalManaged.vidCap_2);
+                        GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.CAMERA1);
+                        FrameworkElement localView = GalvelioServiceFactory.getGalvelioService().getVideoElement4Camera(VideoCaptureOrdinalManaged.CAMERA1);
                         // A WPF element can have only one logical parent. Detaching the preview
                         // from its previous Border first keeps the assignment to
                         // OutgoingCallBd.Child from throwing when the element is reused across
@@ -909,7 +906,7 @@ namespace FenmeVex.ViewModel
                     {
                         stopAllTimer();
 
-                        GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.vidCap_2);
+                        GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.CAMERA1);
 
                         mCallLayoutAiOn = false;
 
@@ -993,7 +990,7 @@ namespace FenmeVex.ViewModel
             {
                 GalvelioServiceFactory.getGalvelioService().SetVideoMute(DataManager.GetInstance().ActiveCallSession.mCallIndex, false);
             }
-            GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.vidCap_2);
+            GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.CAMERA1);
         }
 
         public ICommand CloseCamera
@@ -1021,7 +1018,7 @@ namespace FenmeVex.ViewModel
             {
                 GalvelioServiceFactory.getGalvelioService().SetVideoMute(DataManager.GetInstance().ActiveCallSession.mCallIndex, true);
             }
-            GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.vidCap_2);
+            GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.CAMERA1);
         }
 
         public ICommand OpenVolumeBtn_Click
@@ -1061,7 +1058,7 @@ namespace FenmeVex.ViewModel
         /// </summary>
         public void Action_CloseVolumeBtn_Click()
         {
-            CloseVolumeBtn_Visibility = Visibility.Collapsed;
+            CloseVolumeBtnVisible = Visibility.Collapsed;
             OpenVolumnBtnVisible = Visibility.Visible;
             GalvelioServiceFactory.getGalvelioService().SetSpeakerMute(true);
             DataManager.GetInstance().VolumeValue = VolumnValue;

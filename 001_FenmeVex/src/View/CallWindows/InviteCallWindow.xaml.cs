@@ -2,17 +2,11 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using VellaLix.Service;
-using VellaLix.Config;
 using System.Text;
 using System.Windows.Controls;
 using log4net;
 
-using VellaLix.Service.APIServByRest;
-using VellaLix.Service.XMPPServByManager;
-using VellaLix.Service.Home;
 using VellaLix.Service.Types;
-using VellaLix.CAS;
-using VellaLix.Utils.tools;
 using FenmeVex.ViewModel;
 using UICommons;
 

@@ -37,6 +37,8 @@ namespace FenmeVex.View.Utils
 
         public int expire = 3; // 超时时间3s
 
+        public bool IsClosed { get; private set; }
+
         public AiDisplayPopWin(string name, OLayoutCell cell, bool defaultDisplay = true)
             : base(name, cell, defaultDisplay)
         {
@@ -51,6 +53,12 @@ namespace FenmeVex.View.Utils
             this.Focusable = false;
 
             this.LayoutUpdated += AiDisplayPopWin_LayoutUpdated;
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            IsClosed = true;
+            base.OnClosed(e);
         }
 
         public void ResetParentCellLayout(OLayoutCell cell)

@@ -11,7 +11,6 @@ using System.Windows.Data;
 using VellaLix.Module.RestAPI;
 using System.Web;
 using System.Windows.Media.Imaging;
-using VellaLix.Utils.Log;
 using VellaLix.Utils.Common;
 
 namespace FenmeVex.View.Utils

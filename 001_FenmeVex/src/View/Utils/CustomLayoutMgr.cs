@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using VellaLix.Service;
 using FenmeVex.ViewModel;
-using FenmeVex.Ctrl;
-using FenmeVex.Model;
 using System.Windows.Controls;
 using System.Timers;
 
