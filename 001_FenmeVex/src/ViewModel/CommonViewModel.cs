@@ -11,7 +11,7 @@ using Microsoft.Win32;
 using WinXYSDK;
 using VellaLix.Service;
 using VellaLix.Utils.Common;
-using DataManager;
+using MediaFileInfo = FenmeVex.ViewModel.DataManager.MediaFileInfo;
 using WinForms = System.Windows.Forms;
 using System.Runtime.InteropServices.ComTypes;
 using System.Security.Policy;
@@ -22,7 +22,6 @@ using System.Diagnostics;
 using Microsoft.WindowsAPICodePack.Shell;
 using FenmeVex.Controls.UserControl;
 using FenmeVex.View;
-using FenmeVex.View.PopupNotify;
 
 namespace FenmeVex.ViewModel
 {
@@ -60,7 +59,7 @@ namespace FenmeVex.ViewModel
                 if (mMsgIncallShowState == MsgIncallShowState.MsgIncallShow ||
                     mMsgIncallShowState == MsgIncallShowState.MsgIncallLongInfoShow)
                 {
-                    AppUIState.getIntance().popupNotify(MsgString, this.srcWin, 224, MSG_INCALL_CLEAN_INTERVAL, OnTimedMsgIncallCleanCallback, tipIconHeight: 14, opacity: 0.8, bshowScreenRight: false);
+                    AppUIState.getIntance().popupNotify(MsgString, this.srcWin, 224, MSG_INCALL_CLEAN_INTERVAL, OnTimedMsgIncallCleanCallback, fontSize: 14, opacity: 0.8, disableParentWin: false);
                 }
             }
         }
@@ -250,7 +249,7 @@ namespace FenmeVex.ViewModel
                     mediaFilePlayList.Add(mediaFileInfo);
                 }
 
-                DataManager.DataManager.GetInstance().MediaFilePlayList = mediaFilePlayList;
+                DataManager.GetInstance().MediaFilePlayList = mediaFilePlayList;
 
                 AppUIState.getIntance().MediaSharingFileName = mediaFilePlayList[0].mSafeFileName;
                 AppUIState.getIntance().MediaSharingFilePath = mediaFilePlayList[0].mFilePath;
@@ -326,7 +325,7 @@ namespace FenmeVex.ViewModel
 
             System.Drawing.Rectangle rect = GetCurWorkScreenSpace();
 
-            DataManager.DataManager.GetInstance().Rect = rect;
+            DataManager.GetInstance().Rect = rect;
             AppUIState.getIntance().CaptureContentWindow.SetShareCategory(ShareAppSelectedItem.category);
             ToolBarUC t = AppUIState.getIntance().CaptureContentWindow.FindName("uc_toolbar") as ToolBarUC;
             if (null != t)
@@ -341,11 +340,11 @@ namespace FenmeVex.ViewModel
                         mIsSharing = true;
                         currentShareCategory = 0;
 
-                        DataManager.DataManager.GetInstance().Rect = ShareAppSelectedItem.monitorRect; //only for selected screen
+                        DataManager.GetInstance().Rect = ShareAppSelectedItem.monitorRect; //only for selected screen
                         rect = ShareAppSelectedItem.monitorRect;
-                        DataManager.DataManager.GetInstance().RectAnotation = rect;
+                        DataManager.GetInstance().RectAnotation = rect;
                         AppUIState.getIntance().setContentSharingScreen(ShareAppSelectedItem.AppName);
-                        GalvelioServiceFactory.getGalvelioService().setSeleteScreenRect(DataManager.DataManager.GetInstance().Rect);
+                        GalvelioServiceFactory.getGalvelioService().setSeleteScreenRect(DataManager.GetInstance().Rect);
 
                         AppUIState.getIntance().UIDualStreamSharingType = UIDualStreamSharingType.Screen;
                         ContentSendBorderBrush = Brush_capture;
@@ -405,7 +404,7 @@ namespace FenmeVex.ViewModel
                         AppUIState.getIntance().UIDualStreamSharingType = UIDualStreamSharingType.App;
                         
                         WinForms.Screen scr = WinForms.Screen.FromHandle(ShareAppSelectedItem.HAppMainWnd);
-                        DataManager.DataManager.GetInstance().RectAnotation = scr.Bounds;
+                        DataManager.GetInstance().RectAnotation = scr.Bounds;
 
                         ShowToThisWindow(ShareAppSelectedItem);
 
@@ -484,7 +483,7 @@ namespace FenmeVex.ViewModel
                     }
                 }
 
-                if (DataManager.DataManager.GetInstance().ClientConfigs.enableWhiteboard && DataManager.DataManager.GetInstance().ShowWhiteboard)
+                if (DataManager.GetInstance().ClientConfigs.enableWhiteboard && DataManager.GetInstance().ShowWhiteboard)
                 {
                     AppList.Add(new AppInfoManagedWrapped
                     {
@@ -638,8 +637,8 @@ namespace FenmeVex.ViewModel
             ContentStopShareBtnVisible = Visibility.Collapsed;
             if (enableShareContent || enableShareWhiteboard)
             {
-                if (AppUIState.getIntance().mDualStreamState != DualStreamStateManaged.STREAM_STATE_TO_PLAY &&
-                            AppUIState.getIntance().mDualStreamState != DualStreamStateManaged.STREAM_STATE_PLAY)
+                if (AppUIState.getIntance().mDualStreamState != DualStreamStateManaged.Negotiate &&
+                            AppUIState.getIntance().mDualStreamState != DualStreamStateManaged.Sending)
                 {
                     ContentOnlyShareBtnVisible = Visibility.Visible;
                 }

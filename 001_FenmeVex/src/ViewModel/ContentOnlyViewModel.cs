@@ -6,23 +6,16 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using WinXYSDK;
-using FenmeVex.Util;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using FenmeVex.ViewModel;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using VellaLix.Service;
-using VellaLix.Repository;
 using FenmeVex.View;
-using FenmeVex.Mode;
 using FenmeVex.Properties;
 using VellaLix.Module.RestAPI;
-using FenmeVex.View.PopupNotify;
 using System.Windows.Controls;
 using Microsoft.WindowsAPICodePack.Shell;
 using FenmeVex.View.Utils;
-using VellaLix.Module.Http;
-using FenmeVex.Bridge;
 using UICommons;
 using FenmeVex.Locator;
 using Microsoft.Win32;
@@ -438,7 +431,7 @@ namespace FenmeVex.ViewModel
             log.Info("onPasswordResult " + succeed);
             if (succeed)
             {
-                AppUIState.getIntance().MakeCall(mCallUrl, CallModeManaged.VIDEOMODE, string.Empty, string.Empty, string.Empty, string.Empty, Password);
+                AppUIState.getIntance().MakeCall(mCallUrl, CallModeManaged.CALLMODE_AUDIOVIDEO, string.Empty, string.Empty, string.Empty, string.Empty, Password);
                 if (DataManager.GetInstance().InCallVideoMute)
                 {
                     State = CallSessionState.eAudioCalling;
@@ -848,10 +841,10 @@ namespace FenmeVex.ViewModel
                 AppUIState.getIntance().setContentSharingScreen(ScreenList.ElementAt(index).name);
                 GalvelioServiceFactory.getGalvelioService().setSeleteScreenRect(drawRect);
                 AppUIState.getIntance().UIDualStreamSharingType = UIDualStreamSharingType.Screen;
-                DualStreamModeManaged mode = DualStreamModeManaged.CONTENT_ONLY_VIDEOMODE;
+                DualStreamModeManaged mode = DualStreamModeManaged.DUAL_STREAM_MODE_SHARPNESS_FRAME_RATE_PRIORITY;
                 if (AppUIState.getIntance().EnableContentAudio)
-                    mode = DualStreamModeManaged.CONTENT_VIDEO_AUDIOMODE;
-                GalvelioServiceFactory.getGalvelioService().dualStreamStart(AppUIState.getIntance().CallIndex, mode, DualStreamTypeManaged.MAIN_CONTENT);
+                    mode = DualStreamModeManaged.DUAL_STREAM_MODE_FRAME_RATE_PRIORITY;
+                GalvelioServiceFactory.getGalvelioService().dualStreamStart(AppUIState.getIntance().CallIndex, mode, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
             }
             else
             {

@@ -4,7 +4,6 @@ using System;
 using WinXYSDK;
 using GalaSoft.MvvmLight.Command;
 using log4net;
-using VellaLix.Utils.Log;
 using Microsoft.Win32;
 using System.Windows.Input;
 using System.Windows;
@@ -71,7 +70,7 @@ namespace FenmeVex.ViewModel
                     {
                         AppUIState.getIntance().MediaSharingFileName = openFileDialog.SafeFileName;
                         AppUIState.getIntance().MediaSharingFilePath = openFileDialog.FileName;
-                        DualStreamModeManaged dualStreamMode = DualStreamModeManaged.DS_H_264_1080P_27_1080P_7;
+                        DualStreamModeManaged dualStreamMode = DualStreamModeManaged.DUAL_STREAM_MODE_PICTURE_ONLY;
                         MediaFileInfoManaged fileInfo = GalvelioServiceFactory.getGalvelioService().getMediaFileType(openFileDialog.FileName);
                         if (fileInfo.width > 1920 && fileInfo.height > 1080)
                         {
@@ -83,17 +82,17 @@ namespace FenmeVex.ViewModel
                         {
                             switch (fileInfo.type)
                             {
-                                case MediaFileTypeManaged.MFTM_AUDIO:
-                                    dualStreamMode = DualStreamModeManaged.DS_H_264_720P_27_720P_7;
+                                case MediaFileTypeManaged.MEDIAFILE_AUDIO:
+                                    dualStreamMode = DualStreamModeManaged.DUAL_STREAM_MODE_AUDIO_ONLY;
                                     break;
-                                case MediaFileTypeManaged.MFTM_IMAGE:
-                                    dualStreamMode = DualStreamModeManaged.DS_H_264_1080P_27_1080P_7;
+                                case MediaFileTypeManaged.MEDIAFILE_PICTURE:
+                                    dualStreamMode = DualStreamModeManaged.DUAL_STREAM_MODE_PICTURE_ONLY;
                                     break;
-                                case MediaFileTypeManaged.MFTM_VIDEO:
-                                    dualStreamMode = DualStreamModeManaged.DS_H_264_720P_27_1080P_7;
+                                case MediaFileTypeManaged.MEDIAFILE_AUDIO_VIDEO:
+                                    dualStreamMode = DualStreamModeManaged.DUAL_STREAM_MODE_FRAME_RATE_PRIORITY;
                                     break;
                                 case MediaFileTypeManaged.MFTM_NONE:
-                                    dualStreamMode = DualStreamModeManaged.DS_NONE;
+                                    dualStreamMode = DualStreamModeManaged.kDualStreamNone;
                                     break;
                             }
 
@@ -116,7 +115,7 @@ namespace FenmeVex.ViewModel
 
         private void MessageHint(string v)
         {
-            AppUIState.getIntance().popupNotify(v, this);
+            AppUIState.getIntance().popupNotify(v, AppUIState.getIntance().ShareMediaWindow);
         }
 
         public System.Windows.Input.ICommand LoadedCommand
