@@ -55,7 +55,7 @@ namespace FenmeVex
                 log.Info("This is a new session");
                 string dbFolder = AppPathUtils.GetAppDataPath();
                 AppUIState.getIntance().InitAppDispather();
-                VellaLix.Service.GalvelioServiceFactory.createGalvelioService(AppUIState.getIntance(), dbFolder, false, VellaLix.Service.Types.WinDeviceType.Types_windows64_xy, 0);
+                VellaLix.Service.GalvelioServiceFactory.createGalvelioService(AppUIState.getIntance(), dbFolder, false, VellaLix.Service.Types.WinDeviceType.PC_CLIENT, 0);
                 if (e.Args.Length > 0)
                 {
                     var startArgs = e.Args[0];

@@ -135,7 +135,7 @@ namespace FenmeVex
                                         }
                                         else
                                         {
-                                            AppUtils.RunOnUIThread((s) =>
+                                            AppUtils.RunOnUIThread<string>((s) =>
                                             {
                                                 AppUIState.getIntance().LoginWindow.unLoginAnonymousCall(s);
                                             }, temp);
@@ -150,7 +150,7 @@ namespace FenmeVex
                                     }
                                     else
                                     {
-                                        AppUtils.RunOnUIThread((s) =>
+                                        AppUtils.RunOnUIThread<string>((s) =>
                                         {
                                             AppUIState.getIntance().LoginWindow.unLoginAnonymousCall(s);
                                         }, temp);

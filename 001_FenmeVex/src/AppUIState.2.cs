@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using FenmeVex.Controls;
-using FenmeVex.Utils;
 using FenmeVex.View;
 using FenmeVex.View.CallWindows;
 using FenmeVex.ViewModel;
@@ -11,17 +10,11 @@ using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service;
 using VellaLix.Service.Types;
-using VellaLix.Service.Types.GalvelioCRemote;
-using VellaLix.Service.Types.WebSocket;
 using WinXYSDK;
 using FenmeVex.Locator;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
-using VellaLix.Module.VideoSharing;
-using VellaLix.Module.WebRTC;
-using VellaLix.Native;
-using FenmeVex.Adapter;
 using UICommons;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -914,6 +907,13 @@ namespace FenmeVex
             {
                 log.Error(ex.Message, ex);
             }
+        }
+
+        public void OpenAnnotationReceiveWindow()
+        {
+            Rectangle rect = DataManager.GetInstance().RectAnotation;
+            AnnotationWindow.SetWindowSize(new Rect(rect.Left, rect.Top, rect.Width, rect.Height));
+            OpenAnnotationWindow(rect.Width, rect.Height, true);
         }
 
         public void OpenContentRecvAnnotationMenu()

@@ -12,7 +12,6 @@ using VellaLix.Module.WebSocket;
 using WinXYSDK;
 
 using FenmeVex.Locator;
-using MyResources;
 using FenmeVex.View;
 using FenmeVex.View.Common;
 using FenmeVex.ViewModel;
@@ -602,7 +601,7 @@ namespace FenmeVex
             }
             else
                 getIntance().OpenMainControlWindow();
-            GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.LOCAL_MAIN_VIDEO);
+            GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.CAMERA1);
             GalvelioServiceFactory.getGalvelioService().SetSpeakerMute(false);
 
             if (DataManager.GetInstance().ActiveCallSession != null)

@@ -9,15 +9,12 @@ using Microsoft.Win32;
 using FenmeVex.Locator;
 using FenmeVex.View;
 using FenmeVex.ViewModel;
-using FenmeVex.Message;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using VellaLix.Service;
 using VellaLix.Service.Types;
 using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 
 using VellaLix.Utils.Common;
-using VellaLix.Module.XMPP;
 using WinXYSDK;
 using VellaLix.Module.DataCenter;
 
@@ -25,7 +22,7 @@ namespace FenmeVex
 {
     internal partial class AppUIState : VellaLix.Service.IGalvelioServiceObserver, WinXYSDK.INativeMediaCallbacks, VellaLix.Module.Log.ILogUploaderCallbacks, VellaLix.Module.RestAPI.IRestAPICallBacks, VellaLix.Module.DataCenter.IDatabaseMgrCallbacks, VellaLix.Module.WebSocket.IAccessMgrCallbacks, WinXYSDK.IWinXYSDKCallbacks, VellaLix.Module.WebSocket.IWhiteboardMgrCallbacks, VellaLix.Module.WebSocket.IAnnotationMgrCallbacks, WinXYSDK.IWinNetToolCallbacks
     {
-        public bool PrePlayDualStream(UIDualStreamSharingType type, DualStreamModeManaged mode = DualStreamModeManaged.DUALSTREAM_MODE_MAIN_AND_DUAL)
+        public bool PrePlayDualStream(UIDualStreamSharingType type, DualStreamModeManaged mode = DualStreamModeManaged.DUAL_STREAM_MODE_BOTH)
 	    {
             //不在会议中直接返回true，开始内容共享
             if (getIntance().CallIndex == -1)
@@ -39,7 +36,7 @@ namespace FenmeVex
                     || getIntance().UIDualStreamSharingType == UIDualStreamSharingType.App) && getIntance().DualStreamMode != mode)
                 {
                     IsNeedRestartTag = 1;
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode);
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
                     return false;
                 }
                 else if (getIntance().UIDualStreamSharingType == UIDualStreamSharingType.Camera)
@@ -64,7 +61,7 @@ namespace FenmeVex
                 {
                     IsNeedRestartTag = 2;
                     VellaLix.Service.GalvelioServiceFactory.getGalvelioService().stopScreenCapture();
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode);
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
                     return false;
                 }
                 else if (getIntance().UIDualStreamSharingType == UIDualStreamSharingType.MediaLocal || getIntance().UIDualStreamSharingType == UIDualStreamSharingType.MediaUrl)
@@ -72,7 +69,7 @@ namespace FenmeVex
                     IsNeedRestartTag = 2;
                     //关闭共享媒体窗口
                     getIntance().CloseShareMediaWindow();
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode, DualStreamTypeManaged.DUALSTREAM_VIDEO);
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode, DualStreamTypeManaged.DUAL_STREAM_TYPE_MEDIA);
 
                     return false;
                 }               
@@ -86,7 +83,7 @@ namespace FenmeVex
                     //立马播放共享媒体的话，SDK可能还没处理完应用/桌面共享的指令，导致SDK底层状态不对
                     VellaLix.Service.GalvelioServiceFactory.getGalvelioService().stopScreenCapture();
                     IsNeedRestartTag = -1;
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode);
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
 
                     return false;
                 }
@@ -94,7 +91,7 @@ namespace FenmeVex
                 {
                     //关闭摄像头共享窗口
                     getIntance().CloseShareCameraWindow();
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode);
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dualStreamStop(getIntance().CallIndex, getIntance().DualStreamMode, DualStreamTypeManaged.kLocalCameraAndLocalRecv);
 
                     return false;
                 }
@@ -315,7 +312,7 @@ namespace FenmeVex
                 DataManager.GetInstance().IncomingCallSession = callSession;
                 if(callSession.mCallInfoManaged.remoteDeviceType == "H323")
                 {
-                    this.onRestCallUrlInfo(CallInfoType.RESTGETINCOMINGH323CALLMEETINGINFO, null, RestAPIResults.RESTAPI_SUCCESS);
+                    this.onRestCallUrlInfo(CallInfoType.INCOMING, null, RestAPIResults.NoError);
                 }
                 else
                 {
@@ -348,14 +345,14 @@ namespace FenmeVex
                 {
                     if (ClientWindowStat == ClientWindowState.InVideoCall)
                     {
-                        VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.VID_CAP_ORD_PRIMARY_VIDEO);
-                        VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.VID_CAP_ORD_PRIMARY_VIDEO);
+                        VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.CAMERA1);
+                        VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.CAMERA1);
                     }
                 }
                 else if (info.dataSource == MediaSourceManaged.VIDEO_SOURCE_CAM_SHARE && UIDualStreamSharingType == UIDualStreamSharingType.Camera)
                 {
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.VID_CAP_ORD_PRIMARY_CONTENT);
-                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.VID_CAP_ORD_PRIMARY_CONTENT);
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StopCamera(VideoCaptureOrdinalManaged.VIDEOCAPTUREORDINAL_SENDEX);
+                    VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.VIDEOCAPTUREORDINAL_SENDEX);
                 }
                 else
                 {
@@ -471,9 +468,9 @@ namespace FenmeVex
                     {
                         DefaultDeviceChangedIncall(evtParam);
                     }
-                    if (mCallSessionWindow != null && evtParam.devEvent == MediaDevEventManaged.MEDIADEVICE_ADDED && evtParam.devType == MediaDevTypeManaged.VIDEO_CAPTURE_DEVICE)
+                    if (mCallSessionWindow != null && evtParam.devEvent == MediaDevEventManaged.MEDIADEVICE_ADDED && evtParam.devType == MediaDevTypeManaged.VIDEO_CAPTURE)
                     {
-                            MediaDevInfoManaged[] vidCaptrueDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE_DEVICE);
+                            MediaDevInfoManaged[] vidCaptrueDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE);
                             ChooseDevParamManaged chooseDev = new ChooseDevParamManaged();
                             if (vidCaptrueDeviceList == null || vidCaptrueDeviceList.Length == 0)
                             {
@@ -488,9 +485,9 @@ namespace FenmeVex
                                     break;
                                 }
                              }
-                            chooseDev.devType = MediaDevTypeManaged.VIDEO_CAPTURE_DEVICE;
+                            chooseDev.devType = MediaDevTypeManaged.VIDEO_CAPTURE;
                             chooseDev.symbolicLink = AppSettingsInfo.videoInID;
-                            chooseDev.vidCapOrdinal = VideoCaptureOrdinalManaged.VID_CAP_ORD_PRIMARY_VIDEO;
+                            chooseDev.vidCapOrdinal = VideoCaptureOrdinalManaged.CAMERA1;
                             VellaLix.Service.GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDev);
 
                             if (!((CallSessionViewModel)mCallSessionWindow.DataContext).VideoMuteState)
@@ -498,19 +495,19 @@ namespace FenmeVex
                                 VellaLix.Service.GalvelioServiceFactory.getGalvelioService().StartCamera(chooseDev.vidCapOrdinal);
                             }
                             log.Info(" call ChooseMediaDev when onMediaDeviceChanged");
-                    }else if (mCallSessionWindow != null && evtParam.devEvent == MediaDevEventManaged.MEDIADEVICE_REMOVED 
-                        && evtParam.devType == MediaDevTypeManaged.VIDEO_CAPTURE_DEVICE)
+                    }else if (mCallSessionWindow != null && evtParam.devEvent == MediaDevEventManaged.REMOVED 
+                        && evtParam.devType == MediaDevTypeManaged.VIDEO_CAPTURE)
                     {
-                        MediaDevInfoManaged[] vidCaptrueDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE_DEVICE);
+                        MediaDevInfoManaged[] vidCaptrueDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE);
                         ChooseDevParamManaged chooseDev = new ChooseDevParamManaged();
                         if (vidCaptrueDeviceList == null || vidCaptrueDeviceList.Length == 0)
                         {
                             return;
                         }
                         AppSettingsInfo.videoInID = vidCaptrueDeviceList.First().symbolicLink;
-                        chooseDev.devType = MediaDevTypeManaged.VIDEO_CAPTURE_DEVICE;
+                        chooseDev.devType = MediaDevTypeManaged.VIDEO_CAPTURE;
                         chooseDev.symbolicLink = AppSettingsInfo.videoInID;
-                        chooseDev.vidCapOrdinal = VideoCaptureOrdinalManaged.VID_CAP_ORD_PRIMARY_VIDEO;
+                        chooseDev.vidCapOrdinal = VideoCaptureOrdinalManaged.CAMERA1;
                         VellaLix.Service.GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDev);
 
                         if (!((CallSessionViewModel)mCallSessionWindow.DataContext).VideoMuteState)
@@ -532,9 +529,9 @@ namespace FenmeVex
             log.Info(string.Format("DefaultDeviceChangedIncall evtParam.devEvent:{0}  evtParam.devType:{1}", evtParam.devEvent, evtParam.devType));
             ChooseDevParamManaged chooseDev = new ChooseDevParamManaged();
 
-            if (evtParam.devType == MediaDevTypeManaged.AUDIO_CAPTURE_DEVICE)
+            if (evtParam.devType == MediaDevTypeManaged.AUDIO_CAPTURE)
             {
-                MediaDevInfoManaged[] audioInDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE_DEVICE);
+                MediaDevInfoManaged[] audioInDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE);
                 if (audioInDeviceList.Length == 0)
                 {
                     log.Info("DefaultDeviceChangedIncall audioInDeviceList is null");
@@ -547,7 +544,7 @@ namespace FenmeVex
                         if (audioInDeviceList[i].audioDevInfo.bCommunicationsRole)
                         {
                             AppSettingsInfo.audioInID = audioInDeviceList[i].symbolicLink;
-                            chooseDev.devType = MediaDevTypeManaged.AUDIO_CAPTURE_DEVICE;
+                            chooseDev.devType = MediaDevTypeManaged.AUDIO_CAPTURE;
                             chooseDev.symbolicLink = AppSettingsInfo.audioInID;
                             VellaLix.Service.GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDev);
                             Window win = null;
@@ -578,9 +575,9 @@ namespace FenmeVex
                 }
                         
             }
-            else if (evtParam.devType == MediaDevTypeManaged.AUDIO_RENDER_DEVICE)
+            else if (evtParam.devType == MediaDevTypeManaged.AUDIO_RENDER)
             {
-                MediaDevInfoManaged[] audioOutDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_RENDER_DEVICE);
+                MediaDevInfoManaged[] audioOutDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_RENDER);
                 if (audioOutDeviceList.Length == 0)
                 {
                     log.Info("DefaultDeviceChangedIncall audioOutDeviceList is null");
@@ -592,7 +589,7 @@ namespace FenmeVex
                         if (audioOutDeviceList[i].audioDevInfo.bCommunicationsRole)
                         {
                             AppSettingsInfo.audioOutID = audioOutDeviceList[i].symbolicLink;
-                            chooseDev.devType = MediaDevTypeManaged.AUDIO_RENDER_DEVICE;
+                            chooseDev.devType = MediaDevTypeManaged.AUDIO_RENDER;
                             chooseDev.symbolicLink = AppSettingsInfo.audioOutID;
                             VellaLix.Service.GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDev);
                             Window win = null;

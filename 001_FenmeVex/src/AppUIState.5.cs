@@ -15,7 +15,6 @@ using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service;
 using VellaLix.Service.Types;
-using VellaLix.Service.Utils;
 using VellaLix.Utils.Common;
 
 using System;
@@ -101,7 +100,7 @@ namespace FenmeVex
             content_define.isContent = true;
 
             content_define.dataSourceID = string.Empty;
-            content_define.layoutVideoState = LayoutVideoStateManaged.AS_CONTENT;
+            content_define.layoutVideoState = LayoutVideoStateManaged.LAYOUT_VIDEO_STATE_ACTIVE;
 
             temp_info.Insert(0, content_define);
             string_info.layoutInfos = temp_info.ToArray();
@@ -503,7 +502,7 @@ namespace FenmeVex
             log.Info("onAccessServerScheduleMeetingNotify type: " + type);
             mAppDispatcher.BeginInvoke(new Action(() =>
             {
-                if (type == ScheduledEventType.Created || type == ScheduledEventType.Updated || type == ScheduledEventType.RemovedOrOthersChanged)
+                if (type == ScheduledEventType.Create || type == ScheduledEventType.Update || type == ScheduledEventType.Cancel)
                 {
                     if (scheduleEvent.type == 2)
                     {//收到会议提醒，计入红点
@@ -512,14 +511,14 @@ namespace FenmeVex
                     else if (scheduleEvent.type == 1)
                     {//预约会议
                         //只有当前未处于预约会议界面时，注册红点。
-                        if (MainWindowLabel != MainWindowRoute.ConfPage
+                        if (MainWindowLabel != MainWindowRoute.ConferencesPage
                             || ConfPageLabel != ConfPageRoute.ConfMeetingPage)
                         {
                             DataManager.GetInstance().HaveNewConf = true;
                         }
                     }
                 }
-                else if (type == ScheduledEventType.Reminded)
+                else if (type == ScheduledEventType.Reminder)
                 {//会议到点或者会议提醒
                     if (mCallSessionWindow == null && mContentOnlyWindow == null)
                     {
@@ -559,7 +558,7 @@ namespace FenmeVex
                 getIntance().CallSessionMode = UICallSessionMode.CallOnly;
                 getIntance().IsScheduledMeeetingControl = true;
                 getIntance().ScheduledMeeetingId = string.Empty;
-                onCallUrlInfo_priv(callInfo, RestAPIResults.OK);
+                onCallUrlInfo_priv(callInfo, RestAPIResults.NoError);
             }));
         }
 
@@ -611,7 +610,7 @@ namespace FenmeVex
                 if (isStart)
                 {
                     //没有共享，则共享默认应用, 如果是正在共享，不做任何处理,避免再次触发prepare，导致无辜的重启
-                    if (mDualStreamState != DualStreamStateManaged.DSA_SENDING)
+                    if (mDualStreamState != DualStreamStateManaged.Sending)
                     {
                         if (mCallSessionWindow != null)
                         {

@@ -1,11 +1,8 @@
 using log4net;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Shell;
 using Newtonsoft.Json;
 using FenmeVex.Locator;
-using FenmeVex.UIService;
 using FenmeVex.ViewModel;
-using VellaLix.Module.CfgFile;
 using VellaLix.Module.DataCenter;
 using VellaLix.Module.Log;
 using VellaLix.Module.RestAPI;
@@ -13,7 +10,6 @@ using VellaLix.Module.WebSocket;
 using VellaLix.Service;
 using VellaLix.Service.Types;
 using VellaLix.Utils.Common;
-using VellaLix.Utils.Net;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -23,7 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Xps.Packaging;
-using UICommons.View;
 using WinXYSDK;
 using static GalaSoft.MvvmLight.Messaging.Messenger;
 
@@ -120,16 +115,16 @@ namespace FenmeVex {
 			if(!status.IsConnected) {
                 GalvelioServiceFactory.getGalvelioService().notifyNetworkChanged("", NetworkTypeManaged.NETWORK_TYPE_UNKNOWN, "WSCONN");
                 switch (status.ErrorCode) {
-                    case WSError.WSERR_NONE:
+                    case WSError.E_NOERROR:
                         break;
-                    case WSError.WSERR_ANONYMOUSOVER:
+                    case WSError.E_INVALIDATE_SECURITY_KEY:
                         CloseCallSessionWindow();
                         CloseContentRecvWindow();
                         MainControlWindow.SetKitoutFlag(true);
                         CloseMainControlWindow();
                         OpenLoginWindow();
                         break;
-					case WSError.WSERR_TICKOUT:
+					case WSError.E_LOGIN_FROM_OTHER_DEVICE:
 						CloseHostLiveWindow();
 						CloseCallSessionWindow();
 						CloseContentRecvWindow();
@@ -182,7 +177,7 @@ namespace FenmeVex {
             mLoginResponse = resp as LoginResponse;
             log.Info(string.Format("---onLoginResult--- RestAPIResults: {0}, mAnonymousLogin:{1}", result, mAnonymousLogin.ToString()));
             mAppDispatcher.BeginInvoke(new Action(() => {
-                if(result==RestAPIResults.Success)
+                if(result==RestAPIResults.NoError)
                 {
                     mIsLoginSuccessed = true;
                     var outgoingdefaultnemo = mLoginResponse?.userProfile.id + "@DESK";
@@ -194,7 +189,7 @@ namespace FenmeVex {
         }
 
         private void onRestLoginResult_priv(RestAPIResults result) {
-            if (result == RestAPIResults.Success) {
+            if (result == RestAPIResults.NoError) {
                 mLoginWindow.Hide();
 				var isUpgrading = false;
 				if (mUpgradeWindow != null)
@@ -210,7 +205,7 @@ namespace FenmeVex {
         }
 
         private void onRestAnonLoginResult_priv(RestAPIResults result) {
-            if (result == RestAPIResults.Success) {
+            if (result == RestAPIResults.NoError) {
                 mLoginWindow.Hide();
                 mAnonNeedCall = true;
             } else {
@@ -256,7 +251,7 @@ namespace FenmeVex {
 
         public void onRestUserDeviceListChanged(List<UserDevice> devices, RestAPIResults result) {
             log.Info(string.Format("onRestUserDeviceListChanged RestAPIResults: {0}", result));
-            if (result != RestAPIResults.Success) return;
+            if (result != RestAPIResults.NoError) return;
             mAppDispatcher.BeginInvoke(new Action(() => {
                 onUserDeviceListChanged_priv(devices);
             }), new object[0]);
@@ -309,13 +304,13 @@ namespace FenmeVex {
                 }
 
                 switch (type) {
-                    case CallInfoType.CALL_TYPE_OUTGOING:
+                    case CallInfoType.NORMAL:
                         onCallUrlInfo_priv(urlInfo, result);
                         break;
-                    case CallInfoType.CALL_TYPE_INCOMING:
+                    case CallInfoType.INCOMING:
 						{
 							CallSession callSession = DataManager.GetInstance().IncomingCallSession;
-							if ((result != RestAPIResults.Success || urlInfo == null) && IsIncomingCall && callSession != null) {
+							if ((result != RestAPIResults.NoError || urlInfo == null) && IsIncomingCall && callSession != null) {
 								if (urlInfo == null) {
 									urlInfo = new CallUrlInfoResponse();
 									urlInfo.number = GetCallerNumber(callSession.mCallInfoManaged.append);
@@ -323,12 +318,12 @@ namespace FenmeVex {
 									urlInfo.displayName = callSession.mCallInfoManaged.remoteName;
 									urlInfo.numberType = callSession.mCallInfoManaged.remoteDeviceType;
 								}
-								result = RestAPIResults.Success;
+								result = RestAPIResults.NoError;
 							}
 							onIncomingCallUrlInfo_priv(urlInfo, result);
 						}
                         break;
-                    case CallInfoType.CALL_TYPE_ANONYMOUS:
+                    case CallInfoType.ANONYMOUS:
                         onAnonymousCallUrlInfo_priv(urlInfo, result);
                         break;
                     default:
@@ -380,7 +375,7 @@ namespace FenmeVex {
                 SetAnonymousCallErrorHint(false);
             } else if (mCallSessionWindow != null && mCallState == CallStateManaged.CALL_STATE_CONNECTED) {
                 mCallSessionWindow.onCallUrlInfo(urlInfo, result);
-            } else if (result == RestAPIResults.Success && mCallSessionWindow == null && mCallState != CallStateManaged.CALL_STATE_CONNECTED && urlInfo != null) {
+            } else if (result == RestAPIResults.NoError && mCallSessionWindow == null && mCallState != CallStateManaged.CALL_STATE_CONNECTED && urlInfo != null) {
                 DataManager.GetInstance().onCallUrlInfo(urlInfo, CallType, result);
             } else {
                 SetAnonymousCallErrorHint(false);
@@ -395,7 +390,7 @@ namespace FenmeVex {
         }
 
         private void onValidatePasswordResult_priv(RestAPIResults result) {
-            if (result == RestAPIResults.Success) {
+            if (result == RestAPIResults.NoError) {
                 if (CallType == UIDialType.AudioVideo && mCallSessionWindow != null) {
                     ViewModelLocator.Instance.CallSessionVM.onPasswordResult(true);
                 } else if (CallType == UIDialType.ContentOnly && mContentOnlyWindow != null) {
@@ -521,7 +516,7 @@ namespace FenmeVex {
                             GalvelioServiceFactory.getGalvelioService().SetVideoMute(DataManager.GetInstance().ActiveCallSession.mCallIndex, true);
                         } else {
                             GalvelioServiceFactory.getGalvelioService().SetVideoMute(DataManager.GetInstance().ActiveCallSession.mCallIndex, false);
-                            GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_1);
+                            GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.CAMERA1);
                         }
 
 						if(mCallSessionWindow != null && mCallSessionWindow.IsVisible) {

@@ -12,18 +12,14 @@ using VellaLix.Service;
 using VellaLix.Service.Types;
 using FenmeVex.View;
 using FenmeVex.Common;
-using FenmeVex.View.Config;
-using FenmeVex.View.Widgets;
 using FenmeVex.ViewModel;
 using WinXYSDK;
 using System.Web.Script.Serialization;
 using System.Collections.Generic;
 using System.Windows.Interop;
-using FenmeVex.View.Widgets.AppSelect;
 using System.Net.NetworkInformation;
 using WinForms = System.Windows.Forms;
 using FenmeVex.Locator;
-using VellaLix.Configuration.UserConfiguration;
 using FenmeVex.Controls;
 
 namespace FenmeVex
@@ -141,7 +137,7 @@ namespace FenmeVex
             log.Info("onRestChangedPasswordResult RestAPIResults: " + result);
             mAppDispatcher.BeginInvoke(new Action(() =>
             {
-                if (result == RestAPIResults.AJSON_RET_OK)
+                if (result == RestAPIResults.NoError)
                     LoginPassword = newPass;
                 
                 if (mLoginWindow != null && mLoginWindow.IsActive){
@@ -221,21 +217,21 @@ namespace FenmeVex
             try
             {
                 log.Info("onLogUploadResult RestAPIResults: " + result.ToString() + ", errorCode: " + errorCode);
-                if (!result && type == LogType.aeDumper && Directory.Exists(AppPathUtils.GetAppDataPath() + "//AEDumperUpload"))
+                if (!result && type == LogType.LOG_TYPE_AE_DUMPER && Directory.Exists(AppPathUtils.GetAppDataPath() + "//AEDumperUpload"))
                 {
                     mAppDispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
                     {
                         GalvelioServiceFactory.getGalvelioService()
                             .restUploadAudioEnhancement(
                                 DataManager.GetInstance().AEDumperUploadPath,
-                                LogType.aeDumper.ToString());
+                                LogType.LOG_TYPE_AE_DUMPER.ToString());
                     }));
                 }
-                if (result && type == LogType.aeDumper)
+                if (result && type == LogType.LOG_TYPE_AE_DUMPER)
                 {
                     mAppDispatcher.BeginInvoke(new Action(() =>
                     {
-                        if (LogType.aeDumper == type)
+                        if (LogType.LOG_TYPE_AE_DUMPER == type)
                         {
                             PopupUpload p = getIntance().PopUploadUC;
                             p.setFinished();
@@ -254,7 +250,7 @@ namespace FenmeVex
             log.Info("onLogUploadProgress: type: " + type.ToString() + ", progress: " + progress);
             mAppDispatcher.BeginInvoke(new Action(() =>
             {
-                if (LogType.aeDumper == type)
+                if (LogType.LOG_TYPE_AE_DUMPER == type)
                 {
                     PopupUpload p = getIntance().PopUploadUC;
                     p.setProgress(progress);
@@ -317,13 +313,13 @@ namespace FenmeVex
 
         private void onMicArrayBestMicChanged_priv(int index)
         {
-            MediaDevInfoManaged[] micList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.Audio);
+            MediaDevInfoManaged[] micList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE);
             if ((index >=0 && index<2) &&  micList.Length > index)
             {
                 ChooseDevParamManaged pram = new ChooseDevParamManaged();
-                pram.devType = MediaDevTypeManaged.Audio;
+                pram.devType = MediaDevTypeManaged.AUDIO_CAPTURE;
                 pram.symbolicLink = micList[index].symbolicLink;
-                pram.vidCapOrdinal = VideoCaptureOrdinalManaged.VIDEOCAPTUREORDINAL_LOCAL_PREVIEW;               
+                pram.vidCapOrdinal = VideoCaptureOrdinalManaged.CAMERA1;               
                 GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(pram);
 
                 //restart camera
@@ -333,7 +329,7 @@ namespace FenmeVex
                     {
                         GalvelioServiceFactory.getGalvelioService().SetVideoMute(DataManager.GetInstance().ActiveCallSession.mCallIndex, false);
                     }                
-                    GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.VIDEOCAPTUREORDINAL_LOCAL_PREVIEW);
+                    GalvelioServiceFactory.getGalvelioService().StartCamera(VideoCaptureOrdinalManaged.CAMERA1);
                 }
             }
         }
@@ -753,6 +749,7 @@ namespace FenmeVex
 
         public void onAnnotationStateChanged(AnnotationStateInfoManaged info)
         {
+            GalvelioServiceFactory.getGalvelioService().updateAnnotation(info, mIsAnnotationOpenBySelf);
             mAppDispatcher.BeginInvoke(new Action(() =>
             {
                 if (!mIsAnnotationOpenBySelf)
@@ -770,7 +767,19 @@ namespace FenmeVex
 
         public void onAnnotationOpened(int width, int height)
         {
-            
+            mAppDispatcher.BeginInvoke(new Action(() =>
+            {
+                if (mContentSendWindow != null)
+                {
+                    OpenAnnotationReceiveWindow();
+                }
+                else
+                {
+                    if (mCallSessionWindow != null)
+                        AnnotationWindow.SetWindowSize(mCallSessionWindow.GetContentWindowRect());
+                    OpenAnnotationWindow(width, height, false);
+                }
+            }));
         }
 
         public void onAnnotationClosed()

@@ -2,9 +2,7 @@ using log4net;
 using FenmeVex.ViewModel;
 using VellaLix.Module.DataCenter;
 using VellaLix.Module.Log;
-using VellaLix.Module.Notification;
 using VellaLix.Module.RestAPI;
-using VellaLix.Module.Settings;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service;
 using VellaLix.Service.Types;
@@ -29,16 +27,12 @@ using FenmeVex.Common;
 using System.Windows.Forms;
 using UICommons;
 using System.Windows.Controls.Primitives;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using VellaLix.Module.Settings.Core;
-using FenmeVex.Utils.Common;
 using Window = System.Windows.Window;
 using Application = System.Windows.Application;
 using Timer = System.Timers.Timer;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Point = System.Drawing.Point;
 using FenmeVex.View.Utils;
-using VellaLix.Service.Types.Changelog;
 
 namespace FenmeVex
 {
@@ -225,7 +219,7 @@ namespace FenmeVex
 
         private void onMeetingCallUrlInfo_priv(CallUrlInfoResponse urlInfo, RestAPIResults result)
         {
-            if (result == RestAPIResults.OK)
+            if (result == RestAPIResults.NoError)
             {
                 SetRemoteHeaderUserImage(urlInfo.callUrl,urlInfo.avatar);
             }
@@ -361,8 +355,8 @@ namespace FenmeVex
             if (ts.TotalMinutes <= 2 && !string.IsNullOrEmpty(mAutoRecallInfo.mVcNumber)
                 && !mAutoRecallInfo.mRecoveryingCall)
             {
-                if (mAutoRecallInfo.mCallState == CallStateManaged.EndPointCallStatusSearchSuccessful ||
-                    (mAutoRecallInfo.mCallState != CallStateManaged.EndPointCallStatusSearchSuccessful && DBAutoRecallInfo.IsReCallReason(mAutoRecallInfo.mDisconnectReason)))
+                if (mAutoRecallInfo.mCallState == CallStateManaged.CALL_STATE_CONNECTED ||
+                    (mAutoRecallInfo.mCallState != CallStateManaged.CALL_STATE_CONNECTED && DBAutoRecallInfo.IsReCallReason(mAutoRecallInfo.mDisconnectReason)))
                 {
                     String callNumber = HttpUtility.UrlEncode(mAutoRecallInfo.mVcNumber, Encoding.GetEncoding("GB2312"));
                     DataManager.GetInstance().callNumber = mAutoRecallInfo.mVcNumber;

@@ -1,7 +1,5 @@
 using log4net;
 using FenmeVex.Controls;
-using FenmeVex.Converters;
-using FenmeVex.Utils;
 using FenmeVex.View;
 using FenmeVex.View.CallWindows;
 using FenmeVex.ViewModel;
@@ -347,13 +345,13 @@ namespace FenmeVex
         #region call
         int mCallIndex = -1;
         UIDialType mCallType = UIDialType.AudioVideo;
-        public CallStateManaged mCallState = CallStateManaged.CALL_IDLE;
+        public CallStateManaged mCallState = CallStateManaged.CALL_STATE_MANAGED_NONE;
         bool mIsScheduledMeeetingControl = false;        
         #endregion
 
         #region dual_stream        
         UIDualStreamSharingType mUIDualStreamSharingType = UIDualStreamSharingType.NONE;
-        public DualStreamStateManaged mDualStreamState = DualStreamStateManaged.DUAL_STREAM_STOP;
+        public DualStreamStateManaged mDualStreamState = DualStreamStateManaged.Idle;
         string mSharingLocalCameraLink = string.Empty;
         #endregion
 

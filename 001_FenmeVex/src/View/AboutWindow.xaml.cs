@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FenmeVex.Control;
-using VellaLix.Controls;
 using FenmeVex.ViewModel;
 using VellaLix.Service;
 using Newtonsoft.Json;

@@ -14,8 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using System.Windows.Threading;
-using GlobalIm.HttpApi.InfoStruct.Conf;
-using GlobalIm.LibStl;
 using FenmeVex.ViewModel;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
@@ -123,6 +121,16 @@ namespace FenmeVex.View
             {
                 log.Error("web brower navigate error, url: " + contactsCenterUrl, ex);
             }
+        }
+
+        private void WebBrowser_LoadCompleted(object sender, NavigationEventArgs e)
+        {
+            //清除网页中默认的菜单
+            mshtml.HTMLDocumentEvents_Event iEvent = (mshtml.HTMLDocumentEvents_Event)myWebBrowser.Document;
+            iEvent.oncontextmenu += delegate ()
+            {
+                return false;
+            };
         }
 
         private void WebBrowser_Navigating(object sender, NavigatingCancelEventArgs e)

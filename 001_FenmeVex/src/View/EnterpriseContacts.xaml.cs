@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using GlobalIm.HttpApi.InfoStruct.Attender;
-using GlobalIm.HttpApi.InfoStruct.Enterprise;
 using log4net;
 using FenmeVex.ViewModel;
 

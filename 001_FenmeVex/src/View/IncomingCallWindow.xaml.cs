@@ -3,7 +3,6 @@
  * Window_Closed, which tells AppUIState the prompt is gone and, unless Answer was pressed, drops
  * the call.
  */
-using GlobalIm.LibStl;
 using System.Windows;
 using System.Windows.Input;
 

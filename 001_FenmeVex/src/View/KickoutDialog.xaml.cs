@@ -1,6 +1,4 @@
-using LYNCCLIENT.View;
 using FenmeVex.ViewModel;
-using VellaLix.Controller;
 using VellaLix.Module.RestAPI;
 using System.Windows;
 using System.Windows.Controls;

@@ -8,8 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using FenmeVex.View.Utils;
-using FenmeVex.I18N;
-using FenmeVex.Utilities.Notification;
 using UICommons;
 using VellaLix.Service;
 using System.Windows.Input.StylusPlugIns;
@@ -688,14 +686,14 @@ namespace FenmeVex.View
 
         public void onRestChangedPasswordResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.NR_SUCCEED)
+            if (result == RestAPIResults.NoError)
             {
                 ((LoginViewModel)this.DataContext).LoginByRegister(AppUIState.getIntance().LoginPassword);
                 Step1PrevBtn_Click(null, null);
             }
             else
             {
-                if(result == RestAPIResults.NR_VERCODE_ERROR){ //密码重置验证码错误
+                if(result == RestAPIResults.E_403_2034_VertifyCodeError){ //密码重置验证码错误
                     tbVerificationCodeInputErrorHint.Visibility = Visibility.Visible;
                 }
                 else{
@@ -708,7 +706,7 @@ namespace FenmeVex.View
 
         public void onRestGetVerificationCodeResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.NR_SUCCEED)
+            if (result == RestAPIResults.NoError)
             {
                 RegisterStep1.Visibility = Visibility.Collapsed;
                 RegisterStep2.Visibility = Visibility.Visible;
@@ -716,16 +714,16 @@ namespace FenmeVex.View
             }
             else
             {
-                if (result == RestAPIResults.NR_REGIST_NICKNAME_ILLEGAL)            //手机号输入有误重新输入
+                if (result == RestAPIResults.E_403_2030_PhoneNumberError)            //手机号输入有误重新输入
                     tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBCellphoneInputErrorHint");
-                else if (result == RestAPIResults.NR_REGIST_NICKNAME_ALREADY_EXIST) //手机号已存才，直接登录
+                else if (result == RestAPIResults.E_403_2032_AlreadyRegistered) //手机号已存才，直接登录
                     tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBVerificationCodeErrorAlreadyExistedHint");
-                else if (result == RestAPIResults.NR_REGIST_NICKNAME_NULL)          //手机号为空
+                else if (result == RestAPIResults.E_403_2033_PhoneNumberNull)          //手机号为空
                     tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBVerificationCodeErrorNumberNullHint");
-                else if (result == RestAPIResults.NR_REGIST_SMS_NOT_REGISTER)       //手机号未注册
+                else if (result == RestAPIResults.E_403_2036_NotRegistered)       //手机号未注册
                     tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBVerificationCodeErrorNotRegisteredHint");
-                else if (result == RestAPIResults.NR_REGIST_SMS_SEND_OVERTIMER      //发送验证码超过最大发送次数
-                    || result == RestAPIResults.NR_REGIST_SMS_SEND_MAX_TIMES)
+                else if (result == RestAPIResults.E_403_2035_MaxRequestTimes      //发送验证码超过最大发送次数
+                    || result == RestAPIResults.E_403_4101_MaxRequestTimes)
                     tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBVerificationCodeErrorMaxTimesHint");
                 tbCellphoneInputErrorHint.Visibility = Visibility.Visible;
             }
@@ -733,7 +731,7 @@ namespace FenmeVex.View
 
         public void onRestVerifyVerificationCodeResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.NR_SUCCEED)
+            if (result == RestAPIResults.NoError)
             {
                 RegisterStep2.Visibility = Visibility.Collapsed;
                 RegisterStep3.Visibility = Visibility.Visible;
@@ -746,18 +744,18 @@ namespace FenmeVex.View
 
         public void onRestRegisterResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.NR_SUCCEED)
+            if (result == RestAPIResults.NoError)
             {
                 ((LoginViewModel)this.DataContext).LoginByRegister();
                 Step1PrevBtn_Click(null, null);
             }
             else
             {
-                if (result == RestAPIResults.NR_REGIST_PASSWORD_ILLEGAL)
+                if (result == RestAPIResults.E_400_3080_InvalidPassword)
                 {
                     tbRegisterPasswordErrorHint.Visibility = Visibility.Visible;
                 }
-                else if (result == RestAPIResults.NR_REGIST_REG_EMAIL_ALREADY_EXIST)
+                else if (result == RestAPIResults.E_40X_600001_EmailExist)
                 {
                     tbEmailInputErrorHint.Text = (string)Application.Current.FindResource("TBEmailExistErrorHint");
                     tbEmailInputErrorHint.Visibility = Visibility.Visible;
@@ -773,7 +771,7 @@ namespace FenmeVex.View
 
         public void onRestCheckRegisterFormatResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.NR_SUCCEED)
+            if (result == RestAPIResults.NoError)
             {
                 ((LoginViewModel)this.DataContext).RegisterAccountFuc();
             }

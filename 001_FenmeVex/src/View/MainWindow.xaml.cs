@@ -7,8 +7,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using FenmeVex.ViewModel;
 using VellaLix.Module.RestAPI;
 using VellaLix.Service;
@@ -341,7 +339,7 @@ namespace FenmeVex.View
             this.Dispatcher.BeginInvoke((System.Action)(() =>
             {
                 PopupNotify notify = new PopupNotify();
-                if (result == RestAPIResults.SUCCESSED)
+                if (result == RestAPIResults.NoError)
                 {
                     notify.SetParameter("修改密码成功!",this,120,3000,null,14,0.8,false);
                 }

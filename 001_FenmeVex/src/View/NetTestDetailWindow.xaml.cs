@@ -1,11 +1,8 @@
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
-using VellaLix.Bios;
-using VellaLix.Log;
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace FenmeVex.View
 {

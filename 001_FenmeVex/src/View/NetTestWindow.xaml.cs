@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using FenmeVex.Control;
-using VellaLix.Controls;
 using FenmeVex.ViewModel;
 using WinXYSDK;
 using System.Windows.Media.Animation;

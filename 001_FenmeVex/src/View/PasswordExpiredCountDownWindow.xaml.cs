@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Input;
-using GlobalIm.LibStl;
 
 namespace FenmeVex.View
 {

@@ -5,14 +5,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
-using FenmeVex.Util;
 using FenmeVex.View.PopupWindows;
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
-using VellaLix.Framework.Util;
-using VellaLix.Model;
 using VellaLix.Service;
-using VellaLix.Service.IService;
 using VellaLix.Service.Types;
 
 namespace FenmeVex.View

@@ -1,6 +1,5 @@
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
-using VellaLix.Log;
 using VellaLix.Module.RestAPI;
 using System;
 using System.Net.Mime;
@@ -38,7 +37,7 @@ namespace FenmeVex.View
         #region REST API 请求结果响应
         public void onRestChangedPasswordResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.CODE_SUCCESSFUL)
+            if (result == RestAPIResults.NoError)
             {
                 if(DataManager.GetInstance().IsForgotStat)
                 {
@@ -58,7 +57,7 @@ namespace FenmeVex.View
 
         public void onRestGetVerificationCodeResult(RestAPIResults result)
         {
-           if(result == RestAPIResults.CODE_SUCCESSFUL)
+           if(result == RestAPIResults.NoError)
             {
                 this.RegisterStep1.Visibility = Visibility.Hidden;
                 this.RegisterStep2.Visibility = Visibility.Visible;
@@ -66,20 +65,20 @@ namespace FenmeVex.View
             }
             else
             {
-                if(result == RestAPIResults.CODE_ERROR_VERIFICATION_CODE_ERROR_NUMBER)
+                if(result == RestAPIResults.E_403_2030_PhoneNumberError)
                 {
                     this.tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBCellphoneInputErrorHint");
                 }
-                else if(result == RestAPIResults.CODE_ERROR_VERIFICATION_CODE_ERROR_ALREADY_EXISTED)
+                else if(result == RestAPIResults.E_403_2032_AlreadyRegistered)
                 {
                     this.tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBVerificationCodeErrorAlreadyExistedHint");
                 }
-                else if(result == RestAPIResults.CODE_ERROR_VERIFICATION_CODE_ERROR_NUMBER_NULL)
+                else if(result == RestAPIResults.E_403_2033_PhoneNumberNull)
                 {
                     this.tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBVerificationCodeErrorNumberNullHint");
                 }
-                else if (result == RestAPIResults.CODE_ERROR_VERIFICATION_CODE_ERROR_MAX_TIMES_24 ||
-                    result == RestAPIResults.CODE_ERROR_VERIFICATION_CODE_ERROR_MAX_TIMES_26)
+                else if (result == RestAPIResults.E_403_2035_MaxRequestTimes ||
+                    result == RestAPIResults.E_403_4101_MaxRequestTimes)
                 {
                     this.tbCellphoneInputErrorHint.Text = (string)Application.Current.FindResource("TBVerificationCodeErrorMaxTimesHint");
                 }
@@ -89,7 +88,7 @@ namespace FenmeVex.View
 
         public void onRestVerifyVerificationCodeResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.CODE_SUCCESSFUL)
+            if (result == RestAPIResults.NoError)
             {
                 this.RegisterStep2.Visibility = Visibility.Hidden;
                 this.RegisterStep3.Visibility = Visibility.Visible;
@@ -102,7 +101,7 @@ namespace FenmeVex.View
 
         public void onRestRegisterResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.CODE_SUCCESSFUL)
+            if (result == RestAPIResults.NoError)
             {
                 this.RegisterStep3.Visibility = Visibility.Hidden;
                 this.RegisterStep4.Visibility = Visibility.Visible;

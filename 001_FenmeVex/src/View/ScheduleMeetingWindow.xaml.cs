@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using FenmeVex.View.Utils;
-using FenmeVex.Business.Preference;
 
 namespace FenmeVex.View
 {

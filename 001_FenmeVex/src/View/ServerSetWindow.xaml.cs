@@ -1,6 +1,5 @@
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
-using VellaLix.Log;
 using VellaLix.Module.RestAPI;
 using VellaLix.Service;
 using VellaLix.Service.Types;

@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using FenmeVex.ViewModel;
-using VellaLix.Controller;
 using VellaLix.Module.RestAPI;
 using log4net;
-using LYNCCLIENT.View;
 using VellaLix.Service;
 using WinXYSDK;
 

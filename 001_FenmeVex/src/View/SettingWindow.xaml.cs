@@ -43,17 +43,17 @@ namespace FenmeVex.View
         public void onMediaDeviceChanged(MediaDevTypeManaged type, MediaDevEventManaged evt)
         {
             log.Info("onMediaDeviceChanged type: " + type.ToString() + ", evt:" + evt.ToString());
-            if (evt == MediaDevEventManaged.DEV_EVT_REMOVED)
+            if (evt == MediaDevEventManaged.REMOVED)
             {
                 switch (type)
                 {
-                    case MediaDevTypeManaged.DEV_AUDIO_CAP:
+                    case MediaDevTypeManaged.AUDIO_CAPTURE:
                         mAppSettngsInfo.audioInID = string.Empty;
                         break;
-                    case MediaDevTypeManaged.DEV_AUDIO_PLAY:
+                    case MediaDevTypeManaged.AUDIO_RENDER:
                         mAppSettngsInfo.audioOutID = string.Empty;
                         break;
-                    case MediaDevTypeManaged.DEV_VIDEO_CAP:
+                    case MediaDevTypeManaged.VIDEO_CAPTURE:
                         mAppSettngsInfo.videoInID = string.Empty;
                         break;
                 }
@@ -62,13 +62,13 @@ namespace FenmeVex.View
             isInitSelectChanged = true;
             switch (type)
             {
-                case MediaDevTypeManaged.DEV_AUDIO_CAP:
+                case MediaDevTypeManaged.AUDIO_CAPTURE:
                     InitAudioInDeviceList();
                     break;
-                case MediaDevTypeManaged.DEV_AUDIO_PLAY:
+                case MediaDevTypeManaged.AUDIO_RENDER:
                     InitAudioOutDeviceList();
                     break;
-                case MediaDevTypeManaged.DEV_VIDEO_CAP:
+                case MediaDevTypeManaged.VIDEO_CAPTURE:
                     InitVideoInDeviceList();
                     break;
             }
@@ -78,7 +78,7 @@ namespace FenmeVex.View
         private void InitAudioInDeviceList()
         {
             audioInDeviceComboBox.Items.Clear();
-            audioInDeviceList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.DEV_AUDIO_CAP);
+            audioInDeviceList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE);
             if (audioInDeviceList.Length == 0)
             {
                 log.Info("InitAudioInDeviceList audioInDeviceList is null");
@@ -118,7 +118,7 @@ namespace FenmeVex.View
         private void InitAudioOutDeviceList()
         {
             audioOutDeviceComboBox.Items.Clear();
-            audioOutDeviceList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.DEV_AUDIO_PLAY);
+            audioOutDeviceList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_RENDER);
             if (audioOutDeviceList.Length == 0)
             {
                 log.Info("InitAudioInDeviceList audioInDeviceList is null");
@@ -158,7 +158,7 @@ namespace FenmeVex.View
         private void InitVideoInDeviceList()
         {
             videoDeviceComboBox.Items.Clear();
-            videoInDeviceList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.DEV_VIDEO_CAP);
+            videoInDeviceList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE);
             if (videoInDeviceList.Length == 0)
             {
                 log.Info("InitAudioInDeviceList audioInDeviceList is null");
@@ -232,22 +232,22 @@ namespace FenmeVex.View
             ChooseDevParamManaged chooseDevParam = new ChooseDevParamManaged();
             if (mAppSettngsInfo.videoInID != string.Empty)
             {
-                chooseDevParam.devType = MediaDevTypeManaged.DEV_VIDEO_CAP;
+                chooseDevParam.devType = MediaDevTypeManaged.VIDEO_CAPTURE;
                 chooseDevParam.symbolicLink = mAppSettngsInfo.videoInID;
-                chooseDevParam.vidCapOrdinal = VideoCaptureOrdinalManaged.VID_CAP_VIDEO_PREVIEW;
+                chooseDevParam.vidCapOrdinal = VideoCaptureOrdinalManaged.CAMERA1;
                 GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDevParam);
             }
 
             if (mAppSettngsInfo.audioInID != string.Empty)
             {
-                chooseDevParam.devType = MediaDevTypeManaged.DEV_AUDIO_CAP;
+                chooseDevParam.devType = MediaDevTypeManaged.AUDIO_CAPTURE;
                 chooseDevParam.symbolicLink = mAppSettngsInfo.audioInID;
                 GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDevParam);
             }
 
             if (mAppSettngsInfo.audioOutID != string.Empty)
             {
-                chooseDevParam.devType = MediaDevTypeManaged.DEV_AUDIO_PLAY;
+                chooseDevParam.devType = MediaDevTypeManaged.AUDIO_RENDER;
                 chooseDevParam.symbolicLink = mAppSettngsInfo.audioOutID;
                 GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(chooseDevParam);
             }

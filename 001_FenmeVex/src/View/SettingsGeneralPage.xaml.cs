@@ -125,7 +125,7 @@ namespace FenmeVex.View
 
         public void onRestCheckRegisterFormatResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.requestSuccess)
+            if (result == RestAPIResults.NoError)
             {
                 GalvelioServiceFactory.getGalvelioService().restBindEmail(tbEmail.Text);
                 
@@ -142,7 +142,7 @@ namespace FenmeVex.View
         }
         public void onRestBindEmailResult(RestAPIResults result)
         {
-            if (result == RestAPIResults.requestSuccess)
+            if (result == RestAPIResults.NoError)
             {
                 mUserProfile.email = tbEmail.Text;
                 AppUIState.getIntance().UserProfile = mUserProfile;
@@ -154,7 +154,7 @@ namespace FenmeVex.View
             }
             else 
             {
-                if (result == RestAPIResults.InviteError5)
+                if (result == RestAPIResults.E_40X_600001_EmailExist)
                     emailInputErrorHint.Text = (string)Application.Current.FindResource("TBEmailExistErrorHint");
             }
         }

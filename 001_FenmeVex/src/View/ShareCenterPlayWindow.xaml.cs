@@ -11,24 +11,9 @@ using FenmeVex.View.Common;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using VellaLix.Service;
-using VellaLix.Service.ServiceApi;
-using VellaLix.Model;
-using VellaLix.Tracer;
-using FenmeVex.View.PageManagement;
-using FenmeVex.ViewModel.WindowParameter;
-using FenmeVex.View.WebBrowser;
-using VellaLix.Model.Parameter.WindowParameter;
-using VellaLix.Model.Parameter.UCModelParameter;
-using FenmeVex.View.ToolsWindows;
-using FenmeVex.View.DialogWindows;
-using FenmeVex.View.RootControl;
 using System.Windows.Media;
-using FenmeVex.View.MeetingManagement;
 using System.Web.Script.Serialization;
 using System.Windows.Media.Imaging;
-using FenmeVex.Q;
-using FenmeVex.View.ShareCenterPlayer;
-using FenmeVex.ViewModel.ShareCenterPlayer;
 
 namespace FenmeVex.View
 {

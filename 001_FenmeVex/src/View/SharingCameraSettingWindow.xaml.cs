@@ -8,18 +8,13 @@ using VellaLix.Module.RestAPI;
 using WinXYSDK;
 using FenmeVex.ViewModel;
 
-using Microsoft.WindowsAPICodePack.Dialogs;
 using VellaLix.Service.Types;
-using VellaLix.Configuration;
 using System.Windows.Media.Effects;
 
 using log4net;
 using FenmeVex.View.Common;
 using System.Web.Script.Serialization;
-using VellaLix.Service.GalvelioServiceStub;
-using VellaLix.Util;
 using VellaLix.Service;
-using VellaLix.Util.Json;
 using Newtonsoft.Json;
 using FenmeVex.View.Utils;
 
@@ -60,7 +55,7 @@ namespace FenmeVex.View
         {
             mAppSettngsInfo = AppUIState.getIntance().AppSettingsInfo;
             log.Info("onMediaDeviceChanged type: " + type.ToString() + ", evt:" + evt.ToString());
-            if (type == MediaDevTypeManaged.kMediaDevTypeVideoCap)
+            if (type == MediaDevTypeManaged.VIDEO_CAPTURE)
                 InitVideoInDeviceList();
         }
 
@@ -68,7 +63,7 @@ namespace FenmeVex.View
         {
             VideoInCbox.Items.Clear();
 
-            videoInDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.kMediaDevTypeVideoCap);
+            videoInDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE);
 
             if (videoInDeviceList.Length == 0 || videoInDeviceList == null)
             {
@@ -124,9 +119,9 @@ namespace FenmeVex.View
                 if (mSharingCameraLink != String.Empty && mSharingCameraLink.Length > 0)
                 {
                     WinXYSDK.ChooseDevParamManaged param = new ChooseDevParamManaged();
-                    param.devType = MediaDevTypeManaged.kMediaDevTypeVideoCap;
+                    param.devType = MediaDevTypeManaged.VIDEO_CAPTURE;
                     param.symbolicLink = mSharingCameraLink;
-                    param.vidCapOrdinal = VideoCaptureOrdinalManaged.kSharingCamera;
+                    param.vidCapOrdinal = VideoCaptureOrdinalManaged.VIDEOCAPTUREORDINAL_SENDEX;
                     GalvelioServiceFactory.getGalvelioService().ChooseMediaDev(param);
 
                     if (AppUIState.getIntance().CallType == UIDialType.AudioVideo)

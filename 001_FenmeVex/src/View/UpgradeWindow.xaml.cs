@@ -4,15 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using FenmeVex.ViewModel;
-using VellaLix.Controller;
-using VellaLix.Module.Upgrade;
 using VellaLix.Module.RestAPI;
-using LYNCCLIENT.View;
 using System.ComponentModel;
 using System.IO;
-using UIModule.NotificationWin;
-using VellaLix.Common;
-using Config;
 
 namespace FenmeVex.View
 {

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LYNCCLIENT.View;
 using FenmeVex.ViewModel;
-using VellaLix.Controller;
 using VellaLix.Module.RestAPI;
 
 namespace FenmeVex.View

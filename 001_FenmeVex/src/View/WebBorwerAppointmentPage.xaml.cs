@@ -1,7 +1,6 @@
 using log4net;
 using mshtml;
 using FenmeVex.View.Common;
-using FenmeVex.View.MainWindows;
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
 using System;

@@ -1,6 +1,5 @@
 using log4net;
 using FenmeVex.View.Common;
-using FenmeVex.View.MainWindows;
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
 using System;

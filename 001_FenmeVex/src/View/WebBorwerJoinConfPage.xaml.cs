@@ -1,7 +1,6 @@
 using log4net;
 using mshtml;
 using FenmeVex.View.Common;
-using FenmeVex.View.MainWindows;
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
 using System;
@@ -11,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Timers;
 using System.Windows.Threading;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using System.Web;
 
 namespace FenmeVex.View

@@ -2,7 +2,6 @@ using log4net;
 using Microsoft.WindowsAPICodePack.Shell;
 using mshtml;
 using FenmeVex.View.Common;
-using FenmeVex.View.MainWindows;
 using FenmeVex.View.Utils;
 using FenmeVex.ViewModel;
 using System;
@@ -14,7 +13,6 @@ using System.Windows.Navigation;
 using System.Timers;
 using System.Windows.Threading;
 using System.Web;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using System.Web.Script.Serialization;
 using System.Web.Script.Services;
 

@@ -1,5 +1,3 @@
-using FenmeVex.RequestBroker;
-using FenmeVex.View.mainwindows;
 using FenmeVex.ViewModel;
 using VellaLix;
 using VellaLix.Module.RestAPI;
@@ -7,9 +5,6 @@ using VellaLix.Service;
 using System.Windows;
 using System.Windows.Controls;
 using log4net;
-using FenmeVex.UiCommons;
-using FenmeVex.Commons;
-using FenmeVex.View.mainwindows;
 using System.Windows.Threading;
 
 namespace FenmeVex.View

@@ -1,15 +1,10 @@
-using FenmeVex.RequestBroker;
 using FenmeVex.ViewModel;
-using VellaLix.Bean;
 using VellaLix.Module.RestAPI;
 using VellaLix.Service;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using log4net;
-using FenmeVex.UiCommons;
-using FenmeVex.Commons;
-using FenmeVex.View.mainwindows;
 using System.Windows.Threading;
 
 namespace FenmeVex.View

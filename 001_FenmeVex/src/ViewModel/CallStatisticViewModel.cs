@@ -1,7 +1,7 @@
+using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using VellaLix.Service;
 using VellaLix.Utils.Common;
-using VellaLix.Utils.Log;
 using System.Collections.ObjectModel;
 using FenmeVex.View;
 using log4net;

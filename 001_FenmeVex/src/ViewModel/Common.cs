@@ -16,13 +16,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using WinXYSDK;
 using System.Windows.Controls;
-using LinphoneMediaMonitor = FenmeVex.Common.LinphoneMediaMonitor;
-using LinphoneMediaDevCollector = FenmeVex.Common.LinphoneMediaDevCollector;
 using Thread = System.Threading.Thread;
 using Process = System.Diagnostics.Process;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using VellaLix;
-using CymeNex;
 using FenmeVex.View.Utils;
 using System.Windows.Data;
 using FenmeVex.Common;
@@ -33,13 +29,10 @@ using System.Threading.Tasks;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Drawing.Imaging;
-using VellaLix.Module.Utils;
-using VellaLix.Module.Class;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows.Media;
-using VellaLix.Module.Common;
 
 namespace FenmeVex.ViewModel
 {
@@ -674,6 +667,7 @@ namespace FenmeVex.ViewModel
     /// </summary>
     public class ScreenInfo : ObservableObject
     {
+        public enum SharingType : uint { Desktop = 0, File = 1, Whiteboard = 2, Video = 3 }
         public string name { get; set; }
         public uint Tag {get; set;}
         private string isOriginal = "0";

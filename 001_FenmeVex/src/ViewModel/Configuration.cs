@@ -1,3 +1,4 @@
+using VellaLix.Module.RestAPI;
 /*
  * Holds call-side data: debug proxy settings, camera entries, the peer of a call, per-call session
  * state and applications offered for sharing. A CallSession wraps either an SDK call record with
@@ -6,14 +7,10 @@
  * one-shot removal callback. CallPeerInfo reads its default portrait from application resources,
  * so it can only be built inside a running WPF Application.
  */
-using LinphoneMediaMonitor = FenmeVex.Common.LinphoneMediaMonitor;
-using LinphoneMediaDevCollector = FenmeVex.Common.LinphoneMediaDevCollector;
 using log4net;
 using System;
 using WinXYSDK;
 using System.Windows.Controls;
-using VellaLix.Module.Utils;
-using VellaLix.Module.Common;
 using FenmeVex.Common;
 
 
@@ -152,7 +149,7 @@ namespace FenmeVex.ViewModel
         /// <summary>
         /// Snapshot of the SDK call state taken when the session is built.
         /// </summary>
-        public CallStateManaged mPreCallState = CallStateManaged.CALL_STATE_None;
+        public CallStateManaged mPreCallState = CallStateManaged.CALL_STATE_MANAGED_NONE;
 
         /// <summary>
         /// Stays -1 for sessions built from a CallPeerInfo.
@@ -190,7 +187,7 @@ namespace FenmeVex.ViewModel
             if (null != mCallInfoManaged
                 && ((mCallInfoManaged.callState == CallStateManaged.CALL_STATE_Incoming_Received
                    || mCallInfoManaged.callState == CallStateManaged.CALL_STATE_Outgoing_Ringback_Generated)
-                       || mCallInfoManaged.callState == CallStateManaged.CALL_STATE_Idle_int))
+                       || mCallInfoManaged.callState == CallStateManaged.CALL_STATE_MANAGED_NONE))
             {
                 return;
             }

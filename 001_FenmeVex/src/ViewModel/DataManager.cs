@@ -18,27 +18,19 @@ using VellaLix.Module.RestAPI;
 using VellaLix.Service;
 using VellaLix.Module.WebSocket;
 using VellaLix.Utils.Common;
-using VellaLix.RestClient;
 using System.Web;
 using System.Xml.Schema;
 using FenmeVex.View;
-using FenmeVex.ViewModel.ConfControl;
 using System.Threading;
 using System.Windows.Media;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System.Security.Principal;
-using FenmeVex.ViewModel.QuickControl;
-using FenmeVex.Common.Util;
-using FenmeVex.ViewModel.Setting;
 using FenmeVex.Locator;
-using FenmeVex.ViewModel.Chat;
 using System.Text.RegularExpressions;
 using System.Web.UI;
 using Control = System.Windows.Forms.Control;
-using PosixTime;
 using UICommons;
-using UIManagedInterface;
 using System.Windows.Interop;
 using System.Drawing.Imaging;
 using System.Linq.Expressions;
@@ -2331,7 +2323,7 @@ namespace FenmeVex.ViewModel
 
         public void onIncomingCallUrlInfo(CallUrlInfoResponse urlInfo, RestAPIResults result)
         {
-            if (result != RestAPIResults.SUCCESS || urlInfo == null)
+            if (result != RestAPIResults.NoError || urlInfo == null)
             {
                 log.Info("onIncomingCallUrlInfo urlInfo is null or restApiResult is error : " + result);
                 return;

@@ -533,7 +533,7 @@ namespace FenmeVex.ViewModel
 
         public bool onLoginResult(RestAPIResults err)
         {
-            if (err == RestAPIResults.SUCCESS)
+            if (err == RestAPIResults.NoError)
             {
                 LoginState = ELoginState.E_LOGIN_SUCCUSS;
                 UserLoginInfo currentInfo = new UserLoginInfo();
@@ -555,46 +555,46 @@ namespace FenmeVex.ViewModel
                 GalvelioServiceFactory.getGalvelioService().dbGetLoginUser(currentInfo.Name);
                 return true;
             }
-            else if (RestAPIResults.PWD_EXPIRED == err)
+            else if (RestAPIResults.E_400_2030_PasswordExpired == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_USER_PASSWORD;
                 new PasswordExpireWindow().ShowDialog();
             }
-            else if (RestAPIResults.USER_NOT_FOUND == err)
+            else if (RestAPIResults.E_400_3061_USEER_NOT_EXIST == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_USER_PASSWORD;
                 new UserPasswordErrorWindow().ShowDialog();
             }
-            else if (RestAPIResults.WRONG_PWD == err)
+            else if (RestAPIResults.E_403_2001_InvalidAccountPsw == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_USER_PASSWORD;
                 new UserPasswordErrorWindow().ShowDialog();
             }
-            else if (RestAPIResults.USER_NOT_BOUND_ENT == err)
+            else if (RestAPIResults.E_403_2018_NotEnterpriseUser == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_NOT_ENTERPRISE;
                 string LoginFailureBy2018 = (string)App.Current.FindResource("loginFailureBy2018");
                 new UserLoginErrorHintWindow(LoginFailureBy2018);
             }
-            else if (RestAPIResults.USER_EXPIRED == err)
+            else if (RestAPIResults.E_403_4103_PswErrorOver5Times == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_NOT_ENTERPRISE;
                 string LoginFailureBy4103 = (string)App.Current.FindResource("loginFailureBy4103");
                 new UserLoginErrorHintWindow(LoginFailureBy4103);
             }
-            else if (RestAPIResults.CLOUD_REACH_MAX == err)
+            else if (RestAPIResults.E_403_4104_PasswordError == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_NOT_ENTERPRISE;
                 string LoginFailureBy4104 = (string)App.Current.FindResource("loginFailureBy4104");
                 new UserLoginErrorHintWindow(LoginFailureBy4104);
             }
-            else if (RestAPIResults.PROTO_LIMIT == err)
+            else if (RestAPIResults.E_403_2009_TooManyCountCode == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_NOT_ENTERPRISE;
                 string LoginFailureBy2009= (string)App.Current.FindResource("loginFailureBy2009");
                 new UserLoginErrorHintWindow(LoginFailureBy2009);
             }
-            else if (RestAPIResults.CLIENT_TOO_OLD == err)
+            else if (RestAPIResults.E_410_VersionTooLow == err)
             {
                 LoginState = ELoginState.E_LOGIN_FAIL_UNKNOWN;
                 LoginErrorText = (string)App.Current.FindResource("versionTooLowTip");

@@ -1,7 +1,7 @@
+using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using log4net;
 using FenmeVex.View.Utils;
-using VellaLix.Utils.Log;
 using System.Collections.ObjectModel;
 using WinXYSDK;
 

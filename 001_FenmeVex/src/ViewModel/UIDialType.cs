@@ -4,6 +4,7 @@ namespace FenmeVex.ViewModel
     {
         ContentOnly,
         AudioVideo,
-        MeetingMgr
+        MeetingMgr,
+        Audio
     }
 }

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using log4net;
 using FenmeVex.ViewModel;
-using FenmeVex.View.VideoWindow;
 using WinXYSDK;
 using VellaLix.Service;
 using VellaLix.Utils.Common;
