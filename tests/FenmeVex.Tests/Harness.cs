@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using VellaLix.Module.DataCenter;
+using VellaLix.Module.RestAPI;
+using VellaLix.Service.Types;
+using Xunit;
+
+namespace FenmeVex.Tests
+{
+    // The cloud stand-in (stubs/CloudServer), started once for the tests that need it; its log lines are kept.
+    public class Cloud : IDisposable
+    {
+        public readonly int Port;
+        private readonly Process mServer;
+        private readonly List<string> mLines = new List<string>();
+
+        public Cloud()
+        {
+            Port = Lib.FreePort();
+
+            string root = Path.GetDirectoryName(typeof(Cloud).Assembly.Location);
+            while (!File.Exists(Path.Combine(root, "FenmeVex.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            string slot = Environment.GetEnvironmentVariable("BUILD_SLOT");
+            string bin = string.IsNullOrEmpty(slot) ? Path.Combine(root, "stubs", "CloudServer", "bin") : Path.Combine(root, ".build", slot, "bin", "CloudServer");
+            string dll = Directory.GetFiles(bin, "CloudServer.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
+
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1} --data \"{2}\"", dll, Port, Path.Combine(root, "stubs", "CloudServer", "data.json")));
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            mServer = Process.Start(start);
+            mServer.OutputDataReceived += (s, e) =>
+            {
+                lock (mLines)
+                {
+                    mLines.Add(e.Data ?? "");
+                    Monitor.PulseAll(mLines);
+                }
+            };
+            mServer.BeginOutputReadLine();
+            WaitLine("listening on", 0, 60);
+        }
+
+        public DBAddressInfo Address
+        {
+            get
+            {
+                DBAddressInfo info = new DBAddressInfo();
+                info.mServerAddress = "http://127.0.0.1";
+                info.mHttpPort = Port;
+                return info;
+            }
+        }
+
+        // the number of log lines so far, to wait for lines logged after it
+        public int Mark()
+        {
+            lock (mLines)
+            {
+                return mLines.Count;
+            }
+        }
+
+        public string WaitLine(string text, int from, int seconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            lock (mLines)
+            {
+                while (true)
+                {
+                    string line = mLines.Skip(from).FirstOrDefault(l => l.Contains(text));
+                    if (line != null)
+                    {
+                        return line;
+                    }
+                    TimeSpan left = end - DateTime.Now;
+                    Assert.True(left > TimeSpan.Zero && !mServer.HasExited, "cloud stand-in never logged: " + text);
+                    Monitor.Wait(mLines, left);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                mServer.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            mServer.Dispose();
+        }
+    }
+
+    [CollectionDefinition("cloud")]
+    public class CloudCollection : ICollectionFixture<Cloud>
+    {
+    }
+
+    // One client as GalvelioServiceImpl joins it for the PC: the real local store in its own folder, RestAPI over it.
+    public class Client : IDisposable
+    {
+        public readonly Obs Obs = new Obs();
+        public readonly string Root = Lib.TempDir();
+        public readonly string Dir;
+        public readonly IDatabaseMgr Db;
+        public readonly RestAPI Api;
+
+        public Client(Cloud cloud)
+        {
+            Dir = Path.Combine(Root, "app");
+            Db = Lib.NewDatabase(Obs, Dir);
+            Api = new RestAPI(Obs, Db, WinDeviceType.PC_CLIENT);
+            Api.setServerAddress(cloud.Address);
+        }
+
+        // logs in and waits until the server config that follows has come
+        public LoginResponse Login(string account, string password)
+        {
+            Api.Login(account, password);
+            object[] result = Obs.Wait("onRestLoginResult");
+            Assert.Equal(RestAPIResults.NoError, result[1]);
+            Obs.Wait("onRestServerConfigChanged");
+            return (LoginResponse)result[0];
+        }
+
+        public void Dispose()
+        {
+            Db.shutdown();
+            Directory.Delete(Root, true);
+        }
+    }
+
+    // reaches the library's internal modules the way GalvelioServiceImpl builds and calls them
+    public static class Lib
+    {
+        private const BindingFlags ALL = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        public static object New(string type, params object[] args)
+        {
+            return Activator.CreateInstance(typeof(RestAPI).Assembly.GetType("VellaLix." + type, true), ALL, null, args, null);
+        }
+
+        public static object Call(object target, string method, params object[] args)
+        {
+            Type type = target as Type ?? target.GetType();
+            return type.InvokeMember(method, ALL | BindingFlags.InvokeMethod, null, target is Type ? null : target, args);
+        }
+
+        public static IDatabaseMgr NewDatabase(IDatabaseMgrCallbacks callbacks, string dir)
+        {
+            return (IDatabaseMgr)New("Module.DataCenter.DatabaseMgr", callbacks, dir);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fenmevex-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static void WaitUntil(Func<bool> condition, string what, int seconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out: " + what);
+                Thread.Sleep(50);
+            }
+        }
+    }
+}
