@@ -97,7 +97,7 @@ namespace FenmeVex.Tests
             settings.audioInID = "mic-1";
             db.updateAppSettingsInfo(settings);
             db.updateServerAddress(mCloud.Address, false);
-            db.updateProxyInfo("10.0.0.1:3128", false);
+            db.updateProxyInfo("127.0.0.1:3128", false);
             db.shutdown();
 
             Obs obs = new Obs();
@@ -109,7 +109,7 @@ namespace FenmeVex.Tests
             Assert.Equal("Bob", again.getEntConInfo("user").Single().name);
             Assert.Equal("mic-1", again.getAppSettingsInfo(ALICE).audioInID);
             Assert.Equal(mCloud.Port, again.getServerAddress().mHttpPort);
-            Assert.Equal("10.0.0.1:3128", again.getProxyInfo());
+            Assert.Equal("127.0.0.1:3128", again.getProxyInfo());
             again.shutdown();
             Directory.Delete(dir, true);
         }
