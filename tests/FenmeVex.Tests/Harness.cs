@@ -30,8 +30,7 @@ namespace FenmeVex.Tests
             {
                 root = Path.GetDirectoryName(root);
             }
-            string slot = Environment.GetEnvironmentVariable("BUILD_SLOT");
-            string bin = string.IsNullOrEmpty(slot) ? Path.Combine(root, "stubs", "CloudServer", "bin") : Path.Combine(root, ".build", slot, "bin", "CloudServer");
+            string bin = Path.Combine(root, "stubs", "CloudServer", "bin");
             string dll = Directory.GetFiles(bin, "CloudServer.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
 
             ProcessStartInfo start = new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1} --data \"{2}\"", dll, Port, Path.Combine(root, "stubs", "CloudServer", "data.json")));
