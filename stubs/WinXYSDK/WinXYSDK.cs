@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace WinXYSDK
 {
-    public class WinXYSDK
+    public partial class WinXYSDK
     {
         private readonly WinXYSDKParamManaged mParam;
         private readonly IWinXYSDKCallbacks mObserver;
@@ -125,12 +125,12 @@ namespace WinXYSDK
 
         public void startCall(string json)
         {
-            connectCall(json);
+            startSignalledCall(json);
         }
 
         public void acceptCall(string json)
         {
-            connectCall(json);
+            acceptSignalledCall(json);
         }
 
         public void endCall(int callIndex, string reason)
@@ -141,6 +141,7 @@ namespace WinXYSDK
                     return;
                 mDualStreams.Remove(callIndex);
             }
+            endSignalledCall(callIndex, reason);
             reportCallState(callIndex, CallStateManaged.CALL_STATE_DISCONNECTED, reason ?? "");
         }
 
@@ -149,7 +150,12 @@ namespace WinXYSDK
         public void changeCallMode(int callIndex, int callMode) { }
         public void setForcedFocus(int callIndex, bool isFocus) { }
         public void dialDtmf(int callIndex, string peerUri, string content) { }
-        public void notifyCallMsgReceived(string sigMsg, bool isSurv) { }
+
+        public void notifyCallMsgReceived(string sigMsg, bool isSurv)
+        {
+            onSignal(sigMsg);
+        }
+
         public void notifyNetworkChanged(string ipAddr, int networkType, string netKey) { }
         public void orientationChanged(int orientation) { }
         public void farEndHardwareControl(int participantId, FECCCommandMananged command, int angle) { }
@@ -174,6 +180,7 @@ namespace WinXYSDK
                     return;
                 mDualStreams[callIndex] = mode;
             }
+            signalContent(callIndex, "start");
             post(() => mObserver.onDualStreamStateChanged(callIndex, DualStreamStateManaged.Sending, mode, default(DualStreamReasonManaged)));
         }
 
@@ -184,15 +191,32 @@ namespace WinXYSDK
                 if (!mDualStreams.Remove(callIndex))
                     return;
             }
+            signalContent(callIndex, "stop");
             post(() => mObserver.onDualStreamStateChanged(callIndex, DualStreamStateManaged.Idle, mode, default(DualStreamReasonManaged)));
         }
 
         public void setDualStreamSupport(bool support) { }
         public void setContentSupport(bool support) { }
-        public void whiteboardStart(int callIndex, string data) { }
-        public void whiteboardStop(int callIndex) { }
-        public void annotationStart(int callIndex) { }
-        public void annotationStop(int callIndex) { }
+
+        public void whiteboardStart(int callIndex, string data)
+        {
+            signalDrawing(callIndex, "whiteboard", "start");
+        }
+
+        public void whiteboardStop(int callIndex)
+        {
+            signalDrawing(callIndex, "whiteboard", "stop");
+        }
+
+        public void annotationStart(int callIndex)
+        {
+            signalDrawing(callIndex, "annotation", "start");
+        }
+
+        public void annotationStop(int callIndex)
+        {
+            signalDrawing(callIndex, "annotation", "stop");
+        }
 
         // layout and roster
         public void setLayoutConfig(LayoutModeManaged mode, UILayoutResourceManaged[] resources)

@@ -1,0 +1,212 @@
+// Stands in for the native engine WinXYSDK.dll: its call signalling. The engine asks for its messages to be sent with
+// onCallMsgSendRequest (the program sends them on the push websocket) and is handed the cloud's through
+// notifyCallMsgReceived. The messages are plain JSON of the stand-ins' own, each naming its call by "call" (an id the
+// caller's engine gives it): "invite" (uri), "accept", "end" (reason), "whiteboard"/"annotation"/"content" (action
+// start or stop) go out; "invite" (uri, name, deviceType), "connected" (meetingId, vcnumber), "end" (reason),
+// "whiteboard"/"annotation" (action, url, ownerUri, ownerName) and "content" (action) come in.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.Script.Serialization;
+
+namespace WinXYSDK
+{
+    public partial class WinXYSDK
+    {
+        private readonly Dictionary<int, string> mCallIds = new Dictionary<int, string>();
+        private readonly HashSet<string> mDrawingsBySelf = new HashSet<string>();   // "<kind>:<call index>" started here
+
+        private static Dictionary<string, object> readJson(string json)
+        {
+            try
+            {
+                return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json ?? "") ?? new Dictionary<string, object>();
+            }
+            catch (ArgumentException)
+            {
+                return new Dictionary<string, object>();
+            }
+        }
+
+        private static string text(Dictionary<string, object> msg, string name)
+        {
+            object value;
+            return msg.TryGetValue(name, out value) && value != null ? value.ToString() : "";
+        }
+
+        private void sendSignal(string type, int callIndex, params string[] fields)
+        {
+            string id;
+            lock (mLock)
+            {
+                if (!mCallIds.TryGetValue(callIndex, out id))
+                    return;
+            }
+            Dictionary<string, object> msg = new Dictionary<string, object> { { "type", type }, { "call", id } };
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+                msg[fields[i]] = fields[i + 1];
+            SigMsgInfoManaged info = new SigMsgInfoManaged();
+            info.message = new JavaScriptSerializer().Serialize(msg);
+            post(() => mObserver.onCallMsgSendRequest(info, false));
+        }
+
+        // the call index that this engine gave the call the message names, or -1
+        private int callIndexOf(string id)
+        {
+            lock (mLock)
+            {
+                return mCallIds.Where(c => c.Value == id).Select(c => c.Key).DefaultIfEmpty(-1).First();
+            }
+        }
+
+        private void startSignalledCall(string json)
+        {
+            int callIndex = readCallIndex(json);
+            if (callIndex < 0)
+                callIndex = generateCallIndex();
+            lock (mLock)
+            {
+                mCalls[callIndex] = true;
+                mCallIds[callIndex] = Guid.NewGuid().ToString("N");
+            }
+            reportCallState(callIndex, CallStateManaged.CALL_STATE_CONNECTING, "");
+            sendSignal("invite", callIndex, "uri", text(readJson(json), "callee_uri"));
+        }
+
+        private void acceptSignalledCall(string json)
+        {
+            int callIndex = readCallIndex(json);
+            lock (mLock)
+            {
+                if (!mCallIds.ContainsKey(callIndex))
+                    return;
+            }
+            reportCallState(callIndex, CallStateManaged.CALL_STATE_CONNECTING, "");
+            sendSignal("accept", callIndex);
+        }
+
+        private void endSignalledCall(int callIndex, string reason)
+        {
+            sendSignal("end", callIndex, "reason", reason ?? "");
+            forgetCall(callIndex);
+        }
+
+        private void forgetCall(int callIndex)
+        {
+            lock (mLock)
+            {
+                mCalls.Remove(callIndex);
+                mDualStreams.Remove(callIndex);
+                mCallIds.Remove(callIndex);
+                mDrawingsBySelf.RemoveWhere(d => d.EndsWith(":" + callIndex));
+            }
+        }
+
+        private void signalDrawing(int callIndex, string kind, string action)
+        {
+            lock (mLock)
+            {
+                if (action == "start")
+                    mDrawingsBySelf.Add(kind + ":" + callIndex);
+            }
+            sendSignal(kind, callIndex, "action", action);
+        }
+
+        private void signalContent(int callIndex, string action)
+        {
+            sendSignal("content", callIndex, "action", action);
+        }
+
+        private void onSignal(string sigMsg)
+        {
+            Dictionary<string, object> msg = readJson(sigMsg);
+            string type = text(msg, "type");
+            string id = text(msg, "call");
+            int callIndex = callIndexOf(id);
+            if (type == "invite" && callIndex < 0 && id.Length > 0)
+            {
+                onInvited(id, msg);
+                return;
+            }
+            if (callIndex < 0)
+            {
+                writeLog("signalling message for no call: " + sigMsg);
+                return;
+            }
+            switch (type)
+            {
+                case "connected":
+                    CallStateChangedInfoManaged info = new CallStateChangedInfoManaged();
+                    info.callIndex = callIndex;
+                    info.state = CallStateManaged.CALL_STATE_CONNECTED;
+                    info.reason = "";
+                    info.meetingId = text(msg, "meetingId");
+                    info.vcnumber = text(msg, "vcnumber");
+                    post(() => mObserver.onCallStateUpdated(info));
+                    break;
+                case "end":
+                    forgetCall(callIndex);
+                    reportCallState(callIndex, CallStateManaged.CALL_STATE_DISCONNECTED, text(msg, "reason"));
+                    break;
+                case "whiteboard":
+                case "annotation":
+                    onDrawingState(callIndex, type, msg);
+                    break;
+                case "content":
+                    ContentStateInfoManaged content = new ContentStateInfoManaged();
+                    content.contentState = text(msg, "action") == "start" ? ContentStateManaged.CONTENT_STATE_RECVING : default(ContentStateManaged);
+                    post(() => mObserver.onPictureSharingStateChanged(content));
+                    break;
+            }
+        }
+
+        private void onInvited(string id, Dictionary<string, object> msg)
+        {
+            int callIndex = generateCallIndex();
+            lock (mLock)
+            {
+                mCalls[callIndex] = true;
+                mCallIds[callIndex] = id;
+            }
+            IncomingCallInfoManaged info = new IncomingCallInfoManaged();
+            info.callIndex = callIndex;
+            info.callInfo = new CallInfoManaged();
+            info.callInfo.remoteURI = text(msg, "uri");
+            info.callInfo.caller = info.callInfo.remoteURI;
+            info.callInfo.remoteName = text(msg, "name");
+            info.callInfo.remoteDeviceType = text(msg, "deviceType");
+            info.callInfo.callMode = CallModeManaged.CALLMODE_AUDIOVIDEO;
+            info.callInfo.callState = CallStateManaged.CALL_STATE_Incoming_Received;
+            info.callInfo.meetingId = "";
+            info.callInfo.vcNumber = "";
+            post(() => mObserver.onCallInvitation(info));
+        }
+
+        // the state change as the program reads it: {"action":"start","url":...,"ownerUri":...,"ownerName":...} or {"action":"stop"}
+        private void onDrawingState(int callIndex, string kind, Dictionary<string, object> msg)
+        {
+            bool bySelf;
+            lock (mLock)
+            {
+                bySelf = mDrawingsBySelf.Contains(kind + ":" + callIndex);
+                if (text(msg, "action") != "start")
+                    mDrawingsBySelf.Remove(kind + ":" + callIndex);
+            }
+            msg.Remove("type");
+            msg.Remove("call");
+            string data = new JavaScriptSerializer().Serialize(msg);
+            if (kind == "whiteboard")
+            {
+                WhiteboardStateInfoManaged info = new WhiteboardStateInfoManaged();
+                info.data = data;
+                info.reason = "";
+                post(() => mObserver.onWhiteboardStateChanged(info));
+                return;
+            }
+            AnnotationStateInfoManaged annotation = new AnnotationStateInfoManaged();
+            annotation.data = data;
+            annotation.reason = bySelf || text(msg, "action") != "start" ? default(AnnotationStateReasonManaged) : AnnotationStateReasonManaged.ParticipantStartAnnotation;
+            post(() => mObserver.onAnnotationStateChanged(annotation));
+        }
+    }
+}
