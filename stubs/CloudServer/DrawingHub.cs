@@ -51,6 +51,9 @@ namespace CloudServer
         private readonly object mSync = new object();
         private readonly Dictionary<string, Board> mBoards = new Dictionary<string, Board>();
 
+        // a session was started on its socket (its key), for Signalling
+        public event Action<string> started;
+
         public DrawingHub(Store store, string kind)
         {
             mStore = store;
@@ -140,12 +143,13 @@ namespace CloudServer
                 type = (int)msg["type"];
             }
             List<KeyValuePair<Member, string>> outgoing = new List<KeyValuePair<Member, string>>();
+            bool start = false;
             lock (mSync)
             {
                 switch (type)
                 {
                     case START_STOP:
-                        bool start = msg["url"] != null && msg["url"].GetValueKind() != JsonValueKind.Null;
+                        start = msg["url"] != null && msg["url"].GetValueKind() != JsonValueKind.Null;
                         board.page = start ? (JsonObject)msg.DeepClone() : null;
                         if (!start)
                         {
@@ -203,6 +207,10 @@ namespace CloudServer
             foreach (KeyValuePair<Member, string> o in outgoing)
             {
                 _ = send(o.Key, o.Value);
+            }
+            if (start)
+            {
+                started?.Invoke(board.key);
             }
         }
 

@@ -71,6 +71,7 @@ namespace CloudServer
             app.Map("/websocket/message", new RequestDelegate(push.handle));
             app.Map("/websocket/whiteboard", new RequestDelegate(whiteboard.handle));
             app.Map("/websocket/annotation", new RequestDelegate(annotation.handle));
+            new Signalling(store, push, whiteboard, annotation);
             new Api(store).map(app);
             app.MapFallback(new RequestDelegate(ctx =>
             {

@@ -3,6 +3,7 @@
 // and writes them. A wrong or ended key is closed with code 4003. Notifications go out as
 // {"count":n,"events":[{"type":..,"timestamp":..,"content":"<json>","additional":""}]}, the NotificationList that
 // NotificationMgr parses; the client's register message (with its "floor") gets the ones it has not seen yet.
+// Frames of component 1 (the engine's call signalling) go to Signalling, which answers with frames of component 1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,10 +20,11 @@ namespace CloudServer
 {
     public class PushHub
     {
+        private const int WS_MESSAGE_SIGNALING = 1;
         private const int WS_MESSAGE_REAL_NOTIFICATION = 3;
         private const WebSocketCloseStatus INVALID_SECURITY_KEY = (WebSocketCloseStatus)4003;
 
-        private class Conn
+        public class Conn
         {
             public WebSocket ws;
             public Session session;
@@ -31,6 +33,10 @@ namespace CloudServer
 
         private readonly Store mStore;
         private readonly List<Conn> mConns = new List<Conn>();   // guarded by mStore.sync
+
+        // the engine's call signalling (component 1), for Signalling
+        public event Action<Conn, string> signalReceived;
+        public event Action<Conn> closed;
 
         public PushHub(Store store)
         {
@@ -96,6 +102,7 @@ namespace CloudServer
                 {
                     mConns.Remove(conn);
                 }
+                closed?.Invoke(conn);
                 mStore.log("push socket closed for " + s.principal);
             }
         }
@@ -109,6 +116,10 @@ namespace CloudServer
             int component = data[0];
             string text = Encoding.UTF8.GetString(data, 2, data.Length - 2);
             mStore.log("push socket message component=" + component + " from " + conn.session.principal + ": " + text);
+            if (component == WS_MESSAGE_SIGNALING)
+            {
+                signalReceived?.Invoke(conn, text);
+            }
             if (component != WS_MESSAGE_REAL_NOTIFICATION)
             {
                 return;
@@ -155,6 +166,20 @@ namespace CloudServer
             }
         }
 
+        public List<Conn> connections(string principal)
+        {
+            lock (mStore.sync)
+            {
+                return mConns.Where(c => c.session.principal == principal).ToList();
+            }
+        }
+
+        public Task sendSignal(Conn conn, string json)
+        {
+            mStore.log("push socket signalling to " + conn.session.principal + ": " + json);
+            return sendFrame(conn, WS_MESSAGE_SIGNALING, json);
+        }
+
         private async Task send(Conn conn, List<Notice> notices)
         {
             JsonArray events = new JsonArray();
@@ -169,19 +194,28 @@ namespace CloudServer
                 });
             }
             string json = new JsonObject { ["count"] = notices.Count, ["events"] = events }.ToJsonString(Store.jsonOptions);
+            if (await sendFrame(conn, WS_MESSAGE_REAL_NOTIFICATION, json))
+            {
+                mStore.log("push socket sent to " + conn.session.principal + ": " + json);
+            }
+        }
+
+        private static async Task<bool> sendFrame(Conn conn, int component, string json)
+        {
             byte[] body = Encoding.UTF8.GetBytes(json);
             byte[] frame = new byte[body.Length + 2];
-            frame[0] = WS_MESSAGE_REAL_NOTIFICATION;
+            frame[0] = (byte)component;
             frame[1] = 0;
             Array.Copy(body, 0, frame, 2, body.Length);
             await conn.sendLock.WaitAsync();
             try
             {
                 await conn.ws.SendAsync(new ArraySegment<byte>(frame), WebSocketMessageType.Binary, true, CancellationToken.None);
-                mStore.log("push socket sent to " + conn.session.principal + ": " + json);
+                return true;
             }
             catch (Exception e) when (e is WebSocketException || e is ObjectDisposedException || e is InvalidOperationException)
             {
+                return false;
             }
             finally
             {
