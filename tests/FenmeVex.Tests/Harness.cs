@@ -6,10 +6,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using VellaLix.Module.DataCenter;
 using VellaLix.Module.RestAPI;
+using VellaLix.Module.WebSocket;
 using VellaLix.Service.Types;
+using WinXYSDK;
 using Xunit;
 
 namespace FenmeVex.Tests
@@ -133,10 +137,67 @@ namespace FenmeVex.Tests
             return (LoginResponse)result[0];
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Db.shutdown();
             Directory.Delete(Root, true);
+        }
+    }
+
+    // A logged-in client with the engine stand-in, the push socket and the whiteboard, joined as GalvelioServiceImpl joins
+    // them: the engine's signalling goes out on the push socket, the cloud's comes back to the engine (as AppUIState
+    // hands it on), a whiteboard state change goes to WhiteboardMgr. The engine's callbacks are recorded in Obs too.
+    public class Phone : Client
+    {
+        public readonly WinXYSDK.WinXYSDK Engine;
+        public readonly WebSocketBase Access;
+        public readonly WebSocketBase Whiteboard;
+        public bool WhiteboardBySelf;
+
+        public Phone(Cloud cloud, string account, string password) : base(cloud)
+        {
+            Login(account, password);
+            Access = (WebSocketBase)Lib.New("Module.WebSocket.AccessMgr", Api, null, Db, Obs, WinDeviceType.PC_CLIENT);
+            Whiteboard = (WebSocketBase)Lib.New("Module.WebSocket.WhiteboardMgr", Api, Obs, WinDeviceType.PC_CLIENT, "");
+            Engine = new WinXYSDK.WinXYSDK(new WinXYSDKParamManaged(), (IWinXYSDKCallbacks)new EngineSide(this).GetTransparentProxy(), null);
+            Obs.CallMsgReceived = Engine.notifyCallMsgReceived;
+            Access.connect(Api.getPushServerUri());
+            Assert.True(((WSConnectionStatus)Obs.Wait("onAccessServerConnChanged")[0]).IsConnected);
+        }
+
+        public override void Dispose()
+        {
+            Engine.shutdown();
+            Access.shutdown();
+            Whiteboard.shutdown();
+            base.Dispose();
+        }
+
+        // GalvelioServiceImpl's side of IWinXYSDKCallbacks
+        private class EngineSide : RealProxy
+        {
+            private readonly Phone mPhone;
+
+            public EngineSide(Phone phone) : base(typeof(IWinXYSDKCallbacks))
+            {
+                mPhone = phone;
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)msg;
+                object[] args = call.InArgs;
+                if (call.MethodName == "onCallMsgSendRequest")
+                {
+                    Lib.Call(mPhone.Access, "sendSignalMessage", ((SigMsgInfoManaged)args[0]).message, args[1]);
+                }
+                else if (call.MethodName == "onWhiteboardStateChanged")
+                {
+                    Lib.Call(mPhone.Whiteboard, "onWhiteboardStateChanged", args[0], mPhone.WhiteboardBySelf);
+                }
+                mPhone.Obs.Record(call.MethodName, args);
+                return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+            }
         }
     }
 

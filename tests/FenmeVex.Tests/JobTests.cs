@@ -10,6 +10,7 @@ using VellaLix.Module.Log;
 using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service.Types;
+using VellaLix.Utils.Common;
 using WinXYSDK;
 using Xunit;
 
@@ -269,6 +270,48 @@ namespace FenmeVex.Tests
             info.data = data;
             Lib.Call(annotation, "onAnnotationStateChanged", info, bySelf);
             return annotation;
+        }
+
+        [Fact]
+        public void CallBetweenClientsWithWhiteboard()
+        {
+            using (Phone alice = new Phone(mCloud, ALICE, ALICE_PWD))
+            using (Phone bob = new Phone(mCloud, BOB, BOB_PWD))
+            {
+                // Alice dials Bob's number: the program looks it up and starts the call as GalvelioServiceImpl does
+                alice.Api.getCallUrlInfo(BOB);
+                MakeCallInfo call = new MakeCallInfo();
+                call.callee_uri = ((CallUrlInfoResponse)alice.Obs.Wait("onRestCallUrlInfo")[1]).callUrl;
+                call.call_index = alice.Engine.generateCallIndex();
+                call.local_type = "DESK";
+                alice.Engine.startCall(JsonUtil.toJson(call));
+
+                IncomingCallInfoManaged invitation = (IncomingCallInfoManaged)bob.Obs.Wait("onCallInvitation")[0];
+                Assert.Equal(new[] { "10001@DESK", "Alice" }, new[] { invitation.callInfo.remoteURI, invitation.callInfo.remoteName });
+                AcceptCallInfo accept = new AcceptCallInfo();
+                accept.call_index = invitation.callIndex;
+                accept.callee_uri = invitation.callInfo.remoteURI;
+                bob.Engine.acceptCall(JsonUtil.toJson(accept));
+                Assert.Equal(call.call_index, callState(alice, CallStateManaged.CALL_STATE_CONNECTED).callIndex);
+                Assert.Equal(invitation.callIndex, callState(bob, CallStateManaged.CALL_STATE_CONNECTED).callIndex);
+
+                // a whiteboard that Alice starts opens on both, and her line reaches Bob
+                alice.WhiteboardBySelf = true;
+                alice.Engine.whiteboardStart(call.call_index, "whiteboard");
+                alice.Obs.Wait("onWhiteboardOpened");
+                Assert.Equal(new object[] { 1280, 720 }, bob.Obs.Wait("onWhiteboardOpened").Take(2));
+                Lib.Call(alice.Whiteboard, "startDrawing", "#0000FF", 2, new List<Point> { new Point(0.1, 0.2), new Point(0.3, 0.4) });
+                Lib.Call(alice.Whiteboard, "continueDrawing", new List<Point> { new Point(0.5, 0.6) }, true);
+                Assert.Equal("10001@DESK", ((DrawLineResponseData)bob.Obs.Wait("onWhiteboardLineDrawed")[0]).id);
+
+                bob.Engine.endCall(invitation.callIndex, "reject call");
+                Assert.Equal("STATUS_OK", callState(alice, CallStateManaged.CALL_STATE_DISCONNECTED).reason);
+            }
+        }
+
+        private static CallStateChangedInfoManaged callState(Phone p, CallStateManaged state)
+        {
+            return (CallStateChangedInfoManaged)p.Obs.Wait("onCallStateUpdated", s => ((CallStateChangedInfoManaged)s[0]).state == state)[0];
         }
 
         [Fact]

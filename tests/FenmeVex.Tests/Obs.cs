@@ -17,11 +17,19 @@ namespace FenmeVex.Tests
     {
         private readonly List<KeyValuePair<string, object[]>> mHits = new List<KeyValuePair<string, object[]>>();
 
+        // where AppUIState hands the access server's signalling messages on (the engine's notifyCallMsgReceived)
+        public Action<string, bool> CallMsgReceived;
+
         private void Hit(object a = null, object b = null, object c = null, object d = null, [CallerMemberName] string name = null)
+        {
+            Record(name, new[] { a, b, c, d });
+        }
+
+        public void Record(string name, object[] args)
         {
             lock (mHits)
             {
-                mHits.Add(new KeyValuePair<string, object[]>(name, new[] { a, b, c, d }));
+                mHits.Add(new KeyValuePair<string, object[]>(name, args));
                 Monitor.PulseAll(mHits);
             }
         }
@@ -111,7 +119,7 @@ namespace FenmeVex.Tests
         public void onDBScheduleInfoListResult(List<DBScheduleInfo> scheduleInfoList) { Hit(scheduleInfoList); }
         public void onLogUploadResult(LogType type, bool result, int errorCode) { Hit(type, result, errorCode); }
         public void onLogUploadProgress(LogType type, int progress) { Hit(type, progress); }
-        public void onAccessServerCallMsgReceived(string signalingMsg, bool isSurv) { Hit(signalingMsg, isSurv); }
+        public void onAccessServerCallMsgReceived(string signalingMsg, bool isSurv) { Hit(signalingMsg, isSurv); CallMsgReceived?.Invoke(signalingMsg, isSurv); }
         public void onAccessServerUserDeviceChanged(DeviceUpdateOp type, UserDevice device) { Hit(type, device); }
         public void onAccessServerConnChanged(WSConnectionStatus status) { Hit(status); }
         public void onAccessServerScheduleMeetingNotify(ScheduleMeetingContent smContent, ScheduledMeetingMsgType type) { Hit(smContent, type); }
