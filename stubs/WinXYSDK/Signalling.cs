@@ -22,7 +22,7 @@ namespace WinXYSDK
             {
                 return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json ?? "") ?? new Dictionary<string, object>();
             }
-            catch (ArgumentException)
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
             {
                 return new Dictionary<string, object>();
             }
@@ -106,7 +106,7 @@ namespace WinXYSDK
         {
             lock (mLock)
             {
-                if (action == "start")
+                if (action == "start" && mCallIds.ContainsKey(callIndex))
                     mDrawingsBySelf.Add(kind + ":" + callIndex);
             }
             sendSignal(kind, callIndex, "action", action);
