@@ -45,6 +45,9 @@ namespace FenmeVex.View
         public LoginWindow()
         {
             InitializeComponent();
+            LoginViewModel loginVM = (LoginViewModel)this.DataContext;
+            passwordBox.Password = loginVM.Password;
+            loginVM.PropertyChanged += (s, e) => { if (e.PropertyName == "Password" && passwordBox.Password != loginVM.Password) passwordBox.Password = loginVM.Password; };
             AppUIState.getIntance().CheckServerAddress();
             this.Loaded += OnLoaded;
             //Title
@@ -791,7 +794,10 @@ namespace FenmeVex.View
                 tbCellphoneInputErrorHint.Visibility = Visibility.Visible;
             }
             else
+            {
                 tbCellphoneInputErrorHint.Visibility = Visibility.Collapsed;
+                ((LoginViewModel)this.DataContext).Register.Execute(null);
+            }
         }
 
         private void Step1PrevBtn_Click(object sender, RoutedEventArgs e)
@@ -824,7 +830,10 @@ namespace FenmeVex.View
                 tbVerificationCodeInputErrorHint.Visibility = Visibility.Visible;
             }
             else
+            {
                 tbVerificationCodeInputErrorHint.Visibility = Visibility.Collapsed;
+                ((LoginViewModel)this.DataContext).VerityCode.Execute(null);
+            }
         }
 
         private void Step2PrevBtn_Click(object sender, RoutedEventArgs e)
@@ -858,7 +867,10 @@ namespace FenmeVex.View
                         tbEmailInputErrorHint.Visibility = Visibility.Visible;
                     }
                     else
+                    {
                         tbEmailInputErrorHint.Visibility = Visibility.Collapsed;
+                        ((LoginViewModel)this.DataContext).RegisterUserInfo.Execute(null);
+                    }
                 }
             }
         }
@@ -884,6 +896,7 @@ namespace FenmeVex.View
             {
                 tbResetPasswdInputErrorHint.Visibility = Visibility.Collapsed;
                 tbVerificationCodeInputErrorHint.Visibility = Visibility.Collapsed;
+                ((LoginViewModel)this.DataContext).VerityCode.Execute(null);
             }
         }
 
@@ -951,6 +964,11 @@ namespace FenmeVex.View
                 passwordBox.Password = "";
             }
             ((LoginViewModel)this.DataContext).UpdateCurrentUsersInfo(comboUserHistory.Text);
+        }
+
+        private void passwordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((LoginViewModel)this.DataContext).Password = passwordBox.Password;
         }
 
         private void passwordBox_KeyDown(object sender, KeyEventArgs e)
