@@ -71,6 +71,7 @@ namespace FenmeVex.View
             DataManager.GetInstance().Socks5Port = mProxyInfo.socks5Port + "";
             DataManager.GetInstance().Socks5Username = mProxyInfo.username;
             DataManager.GetInstance().Socks5Password = mProxyInfo.password;
+            socks5pwd.Password = mProxyInfo.password;
 
         }
 
@@ -282,6 +283,11 @@ namespace FenmeVex.View
             UDPProxySP.Visibility = Visibility.Collapsed;
             Socks5ProxySp.Visibility = Visibility.Visible;
             DataManager.GetInstance().Socks5AuthConnec = tempSOCKS5AuthConnec;
+        }
+
+        private void socks5pwd_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            DataManager.GetInstance().Socks5Password = socks5pwd.Password;
         }
 
         private void SOCKS5ProxyPortTB_OnPreviewTextInput(object sender, TextCompositionEventArgs e)

@@ -1487,6 +1487,7 @@ namespace FenmeVex.ViewModel
             set
             {
                 mSocks5Host = value;
+                RaisePropertyChanged("Socks5Host");
                 CheckTextBtnEnable();
             }
         }
@@ -1500,6 +1501,7 @@ namespace FenmeVex.ViewModel
             set
             {
                 mSocks5Port = value;
+                RaisePropertyChanged("Socks5Port");
                 CheckTextBtnEnable();
             }
         }
