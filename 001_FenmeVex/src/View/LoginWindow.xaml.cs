@@ -598,6 +598,8 @@ namespace FenmeVex.View
                 AppUIState.getIntance().mAnonCodeStr = string.Empty;
                 ((LoginViewModel)this.DataContext).AnonymousNumber = string.Empty;
                 ((LoginViewModel)this.DataContext).AnonymousName = string.Empty;
+                if (((LoginViewModel)this.DataContext).ServerAddressDisplay)
+                    ((LoginViewModel)this.DataContext).SaveAddressInfo.Execute(null);
                 ((LoginViewModel)this.DataContext).reLogin();//登录验证
             }
         }
