@@ -51,6 +51,13 @@ namespace FenmeVex.View
             InitializeComponent();
 
             this.Loaded += new RoutedEventHandler(WhiteboardWindow_Loaded);
+            // 画布随窗口大小，再按服务器分辨率的宽高比缩小一边（SetResolution）
+            this.SizeChanged += delegate
+            {
+                this.mInkCanvas.Width = this.ActualWidth;
+                this.mInkCanvas.Height = this.ActualHeight;
+                SetResolution(mWidthFromServer, mHeightFromServer);
+            };
             this.Closing += new System.ComponentModel.CancelEventHandler(WhiteboardWindow_Closing);
 
             this.InitializeColorDictionary();
