@@ -273,6 +273,7 @@ namespace FenmeVex.View
                 ViewModelLocator.Instance.CallSessionVM.mResizer = new WindowResizer(this);
             }
             base.OnSourceInitialized(e);
+            ViewModelLocator.Instance.CallSessionVM.Window_SourceInitialized.Execute(null);
         }
 
         private void VolumeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -662,9 +662,9 @@ namespace FenmeVex.ViewModel
         {
             // Screen.FromHandle picks the monitor the window is on, so limits match that monitor
             // on multi-monitor setups.
-            var screen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(srcWin as CallSessionWindow).Handle);
+            var screen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(CallWin).Handle);
 
-            var src = PresentationSource.FromVisual(srcWin as CallSessionWindow);
+            var src = PresentationSource.FromVisual(CallWin);
             // Limits are only adjusted while maximizing; normal and minimized windows keep
             // whatever limits they have.
             if (WindowState == WindowState.Normal || WindowState == WindowState.Minimized)

@@ -279,9 +279,9 @@ namespace FenmeVex.ViewModel
 
         private void hl()
         {
-            // srcWin must already have a window handle for HwndSource.FromHwnd to find a source to
-            // add the hook to.
-            IntPtr hwnd = new WindowInteropHelper(this.srcWin).Handle;
+            // The call window must already have a window handle for HwndSource.FromHwnd to find a
+            // source to add the hook to.
+            IntPtr hwnd = new WindowInteropHelper(this.CallWin).Handle;
             HwndSource.FromHwnd(hwnd).AddHook(new HwndSourceHook(WindowProc));
         }
     }
