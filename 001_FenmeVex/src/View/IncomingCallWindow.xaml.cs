@@ -53,6 +53,7 @@ namespace FenmeVex.View
         {
             mNeedDropCall = false;
             Close();
+            ViewModel.DataManager.GetInstance().AnswerIncomingCall.Execute(null);
         }
 
         /// <summary>
