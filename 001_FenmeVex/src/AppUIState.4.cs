@@ -308,7 +308,7 @@ namespace FenmeVex
             {
                 CallType = UIDialType.AudioVideo;
                 IsScheduledMeeetingControl = false;
-                CallSessionMode = DataManager.GetInstance().ActiveCallSession == null ? UICallSessionMode.GalvelioLive : CallSessionMode;
+                CallSessionMode = DataManager.GetInstance().ActiveCallSession == null ? UICallSessionMode.CallOnly : CallSessionMode;
                 DataManager.GetInstance().IncomingCallSession = callSession;
                 if(callSession.mCallInfoManaged.remoteDeviceType == "H323")
                 {
