@@ -232,6 +232,7 @@ namespace FenmeVex.ViewModel
             set
             {
                 mVolumnValue = value;
+                VellaLix.Service.GalvelioServiceFactory.getGalvelioService().SetSpeakerVolume((int)mVolumnValue);
                 RaisePropertyChanged("VolumnValue");
             }
         }
