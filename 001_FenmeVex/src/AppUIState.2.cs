@@ -606,6 +606,7 @@ namespace FenmeVex
             else
             {
                 CallStatisticWindow.Owner = mCallSessionWindow;
+                CallStatisticWindow.Closed += delegate { mCallStatisticWindow = null; };
                 CallStatisticWindow.Show();
             }
         }

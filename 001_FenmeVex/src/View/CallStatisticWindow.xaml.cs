@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Threading;
 using FenmeVex.ViewModel;
 
 namespace FenmeVex.View
@@ -8,10 +10,18 @@ namespace FenmeVex.View
     /// </summary>
     public partial class CallStatisticWindow : Window
     {
+        // 窗口打开期间定时刷新统计
+        private DispatcherTimer mRefreshTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+
         public CallStatisticWindow()
         {
             InitializeComponent();
-            DataContext = new CallStatisticViewModel();
+            CallStatisticViewModel vm = new CallStatisticViewModel();
+            DataContext = vm;
+            vm.Refresh();
+            mRefreshTimer.Tick += delegate { vm.Refresh(); };
+            mRefreshTimer.Start();
+            Closed += delegate { mRefreshTimer.Stop(); };
         }
     }
 }
