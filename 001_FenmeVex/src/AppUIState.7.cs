@@ -776,7 +776,7 @@ namespace FenmeVex
                 else
                 {
                     if (mCallSessionWindow != null)
-                        AnnotationWindow.SetWindowSize(mCallSessionWindow.GetContentWindowRect());
+                        AnnotationWindow.SetWindowSize(ViewModelLocator.Instance.CallSessionVM.GetContentWindowRect());
                     OpenAnnotationWindow(width, height, false);
                 }
             }));
