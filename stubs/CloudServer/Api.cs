@@ -137,7 +137,7 @@ namespace CloudServer
             route(app, "POST", "/api/rest/v1/inspection/{kind}", true, r => stored("inspection-" + r.rv("kind"), r, ""));
         }
 
-        private void route(WebApplication app, string method, string pattern, bool needKey, Func<Req, Reply> handler)
+        public void route(WebApplication app, string method, string pattern, bool needKey, Func<Req, Reply> handler)
         {
             app.MapMethods(pattern, new[] { method }, new RequestDelegate(async ctx =>
             {
@@ -207,7 +207,7 @@ namespace CloudServer
                 ["cellPhone"] = a.cellPhone,
                 ["email"] = a.email,
                 ["profilePicture"] = "",
-                ["validate"] = a.email.Length > 0,
+                ["validate"] = a.emailValidated,
                 ["debug"] = false,
                 ["privacy"] = false,
                 ["hasObserverPermission"] = false,
@@ -262,6 +262,7 @@ namespace CloudServer
                 return error(403, 2001, "Invalid account or password");
             }
             Session s = mStore.openSession(acc, mStore.clientDevice(acc, Store.str(b, "deviceSn")));
+            mStore.replaceSessions(s);
             mStore.log("login account=" + account + " user=" + acc.id + " device=" + s.device.id + " key=" + s.key);
             return ok(loginResponse(s));
         }
@@ -440,7 +441,10 @@ namespace CloudServer
                 return error(403, 600001, "email exists");
             }
             r.session.account.email = mail;
-            mStore.log("email bound user=" + r.session.account.id + " mail=" + mail);
+            r.session.account.emailValidated = false;
+            string token = Guid.NewGuid().ToString("N");
+            mStore.mailTokens[token] = r.session.account;
+            mStore.log("email bound user=" + r.session.account.id + " mail=" + mail + " verification link " + mStore.httpBase + "/page/mail/validate?token=" + token);
             return ok(new JsonObject());
         }
 

@@ -71,7 +71,12 @@ namespace CloudServer
             app.Map("/websocket/message", new RequestDelegate(push.handle));
             app.Map("/websocket/whiteboard", new RequestDelegate(whiteboard.handle));
             app.Map("/websocket/annotation", new RequestDelegate(annotation.handle));
-            new Api(store).map(app);
+            Api api = new Api(store);
+            api.map(app);
+            Pages pages = new Pages(store, api);
+            pages.map(app);
+            new Votes(store, api, pages).map(app);
+            Reminders reminders = new Reminders(store);
             app.MapFallback(new RequestDelegate(ctx =>
             {
                 Reply r = Api.error(404, 404, "no such path");
@@ -82,6 +87,7 @@ namespace CloudServer
 
             app.Lifetime.ApplicationStarted.Register(() => store.log("listening on " + store.httpBase));
             app.Run();
+            GC.KeepAlive(reminders);
             return 0;
         }
 

@@ -1,6 +1,7 @@
 // Stands in for the product's conferencing cloud: the access server's push websocket (/websocket/message?securityKey=...).
 // Frames are binary: byte 0 the component (3 = real notification), byte 1 = 0, then UTF-8 JSON, as AccessMgr reads
-// and writes them. A wrong or ended key is closed with code 4003. Notifications go out as
+// and writes them (2 = business message, a NonPersistentNotification such as the schedule reminder). A wrong or ended
+// key is closed with code 4003, a key ended by its account's login from another device with 4001. Notifications go out as
 // {"count":n,"events":[{"type":..,"timestamp":..,"content":"<json>","additional":""}]}, the NotificationList that
 // NotificationMgr parses; the client's register message (with its "floor") gets the ones it has not seen yet.
 using System;
@@ -19,8 +20,10 @@ namespace CloudServer
 {
     public class PushHub
     {
+        private const int WS_MESSAGE_BUSINESS = 2;
         private const int WS_MESSAGE_REAL_NOTIFICATION = 3;
         private const WebSocketCloseStatus INVALID_SECURITY_KEY = (WebSocketCloseStatus)4003;
+        private const WebSocketCloseStatus LOGIN_FROM_OTHER_DEVICE = (WebSocketCloseStatus)4001;
 
         private class Conn
         {
@@ -37,6 +40,14 @@ namespace CloudServer
             mStore = store;
             mStore.noticeAdded += onNotice;
             mStore.sessionEnded += onSessionEnded;
+            mStore.sessionReplaced += key => closeAll(key, LOGIN_FROM_OTHER_DEVICE, "logged in from another device");
+            mStore.businessSent += (principal, json) =>
+            {
+                foreach (Conn conn in mConns.Where(c => c.session.principal == principal))
+                {
+                    _ = sendFrame(conn, WS_MESSAGE_BUSINESS, json);
+                }
+            };
         }
 
         public async Task handle(HttpContext ctx)
@@ -148,10 +159,15 @@ namespace CloudServer
 
         private void onSessionEnded(string key)
         {
+            closeAll(key, INVALID_SECURITY_KEY, "security key ended");
+        }
+
+        private void closeAll(string key, WebSocketCloseStatus status, string reason)
+        {
             // called with mStore.sync held
             foreach (Conn conn in mConns.Where(c => c.session.key == key).ToList())
             {
-                _ = close(conn.ws, INVALID_SECURITY_KEY, "security key ended");
+                _ = close(conn.ws, status, reason);
             }
         }
 
@@ -168,10 +184,14 @@ namespace CloudServer
                     ["additional"] = ""
                 });
             }
-            string json = new JsonObject { ["count"] = notices.Count, ["events"] = events }.ToJsonString(Store.jsonOptions);
+            await sendFrame(conn, WS_MESSAGE_REAL_NOTIFICATION, new JsonObject { ["count"] = notices.Count, ["events"] = events }.ToJsonString(Store.jsonOptions));
+        }
+
+        private async Task sendFrame(Conn conn, int component, string json)
+        {
             byte[] body = Encoding.UTF8.GetBytes(json);
             byte[] frame = new byte[body.Length + 2];
-            frame[0] = WS_MESSAGE_REAL_NOTIFICATION;
+            frame[0] = (byte)component;
             frame[1] = 0;
             Array.Copy(body, 0, frame, 2, body.Length);
             await conn.sendLock.WaitAsync();

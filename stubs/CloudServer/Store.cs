@@ -21,6 +21,7 @@ namespace CloudServer
         public string enterpriseId = "";
         public string extUserId = "";
         public bool guest;
+        public bool emailValidated;
     }
 
     // a hardware endpoint (a room) or a client device a user logged in from
@@ -77,10 +78,14 @@ namespace CloudServer
         public Dictionary<string, List<Notice>> notices = new Dictionary<string, List<Notice>>();
         public Dictionary<string, string> sitePaths = new Dictionary<string, string>();   // principal -> chosen site path
         public Dictionary<string, List<byte[]>> uploads = new Dictionary<string, List<byte[]>>();
+        public Dictionary<string, Account> mailTokens = new Dictionary<string, Account>();   // verification link token -> account
+        public List<JsonObject> questionnaires = new List<JsonObject>();   // votes and registrations started in meetings
         public JsonObject data;
 
         public event Action<string, Notice> noticeAdded;
         public event Action<string> sessionEnded;
+        public event Action<string> sessionReplaced;   // a key ended by a login of its account from another device
+        public event Action<string, string> businessSent;   // principal, business message (not kept)
 
         private long mNextUserId = 10001;
         private long mNextDeviceId = 20001;
@@ -99,7 +104,7 @@ namespace CloudServer
                 mLogFile = TextWriter.Synchronized(new StreamWriter(logPath, true) { AutoFlush = true });
             }
 
-            string text = File.ReadAllText(dataPath).Replace("${http}", httpBase).Replace("${ws}", wsBase);
+            string text = File.ReadAllText(dataPath).Replace("${http}", httpBase).Replace("${ws}", wsBase).Replace("${port}", port.ToString());
             data = JsonNode.Parse(text, null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }).AsObject();
 
             if (data["keyLifetimeSeconds"] != null)
@@ -115,6 +120,7 @@ namespace CloudServer
                 acc.password = str(a, "password");
                 acc.displayName = str(a, "displayName");
                 acc.enterpriseId = str(a, "enterpriseId");
+                acc.emailValidated = acc.email.Length > 0;
                 accounts.Add(acc);
                 mNextUserId = Math.Max(mNextUserId, acc.id + 1);
             }
@@ -266,6 +272,21 @@ namespace CloudServer
             }
         }
 
+        // a login from another device ends the account's keys on its other devices
+        public void replaceSessions(Session newer)
+        {
+            foreach (Session s in sessions.Values.Where(x => x.account == newer.account && x.device != newer.device).ToList())
+            {
+                sessions.Remove(s.key);
+                log("security key ended for " + s.principal + ": logged in from device " + newer.device.id);
+                Action<string> handler = sessionReplaced;
+                if (handler != null)
+                {
+                    handler(s.key);
+                }
+            }
+        }
+
         public string newCode(string action, string phone)
         {
             string code = mRandom.Next(100000, 1000000).ToString();
@@ -346,7 +367,58 @@ namespace CloudServer
             return result;
         }
 
+        // who the meeting concerns, as principals: its admin, the members of the enterprise groups that use it as their
+        // conference, and the participants of the schedules held in it
+        public List<string> meetingMembers(string number)
+        {
+            List<string> result = new List<string>();
+            JsonObject m = meetingByNumber(number);
+            if (m != null && m["adminUserId"] != null)
+            {
+                result.Add("u:" + str(m, "adminUserId"));
+            }
+            foreach (JsonNode g in enterprises.SelectMany(e => e["add"]?["groups"]?.AsArray() ?? new JsonArray()).Where(g => str(g, "conferenceNumber") == number))
+            {
+                result.AddRange((g["users"]?.AsArray() ?? new JsonArray()).Select(u => "u:" + (string)u));
+                result.AddRange((g["nemos"]?.AsArray() ?? new JsonArray()).Select(d => "d:" + (string)d));
+            }
+            foreach (JsonObject ev in schedules.Where(e => str(e, "conferenceNumber") == number))
+            {
+                result.AddRange(schedulePrincipals(ev));
+            }
+            return result.Distinct().ToList();
+        }
+
+        public string nameOf(string principal)
+        {
+            long id;
+            long.TryParse(principal.Substring(2), out id);
+            if (principal.StartsWith("d:"))
+            {
+                Device d = devices.FirstOrDefault(x => x.id == id);
+                return d == null ? principal : d.name;
+            }
+            Account a = findAccount(id);
+            return a == null ? principal : a.displayName;
+        }
+
         // ---- notifications and uploads ----
+
+        // a business message (NonPersistentNotification) to the principal's open push sockets; it is not kept
+        public void business(string principal, int subType, string requestContent)
+        {
+            string json = new JsonObject
+            {
+                ["subType"] = subType,
+                ["content"] = new JsonObject { ["requestId"] = Guid.NewGuid().ToString("N"), ["requestContent"] = requestContent }
+            }.ToJsonString(jsonOptions);
+            log("business message subType=" + subType + " for " + principal);
+            Action<string, string> handler = businessSent;
+            if (handler != null)
+            {
+                handler(principal, json);
+            }
+        }
 
         public void notify(string principal, string type, string content)
         {

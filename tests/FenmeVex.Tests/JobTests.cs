@@ -208,7 +208,7 @@ namespace FenmeVex.Tests
                     web.UploadString("http://127.0.0.1:" + mCloud.Port + "/api/rest/v1/scheduledevents?securityKey=" + bobKey, "POST",
                         "{\"title\":\"Review\",\"startTime\":4102444800000,\"endTime\":4102448400000,\"participants\":[{\"id\":\"10001\"}]}");
                 }
-                object[] notify = alice.Obs.Wait("onAccessServerScheduleEventNotify");
+                object[] notify = alice.Obs.Wait("onAccessServerScheduleEventNotify", r => ((ScheduledEvent)r[0]).title == "Review");
                 Assert.Equal("Review", ((ScheduledEvent)notify[0]).title);
                 Assert.Equal(ScheduledEventType.Create, notify[1]);
                 string stamp = Regex.Match(mCloud.WaitLine("notification SCHEDULED_EVENT_CREATED for u:10001", mark), @"timestamp=(\d+)").Groups[1].Value;

@@ -388,6 +388,12 @@ namespace VellaLix.Module.RestAPI
             }
         }
 
+        // apart, so that the business messages that don't touch WPF are handled where it can't be loaded (Mono)
+        private static void setInDRC(int gain)
+        {
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => GalvelioServiceFactory.getGalvelioService().setAudioInDRCParam(gain)));
+        }
+
         public void handleBusinessNotification(string notif)
         {
             log.Info("NoPersistentNotification::" + notif);
@@ -509,7 +515,7 @@ namespace VellaLix.Module.RestAPI
                 if (gain != 0)
                 {
                     log.Info("In DRC Notify: gain: " + gain);
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => GalvelioServiceFactory.getGalvelioService().setAudioInDRCParam(gain)));
+                    setInDRC(gain);
                 }
             }
             else if (NoPersistentNotification.subType == SUB_TYPE_RECOVERY_MODE)
