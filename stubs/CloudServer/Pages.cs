@@ -197,6 +197,11 @@ namespace CloudServer
             {
                 return refused(403, "rooms do not schedule meetings");
             }
+            if (r.q("closeDialog") == "true")
+            {
+                // the schedule window closes on this address; a page that shows the form in place lists the schedules
+                return page("Scheduled meetings", scheduleList(r, true));
+            }
             JsonObject ev = ownSchedule(r, r.q("id"));
             StringBuilder b = new StringBuilder();
             if (ev == null)
