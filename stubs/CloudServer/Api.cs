@@ -397,7 +397,7 @@ namespace CloudServer
             }
             mStore.codes.Remove("register|" + phone);
             Account acc = mStore.addAccount(phone, Store.str(user, "displayName"), Store.str(b, "password"), email, false);
-            mStore.log("registered account=" + phone + " user=" + acc.id);
+            mStore.log("registered account=" + phone + " user=" + acc.id + (email.Length > 0 ? " mail=" + email + " " + mStore.mailLink(acc) : ""));
             return ok(userProfile(acc));
         }
 
@@ -441,10 +441,7 @@ namespace CloudServer
                 return error(403, 600001, "email exists");
             }
             r.session.account.email = mail;
-            r.session.account.emailValidated = false;
-            string token = Guid.NewGuid().ToString("N");
-            mStore.mailTokens[token] = r.session.account;
-            mStore.log("email bound user=" + r.session.account.id + " mail=" + mail + " verification link " + mStore.httpBase + "/page/mail/validate?token=" + token);
+            mStore.log("email bound user=" + r.session.account.id + " mail=" + mail + " " + mStore.mailLink(r.session.account));
             return ok(new JsonObject());
         }
 

@@ -287,6 +287,15 @@ namespace CloudServer
             }
         }
 
+        // the verification link of the account's e-mail, logged as the mail the cloud would send
+        public string mailLink(Account acc)
+        {
+            string token = Guid.NewGuid().ToString("N");
+            acc.emailValidated = false;
+            mailTokens[token] = acc;
+            return "verification link " + httpBase + "/page/mail/validate?token=" + token;
+        }
+
         public string newCode(string action, string phone)
         {
             string code = mRandom.Next(100000, 1000000).ToString();
