@@ -1,6 +1,6 @@
 // Stands in for the product's conferencing cloud: the in-memory store of the stand-in server (accounts, devices,
-// security keys, contacts, meetings, schedules, configs, uploads and the notifications that changes produce),
-// loaded at start from the data file.
+// security keys, contacts, meetings, schedules, configs, uploads, mail links, votes and the notifications that changes
+// produce), loaded at start from the data file.
 using System;
 using System.Collections.Generic;
 using System.IO;
