@@ -71,8 +71,13 @@ namespace CloudServer
             app.Map("/websocket/message", new RequestDelegate(push.handle));
             app.Map("/websocket/whiteboard", new RequestDelegate(whiteboard.handle));
             app.Map("/websocket/annotation", new RequestDelegate(annotation.handle));
+            Api api = new Api(store);
+            api.map(app);
+            Pages pages = new Pages(store, api);
+            pages.map(app);
+            new Votes(store, api, pages).map(app);
+            Reminders reminders = new Reminders(store);
             new Signalling(store, push, whiteboard, annotation);
-            new Api(store).map(app);
             app.MapFallback(new RequestDelegate(ctx =>
             {
                 Reply r = Api.error(404, 404, "no such path");
@@ -83,6 +88,7 @@ namespace CloudServer
 
             app.Lifetime.ApplicationStarted.Register(() => store.log("listening on " + store.httpBase));
             app.Run();
+            GC.KeepAlive(reminders);
             return 0;
         }
 
