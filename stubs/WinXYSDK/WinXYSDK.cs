@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace WinXYSDK
 {
-    public class WinXYSDK
+    public partial class WinXYSDK
     {
         private readonly WinXYSDKParamManaged mParam;
         private readonly IWinXYSDKCallbacks mObserver;
