@@ -1,9 +1,17 @@
-// Stands in for the native engine WinXYSDK.dll: the call engine of its managed face. No native code: calls succeed,
-// keep the state they are given, and a started or accepted call reports its states through IWinXYSDKCallbacks.
+// Stands in for the native engine WinXYSDK.dll: the call engine of its managed face. No native code and no media:
+// calls succeed and keep the state they are given; a started or accepted call reports connecting, then (once the
+// program has handled that) connected, with the called number as vcnumber (and as meetingId for a meeting), and the
+// far end's video as a one-participant layout with camera control, which layout requests are answered from;
+// recording requests report started and stopped; a SOCKS5 proxy is really tried (connection, greeting, login);
+// statistics name the current call's far end, with zero rates. No conference is behind it: a call has one far end.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Threading;
 
 namespace WinXYSDK
 {
@@ -16,8 +24,23 @@ namespace WinXYSDK
         private readonly Queue<Action> mPending = new Queue<Action>();
         private bool mDispatching = false;
 
+        private const uint FarEndParticipantId = 1;
+        private const uint FarEndFeccOri = 22; // pan, tilt and zoom: what the program sets for its own camera (enableFecc)
+        private const int SocksTimeout = 5000;
+
+        private class FarEnd
+        {
+            public int callIndex;
+            public string uri;
+            public string name;
+        }
+
+        // the dispatcher of the thread that made the engine when that is a window thread (STA, as WPF's are), or null
+        private readonly Dispatcher mDispatcher = Thread.CurrentThread.GetApartmentState() == ApartmentState.STA ? Dispatcher.FromThread(Thread.CurrentThread) : null;
         private int mLastCallIndex = 0;
         private readonly Dictionary<int, bool> mCalls = new Dictionary<int, bool>();
+        private readonly Dictionary<int, FarEnd> mFarEnds = new Dictionary<int, FarEnd>();
+        private readonly HashSet<int> mRecording = new HashSet<int>();
         private readonly Dictionary<string, bool> mMuteState = new Dictionary<string, bool>();
         private readonly Dictionary<int, DualStreamModeManaged> mDualStreams = new Dictionary<int, DualStreamModeManaged>();
         private LayoutModeManaged mLayoutMode;
@@ -114,7 +137,98 @@ namespace WinXYSDK
                 mCalls[callIndex] = true;
             }
             reportCallState(callIndex, CallStateManaged.CALL_STATE_CONNECTING, "");
-            reportCallState(callIndex, CallStateManaged.CALL_STATE_CONNECTED, "");
+            Match uri = Regex.Match(json ?? "", "\"callee_uri\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
+            string remoteUri = uri.Success ? Regex.Unescape(uri.Groups[1].Value) : "";
+            reportConnected(callIndex, remoteUri, numberOf(remoteUri));
+        }
+
+        // "9100001**password@CONFERENCE" -> "9100001"
+        private static string numberOf(string uri)
+        {
+            string number = (uri ?? "").Split('@')[0];
+            int password = number.IndexOf("**");
+            return password < 0 ? number : number.Substring(0, password);
+        }
+
+        // Reports the call connected to the far end remoteUri (display name remoteName), then the far end's video. As a
+        // real engine's connected follows the far end's answer, it is raised once the observer has returned from the
+        // reports raised before it and, where the engine was made on a window thread, once that thread's dispatcher
+        // has done all its work above idle priority: the program's handling of the connecting report and the load of
+        // the call window it opens (whose Loaded handler makes the timer that connected starts).
+        private void reportConnected(int callIndex, string remoteUri, string remoteName)
+        {
+            post(() =>
+            {
+                if (mDispatcher == null)
+                    raiseConnected(callIndex, remoteUri, remoteName);
+                else
+                    mDispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() => post(() => raiseConnected(callIndex, remoteUri, remoteName))));
+            });
+        }
+
+        private void raiseConnected(int callIndex, string remoteUri, string remoteName)
+        {
+            lock (mLock)
+            {
+                if (!mCalls.ContainsKey(callIndex))
+                    return;
+                mFarEnds[callIndex] = new FarEnd { callIndex = callIndex, uri = remoteUri ?? "", name = remoteName ?? "" };
+            }
+            CallStateChangedInfoManaged info = new CallStateChangedInfoManaged();
+            info.callIndex = callIndex;
+            info.state = CallStateManaged.CALL_STATE_CONNECTED;
+            info.reason = "";
+            info.vcnumber = numberOf(remoteUri);
+            // the cloud names a meeting by its number
+            info.meetingId = (remoteUri ?? "").EndsWith("@CONFERENCE") ? info.vcnumber : "";
+            mObserver.onCallStateUpdated(info);
+            mObserver.onVideoStreamChanged(currentLayout());
+        }
+
+        // the far end of the latest connected call that has not ended, or null
+        private FarEnd currentFarEnd()
+        {
+            FarEnd current = null;
+            lock (mLock)
+            {
+                foreach (FarEnd farEnd in mFarEnds.Values)
+                {
+                    if (mCalls.ContainsKey(farEnd.callIndex) && (current == null || farEnd.callIndex > current.callIndex))
+                        current = farEnd;
+                }
+            }
+            return current;
+        }
+
+        // the current call's far end as a one-participant layout (the remote name base64 of UTF-8, as the engine sends it)
+        private LayoutChangedInfoManaged currentLayout()
+        {
+            FarEnd farEnd = currentFarEnd();
+            if (farEnd == null)
+                return null;
+            SDKLayoutInfoManaged video = new SDKLayoutInfoManaged();
+            video.participantId = FarEndParticipantId;
+            video.remoteID = farEnd.uri;
+            video.remoteName = Convert.ToBase64String(Encoding.UTF8.GetBytes(farEnd.name));
+            video.dataSourceID = "call" + farEnd.callIndex + "-far-end";
+            video.isActiveSpeaker = true;
+            video.feccOri = FarEndFeccOri;
+            video.layoutVideoState = LayoutVideoStateManaged.LAYOUT_VIDEO_STATE_ACTIVE;
+            LayoutChangedInfoManaged layout = new LayoutChangedInfoManaged();
+            layout.layoutInfos = new SDKLayoutInfoManaged[] { video };
+            layout.participantsCount = 1;
+            return layout;
+        }
+
+        // a layout request is answered with the current call's layout
+        private void answerLayout()
+        {
+            post(() =>
+            {
+                LayoutChangedInfoManaged layout = currentLayout();
+                if (layout != null)
+                    mObserver.onVideoStreamChanged(layout);
+            });
         }
 
         // calls
@@ -153,9 +267,98 @@ namespace WinXYSDK
         public void notifyNetworkChanged(string ipAddr, int networkType, string netKey) { }
         public void orientationChanged(int orientation) { }
         public void farEndHardwareControl(int participantId, FECCCommandMananged command, int angle) { }
-        public void requestStartRecording(int callIndex, string remoteUri, bool isLocal) { }
-        public void requestStopRecording(int callIndex, string remoteUri) { }
-        public void validateSocksProxy(string ip, int port, string username, string password) { }
+
+        public void requestStartRecording(int callIndex, string remoteUri, bool isLocal)
+        {
+            reportRecording(callIndex, true);
+        }
+
+        public void requestStopRecording(int callIndex, string remoteUri)
+        {
+            reportRecording(callIndex, false);
+        }
+
+        private void reportRecording(int callIndex, bool start)
+        {
+            lock (mLock)
+            {
+                if (!mCalls.ContainsKey(callIndex) || (start ? !mRecording.Add(callIndex) : !mRecording.Remove(callIndex)))
+                    return;
+            }
+            RecordStateChangedManaged info = new RecordStateChangedManaged();
+            info.state = start ? RecordingStateManaged.RecordingState_Started : RecordingStateManaged.RecordingState_Stopted;
+            info.reason = start ? "" : "STATUS_OK";
+            info.isRecorded = true;
+            post(() => mObserver.onRecordingStateChanged(info));
+        }
+
+        // tries the proxy: a TCP connection, the SOCKS5 greeting (RFC 1928) and, with a user, its login (RFC 1929)
+        public void validateSocksProxy(string ip, int port, string username, string password)
+        {
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                string code = trySocksProxy(ip, port, username, password);
+                post(() => mObserver.onSocksProxyValidateCompleted(code));
+            });
+        }
+
+        private static string trySocksProxy(string ip, int port, string username, string password)
+        {
+            bool login = !string.IsNullOrEmpty(username);
+            try
+            {
+                using (TcpClient client = new TcpClient())
+                {
+                    if (!client.ConnectAsync(ip, port).Wait(SocksTimeout))
+                        return "SOCK_ERROR_TIMEOUT";
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadTimeout = SocksTimeout;
+                    stream.WriteTimeout = SocksTimeout;
+                    byte[] reply = exchange(stream, login ? new byte[] { 5, 2, 0, 2 } : new byte[] { 5, 1, 0 });
+                    if (reply[0] != 5)
+                        return "SOCK_ERROR_UNKNOWN";
+                    if (reply[1] == 0)
+                        return "SOCKS_ERROR_OK";
+                    if (reply[1] != 2 || !login)
+                        return "SOCK_ERROR_AUTH_METHOD";
+                    byte[] user = Encoding.UTF8.GetBytes(username);
+                    byte[] pass = Encoding.UTF8.GetBytes(password ?? "");
+                    MemoryStream request = new MemoryStream();
+                    request.WriteByte(1);
+                    request.WriteByte((byte)user.Length);
+                    request.Write(user, 0, user.Length);
+                    request.WriteByte((byte)pass.Length);
+                    request.Write(pass, 0, pass.Length);
+                    return exchange(stream, request.ToArray())[1] == 0 ? "SOCKS_ERROR_OK" : "SOCK_ERROR_USER_PASSWORD";
+                }
+            }
+            catch (Exception e)
+            {
+                SocketException socket = e.GetBaseException() as SocketException;
+                if (socket == null)
+                    return "SOCK_ERROR_UNKNOWN";
+                if (socket.SocketErrorCode == SocketError.ConnectionRefused)
+                    return "SOCK_ERROR_SERVER_REFUSED";
+                // a read timeout is TimedOut on .NET Framework, WouldBlock under Mono
+                bool timeout = socket.SocketErrorCode == SocketError.TimedOut || socket.SocketErrorCode == SocketError.WouldBlock;
+                return timeout ? "SOCK_ERROR_TIMEOUT" : "SOCK_ERROR_NETWORK";
+            }
+        }
+
+        // sends a request and reads the two-byte reply
+        private static byte[] exchange(NetworkStream stream, byte[] request)
+        {
+            stream.Write(request, 0, request.Length);
+            byte[] reply = new byte[2];
+            for (int read = 0; read < reply.Length; )
+            {
+                int n = stream.Read(reply, read, reply.Length - read);
+                if (n <= 0)
+                    throw new IOException("the proxy closed the connection");
+                read += n;
+            }
+            return reply;
+        }
 
         public void mute(int callIndex, MediaMuteTypeManaged type, bool mute)
         {
@@ -199,19 +402,29 @@ namespace WinXYSDK
         {
             mLayoutMode = mode;
             mLayoutResources = resources ?? new UILayoutResourceManaged[0];
+            answerLayout();
         }
 
-        public void setLayoutForceTarget(uint participantId) { }
-        public void requestLayoutInfo() { }
+        public void setLayoutForceTarget(uint participantId)
+        {
+            answerLayout();
+        }
+
+        public void requestLayoutInfo()
+        {
+            answerLayout();
+        }
 
         public void toggleCustomLayout(bool enabled, bool needRoster)
         {
             mCustomLayoutEnabled = enabled;
+            answerLayout();
         }
 
         public void customLayout(CustomLayoutInfoManaged layoutInfo)
         {
             mCustomLayout = layoutInfo;
+            answerLayout();
         }
 
         public void requestRoster(int startIndex, int length) { }
@@ -220,19 +433,36 @@ namespace WinXYSDK
         public void setVAProcessor4Encoder(IntPtr[] vaPool) { }
         public void setHWCodecFramework(HWCodecFrameworkManaged framework) { }
 
-        // statistics: the stand-in has no media, so all zeros
+        // statistics: the current call's far end; the stand-in has no media, so every rate is zero
         public void getStatistics(XYSDKStatisticsManaged sta)
         {
             if (sta == null)
                 return;
             sta.staARX = sta.staATX = sta.staCARX = sta.staCATX = sta.staCVRX = sta.staCVTX = "0";
             sta.staDBA = sta.staETC = sta.staVRX = sta.staVTX = "0";
-            sta.staRoster = "";
+            FarEnd farEnd = currentFarEnd();
+            string roster = farEnd == null ? "" : FarEndParticipantId + " " + farEnd.name + " (" + farEnd.uri + ")";
+            sta.staRoster = Convert.ToBase64String(Encoding.UTF8.GetBytes(roster));
         }
 
+        // the JSON of VellaLix's StatisticsInfo, or "" without a call
         public string getStatisticsInfo()
         {
-            return "";
+            FarEnd farEnd = currentFarEnd();
+            if (farEnd == null)
+                return "";
+            string name = jsonString(farEnd.name);
+            string audioRx = "[{\"codecType\":\"\",\"disName\":" + name + ",\"actBw\":0}]";
+            string videoRx = "[{\"codecType\":\"\",\"disName\":" + name + ",\"actBw\":0,\"frameRate\":0,\"resolution\":\"\",\"participantId\":\"" + FarEndParticipantId + "\"}]";
+            string people = "{\"audioRxInfo\":" + audioRx + ",\"audioTxInfo\":[],\"videoRxInfo\":" + videoRx + ",\"videoTxInfo\":[]}";
+            string content = "{\"audioRxInfo\":[],\"audioTxInfo\":[],\"videoRxInfo\":[],\"videoTxInfo\":[]}";
+            string network = "{\"rtt\":0,\"rxDetectBw\":0,\"rxJitter\":0,\"rxLost\":0,\"txDetectBw\":0,\"txJitter\":0,\"txLost\":0}";
+            return "{\"people\":" + people + ",\"content\":" + content + ",\"networkInfo\":" + network + "}";
+        }
+
+        private static string jsonString(string text)
+        {
+            return "\"" + (text ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
         }
 
         public string getSurvStatistics()
