@@ -1,5 +1,6 @@
 // Stands in for the native engine WinXYSDK.dll: its media side (devices, cameras, capture, rendering). No native
-// code: setters keep their values and getters answer them; the device lists name the stand-in's own devices.
+// code and no media: setters keep their values and getters answer them; the device lists name the stand-in's own
+// devices (two cameras, a microphone, a speaker); the monitor list names the machine's screens, without thumbnails.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -58,22 +59,24 @@ namespace WinXYSDK
         // devices
         public MediaDevInfoManaged[] GetDevList(MediaDevTypeManaged type)
         {
-            MediaDevInfoManaged info = new MediaDevInfoManaged();
             switch (type)
             {
                 case MediaDevTypeManaged.VIDEO_CAPTURE:
-                    info.devFriendlyName = CameraName;
-                    break;
+                    return new MediaDevInfoManaged[] { device(CameraName + " 1", false), device(CameraName + " 2", false) };
                 case MediaDevTypeManaged.AUDIO_CAPTURE:
-                    info.devFriendlyName = MicrophoneName;
-                    break;
+                    return new MediaDevInfoManaged[] { device(MicrophoneName, true) };
                 default:
-                    info.devFriendlyName = SpeakerName;
-                    break;
+                    return new MediaDevInfoManaged[] { device(SpeakerName, true) };
             }
-            info.symbolicLink = "stand-in:" + info.devFriendlyName;
-            info.audioDevInfo.bCommunicationsRole = type != MediaDevTypeManaged.VIDEO_CAPTURE;
-            return new MediaDevInfoManaged[] { info };
+        }
+
+        private static MediaDevInfoManaged device(string name, bool audio)
+        {
+            MediaDevInfoManaged info = new MediaDevInfoManaged();
+            info.devFriendlyName = name;
+            info.symbolicLink = "stand-in:" + name;
+            info.audioDevInfo.bCommunicationsRole = audio;
+            return info;
         }
 
         public DisplayDevInfoManaged[] GetDisplayDevList()
@@ -330,9 +333,18 @@ namespace WinXYSDK
         public void StopScreenCapture() { }
         public void SetLoopbackCaptureAsContent(bool enable) { }
 
+        // one entry for each of the machine's screens, named and placed as Windows Forms sees them
         public MonitorInfoManaged[] GetMonitorList()
         {
-            return new MonitorInfoManaged[0];
+            System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
+            MonitorInfoManaged[] monitors = new MonitorInfoManaged[screens.Length];
+            for (int i = 0; i < screens.Length; i++)
+            {
+                monitors[i] = new MonitorInfoManaged();
+                monitors[i].monitorName = screens[i].DeviceName;
+                monitors[i].monitorRect = screens[i].Bounds;
+            }
+            return monitors;
         }
 
         public void SelectMonitorToShare(string monitorName) { }
