@@ -14,6 +14,7 @@ namespace WinXYSDK
     public partial class WinXYSDK
     {
         private readonly Dictionary<int, string> mCallIds = new Dictionary<int, string>();
+        private readonly Dictionary<int, FarEnd> mInvited = new Dictionary<int, FarEnd>();   // the far end until connected
         private readonly HashSet<string> mDrawingsBySelf = new HashSet<string>();   // "<kind>:<call index>" started here
 
         private static Dictionary<string, object> readJson(string json)
@@ -61,6 +62,7 @@ namespace WinXYSDK
 
         private void startSignalledCall(string json)
         {
+            string uri = text(readJson(json), "callee_uri");
             int callIndex = readCallIndex(json);
             if (callIndex < 0)
                 callIndex = generateCallIndex();
@@ -68,9 +70,10 @@ namespace WinXYSDK
             {
                 mCalls[callIndex] = true;
                 mCallIds[callIndex] = Guid.NewGuid().ToString("N");
+                mInvited[callIndex] = new FarEnd { callIndex = callIndex, uri = uri, name = numberOf(uri) };
             }
             reportCallState(callIndex, CallStateManaged.CALL_STATE_CONNECTING, "");
-            sendSignal("invite", callIndex, "uri", text(readJson(json), "callee_uri"));
+            sendSignal("invite", callIndex, "uri", uri);
         }
 
         private void acceptSignalledCall(string json)
@@ -98,6 +101,7 @@ namespace WinXYSDK
                 mCalls.Remove(callIndex);
                 mDualStreams.Remove(callIndex);
                 mCallIds.Remove(callIndex);
+                mInvited.Remove(callIndex);
                 mDrawingsBySelf.RemoveWhere(d => d.EndsWith(":" + callIndex));
             }
         }
@@ -136,13 +140,14 @@ namespace WinXYSDK
             switch (type)
             {
                 case "connected":
-                    CallStateChangedInfoManaged info = new CallStateChangedInfoManaged();
-                    info.callIndex = callIndex;
-                    info.state = CallStateManaged.CALL_STATE_CONNECTED;
-                    info.reason = "";
-                    info.meetingId = text(msg, "meetingId");
-                    info.vcnumber = text(msg, "vcnumber");
-                    post(() => mObserver.onCallStateUpdated(info));
+                    FarEnd farEnd;
+                    lock (mLock)
+                    {
+                        if (!mInvited.TryGetValue(callIndex, out farEnd))
+                            break;
+                        mInvited.Remove(callIndex);
+                    }
+                    reportConnected(callIndex, farEnd.uri, farEnd.name, text(msg, "meetingId"));
                     break;
                 case "end":
                     forgetCall(callIndex);
@@ -167,6 +172,7 @@ namespace WinXYSDK
             {
                 mCalls[callIndex] = true;
                 mCallIds[callIndex] = id;
+                mInvited[callIndex] = new FarEnd { callIndex = callIndex, uri = text(msg, "uri"), name = text(msg, "name") };
             }
             IncomingCallInfoManaged info = new IncomingCallInfoManaged();
             info.callIndex = callIndex;
