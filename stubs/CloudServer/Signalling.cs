@@ -42,6 +42,8 @@ namespace CloudServer
         {
             mStore = store;
             mPush = push;
+            store.inMeeting = number => mCalls.Where(c => c.meeting != null && Store.str(c.meeting, "meetingNumber") == number)
+                .SelectMany(c => c.legs).Select(l => l.conn.session.principal).ToList();
             push.signalReceived += onMessage;
             push.closed += conn =>
             {

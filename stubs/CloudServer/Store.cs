@@ -377,10 +377,12 @@ namespace CloudServer
         }
 
         // who the meeting concerns, as principals: its admin, the members of the enterprise groups that use it as their
-        // conference, and the participants of the schedules held in it
+        // conference, the participants of the schedules held in it, and who is in it now (inMeeting, from Signalling)
+        public Func<string, IEnumerable<string>> inMeeting = number => new string[0];
+
         public List<string> meetingMembers(string number)
         {
-            List<string> result = new List<string>();
+            List<string> result = new List<string>(inMeeting(number));
             JsonObject m = meetingByNumber(number);
             if (m != null && m["adminUserId"] != null)
             {

@@ -4,6 +4,8 @@ using System.Text.RegularExpressions;
 using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service.Types;
+using VellaLix.Utils.Common;
+using WinXYSDK;
 using Xunit;
 
 namespace FenmeVex.Tests
@@ -79,25 +81,29 @@ namespace FenmeVex.Tests
         public void RegistrationStartedFromMeetingControlAndSigned()
         {
             using (Client alice = new Client(mCloud))
-            using (Client bob = new Client(mCloud))
+            using (Phone carol = new Phone(mCloud, "13800000003", "carol-pass-3"))
             {
                 string aliceKey = alice.Login("13800000001", "alice-pass-1").securityKey;
-                LoginResponse login = bob.Login("13800000002", "bob-pass-2");
-                WebSocketBase access = connect(bob);
+                // Carol, in no group or schedule of Alice's meeting, is its member by dialling into it
+                MakeCallInfo call = new MakeCallInfo();
+                call.callee_uri = "9100001@CONFERENCE";
+                call.call_index = carol.Engine.generateCallIndex();
+                call.local_type = "DESK";
+                carol.Engine.startCall(JsonUtil.toJson(call));
+                carol.Obs.Wait("onCallStateUpdated", s => ((CallStateChangedInfoManaged)s[0]).state == CallStateManaged.CALL_STATE_CONNECTED);
 
                 send("/page/meetingcontrol/start?conferenceNo=9100001", aliceKey, "POST", "application/x-www-form-urlencoded", "voteType=2&minutes=5");
-                ConfMgmtVoteSignature vote = (ConfMgmtVoteSignature)bob.Obs.Wait("onAccessServerVoteSignature")[0];
+                ConfMgmtVoteSignature vote = (ConfMgmtVoteSignature)carol.Obs.Wait("onAccessServerVoteSignature")[0];
                 Assert.Equal(new object[] { 2, "9100001@CONFERENCE", false }, new object[] { vote.voteType, vote.conferenceNo, vote.stop });
 
                 SignVo vo = new SignVo();
                 vo.questionnaireId = vote.questionnaireId;
-                vo.deviceId = login.userProfile.id.ToString();
+                vo.deviceId = "10003";
                 vo.deviceType = "5";
-                bob.Api.GetSoftSign(vo);
-                Assert.Equal("SUCCESS", ((SignResponse)bob.Obs.Wait("onRestGetSoftSign")[0]).status);
-                bob.Api.GetSoftSign(vo);
-                Assert.Equal("VOTE_REPEAT", ((SignResponse)bob.Obs.Wait("onRestGetSoftSign")[0]).status);
-                access.shutdown();
+                carol.Api.GetSoftSign(vo);
+                Assert.Equal("SUCCESS", ((SignResponse)carol.Obs.Wait("onRestGetSoftSign")[0]).status);
+                carol.Api.GetSoftSign(vo);
+                Assert.Equal("VOTE_REPEAT", ((SignResponse)carol.Obs.Wait("onRestGetSoftSign")[0]).status);
             }
         }
     }
