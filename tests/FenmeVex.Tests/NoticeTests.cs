@@ -10,7 +10,7 @@ using Xunit;
 
 namespace FenmeVex.Tests
 {
-    // The cloud's notices that reach the library over its push socket: reminder, validated mail, a registration in a meeting.
+    // The cloud's notices that reach the library over its push socket: reminder, validated mail, login elsewhere, a registration in a meeting.
     [Collection("cloud")]
     public class NoticeTests
     {
@@ -73,6 +73,20 @@ namespace FenmeVex.Tests
 
                 new WebClient().DownloadString(link);
                 carol.Obs.Wait("onAccessServerValidateMailSuccessed");
+                access.shutdown();
+            }
+        }
+
+        [Fact]
+        public void LoginFromAnotherDeviceClosesThePushSocket()
+        {
+            using (Client bob = new Client(mCloud))
+            {
+                bob.Login("13800000002", "bob-pass-2");
+                WebSocketBase access = connect(bob);
+                send("/api/rest/v3/en/login", "", "PUT", "application/json", "{\"account\":\"13800000002\",\"password\":\"bob-pass-2\",\"deviceSn\":\"OTHER-PC\"}");
+                WSConnectionStatus closed = (WSConnectionStatus)bob.Obs.Wait("onAccessServerConnChanged", s => !((WSConnectionStatus)s[0]).IsConnected)[0];
+                Assert.Equal(WSError.E_LOGIN_FROM_OTHER_DEVICE, closed.ErrorCode);
                 access.shutdown();
             }
         }
