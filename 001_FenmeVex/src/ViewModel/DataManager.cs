@@ -1474,7 +1474,7 @@ namespace FenmeVex.ViewModel
                 return mProxySocks5TestBtnCmd ?? (mProxySocks5TestBtnCmd = new RelayCommand(() =>
                 {
                     AppUIState.getIntance().ProxySetWindow.BeginLoading();
-                    GalvelioServiceFactory.getGalvelioService().validateSocksProxy(Socks5Host.Trim(), Convert.ToInt32(Socks5Port), Socks5Username, Socks5Password);
+                    GalvelioServiceFactory.getGalvelioService().validateSocksProxy(Socks5Host.Trim(), Convert.ToInt32(Socks5Port), Socks5AuthConnec ? Socks5Username : "", Socks5AuthConnec ? Socks5Password : "");
                 }));
             }
         }
