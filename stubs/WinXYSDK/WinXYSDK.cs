@@ -109,14 +109,20 @@ namespace WinXYSDK
             }
         }
 
+        // a call that has connected keeps its vcnumber in its later reports (the program records the end of that call by it)
         private void reportCallState(int callIndex, CallStateManaged state, string reason)
         {
+            FarEnd farEnd;
+            lock (mLock)
+            {
+                mFarEnds.TryGetValue(callIndex, out farEnd);
+            }
             CallStateChangedInfoManaged info = new CallStateChangedInfoManaged();
             info.callIndex = callIndex;
             info.state = state;
             info.reason = reason;
             info.meetingId = "";
-            info.vcnumber = "";
+            info.vcnumber = farEnd == null ? "" : numberOf(farEnd.uri);
             post(() => mObserver.onCallStateUpdated(info));
         }
 

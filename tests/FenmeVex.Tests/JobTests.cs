@@ -305,7 +305,8 @@ namespace FenmeVex.Tests
                 Assert.Equal("10001@DESK", ((DrawLineResponseData)bob.Obs.Wait("onWhiteboardLineDrawed")[0]).id);
 
                 bob.Engine.endCall(invitation.callIndex, "reject call");
-                Assert.Equal("STATUS_OK", callState(alice, CallStateManaged.CALL_STATE_DISCONNECTED).reason);
+                CallStateChangedInfoManaged ended = callState(alice, CallStateManaged.CALL_STATE_DISCONNECTED);
+                Assert.Equal(new[] { "STATUS_OK", "10002" }, new[] { ended.reason, ended.vcnumber });
             }
         }
 
