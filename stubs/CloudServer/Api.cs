@@ -865,7 +865,7 @@ namespace CloudServer
             {
                 return notFound("page action");
             }
-            if (mStore.meetingByNumber(r.q("meetingId")) == null)
+            if ((mStore.meetingById(r.q("meetingId")) ?? mStore.meetingByNumber(r.q("meetingId"))) == null)
             {
                 return notFound("meeting");
             }
