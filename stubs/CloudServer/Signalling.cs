@@ -146,7 +146,9 @@ namespace CloudServer
             JsonObject meeting = kind == "CONFERENCE" || kind == "" ? mStore.meetingByNumber(number) : null;
             if (meeting != null)
             {
-                if (Store.str(meeting, "password").Length > 0 && Store.str(meeting, "password") != password)
+                // the meeting's owner joins it without its password, as the program calls it (DataManager.onCallUrlInfo)
+                bool owner = !conn.session.isRoom && Store.str(meeting, "adminUserId") == conn.session.account.id.ToString();
+                if (Store.str(meeting, "password").Length > 0 && Store.str(meeting, "password") != password && !owner)
                 {
                     send(caller, "end", new JsonObject { ["reason"] = "INVALID_PASSWORD" });
                     return;
