@@ -79,11 +79,16 @@ namespace WinXYSDK
         private void acceptSignalledCall(string json)
         {
             int callIndex = readCallIndex(json);
+            List<int> replaced;
             lock (mLock)
             {
                 if (!mCallIds.ContainsKey(callIndex))
                     return;
+                // accepted with "replace" (answered in a call), it takes the place of the connected calls, which end for their far ends
+                replaced = text(readJson(json), "replace") == true.ToString() ? mCalls.Keys.Where(mFarEnds.ContainsKey).ToList() : new List<int>();
             }
+            foreach (int other in replaced)
+                endSignalledCall(other, "replaced");
             reportCallState(callIndex, CallStateManaged.CALL_STATE_CONNECTING, "");
             sendSignal("accept", callIndex);
         }
