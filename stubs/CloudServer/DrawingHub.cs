@@ -128,15 +128,7 @@ namespace CloudServer
 
         private void onMessage(Board board, Member me, string text)
         {
-            JsonObject msg;
-            try
-            {
-                msg = JsonNode.Parse(text) as JsonObject;
-            }
-            catch (JsonException)
-            {
-                msg = null;
-            }
+            JsonObject msg = Store.parseObject(text);
             int type = -1;
             if (msg != null && msg["type"] != null && msg["type"].GetValueKind() == JsonValueKind.Number)
             {

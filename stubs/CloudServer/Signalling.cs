@@ -74,15 +74,7 @@ namespace CloudServer
 
         private void onMessage(PushHub.Conn conn, string text)
         {
-            JsonObject msg;
-            try
-            {
-                msg = JsonNode.Parse(text) as JsonObject;
-            }
-            catch (JsonException)
-            {
-                msg = null;
-            }
+            JsonObject msg = Store.parseObject(text);
             string type = Store.str(msg, "type");
             string id = Store.str(msg, "call");
             lock (mStore.sync)

@@ -161,6 +161,19 @@ namespace CloudServer
             return n == null ? new JsonObject() : n.DeepClone();
         }
 
+        // a message's JSON object, or null where it is none
+        public static JsonObject parseObject(string text)
+        {
+            try
+            {
+                return JsonNode.Parse(text) as JsonObject;
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
         public static string str(JsonNode n, string name)
         {
             JsonNode v = n == null ? null : n[name];
