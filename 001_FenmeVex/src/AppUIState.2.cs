@@ -912,6 +912,8 @@ namespace FenmeVex
 
         public void OpenAnnotationReceiveWindow()
         {
+            // Only the sharer's window is opened here; a receiver's is opened by onAnnotationOpened, over the content tile and in drawing mode.
+            if (mContentSendWindow == null) return;
             Rectangle rect = DataManager.GetInstance().RectAnotation;
             AnnotationWindow.SetWindowSize(new Rect(rect.Left, rect.Top, rect.Width, rect.Height));
             OpenAnnotationWindow(rect.Width, rect.Height, true);

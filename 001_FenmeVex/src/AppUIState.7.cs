@@ -227,14 +227,14 @@ namespace FenmeVex
                                 LogType.LOG_TYPE_AE_DUMPER.ToString());
                     }));
                 }
-                if (type == LogType.LOG_TYPE_AE_DUMPER)
+                if (result && type == LogType.LOG_TYPE_AE_DUMPER)
                 {
                     mAppDispatcher.BeginInvoke(new Action(() =>
                     {
                         if (LogType.LOG_TYPE_AE_DUMPER == type)
                         {
                             PopupUpload p = getIntance().PopUploadUC;
-                            if (result) p.setFinished(); else p.Close();
+                            p.setFinished();
                         }
                     }));
                 }

@@ -1,8 +1,9 @@
 /*
  * Declarations of the call window's view model that the other pieces use: the state fields, the
- * bound properties (each setter raises its change notification), the cached command fields that
- * the command properties fill on first read, and the named elements of CallSessionWindow, which
- * are read from srcWin each time (from AppUIState's call window while srcWin is not yet set).
+ * bound properties (each setter raises its change notification; VolumnValue also sets the speaker
+ * volume), the cached command fields that the command properties fill on first read, and the
+ * named elements of CallSessionWindow, which are read from srcWin each time (from AppUIState's
+ * call window while srcWin is not yet set).
  */
 using System;
 using System.Collections.Generic;
@@ -605,6 +606,8 @@ namespace FenmeVex.ViewModel
         private void setSrcWin(Window win)
         {
             srcWin = win;
+            // A calling popup made before the window loaded has no owner yet.
+            if (CallingPopWin != null && CallingPopWin.Owner == null) CallingPopWin.Owner = win;
         }
 
         private RowDefinition windowTopBar { get { return CallWin?.windowTopBar; } }

@@ -182,8 +182,9 @@ namespace FenmeVex.ViewModel
                         this.OutgoingCallBd.Child = localView;
 
                         // The calling popup is shown only outside GalvelioLive mode. Its owner is
-                        // srcWin, so it stays above the call window, and UnLoadedCommand closes it
-                        // and sets the reference to null.
+                        // srcWin (given by setSrcWin when this runs before the window has loaded),
+                        // so it stays above the call window, and UnLoadedCommand closes it and sets
+                        // the reference to null.
                         if (AppUIState.getIntance().CallSessionMode != UICallSessionMode.GalvelioLive)
                         {
                             CallingPopWin = new CallingWindow();

@@ -1327,7 +1327,7 @@ namespace FenmeVex.ViewModel
             set
             {
                 mPasswordFormatErrorHint = value;
-                RaisePropertyChanged("mPasswordFormatErrorHint");
+                RaisePropertyChanged("PasswordFormatErrorHint");
             }
         }
         public string CurrentPassword

@@ -173,6 +173,7 @@ namespace FenmeVex.View.CallWindows
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            if (mConfMgmtVoteSignature != null || mConfMgmtVoteSignatureUser != null || mConfMgmtAnswerPublish != null) return; // SetVo/AnswerPublish already chose the grid
             grid_quiz_start_tip.Visibility = Visibility.Collapsed;
             grid_answer_success.Visibility = Visibility.Collapsed;
             grid_quiz_result_available.Visibility = Visibility.Collapsed;
