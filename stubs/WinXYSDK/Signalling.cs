@@ -105,6 +105,7 @@ namespace WinXYSDK
             {
                 mCalls.Remove(callIndex);
                 mDualStreams.Remove(callIndex);
+                mFarEndContent.Remove(callIndex);
                 mCallIds.Remove(callIndex);
                 mInvited.Remove(callIndex);
                 mDrawingsBySelf.RemoveWhere(d => d.EndsWith(":" + callIndex));
@@ -163,9 +164,15 @@ namespace WinXYSDK
                     onDrawingState(callIndex, type, msg);
                     break;
                 case "content":
-                    ContentStateInfoManaged content = new ContentStateInfoManaged();
-                    content.contentState = text(msg, "action") == "start" ? ContentStateManaged.CONTENT_STATE_RECVING : default(ContentStateManaged);
-                    post(() => mObserver.onPictureSharingStateChanged(content));
+                    // the far end's dual stream: its content tile joins the far end's layout, and leaves it on stop
+                    lock (mLock)
+                    {
+                        if (text(msg, "action") == "start")
+                            mFarEndContent.Add(callIndex);
+                        else
+                            mFarEndContent.Remove(callIndex);
+                    }
+                    answerLayout();
                     break;
             }
         }

@@ -2,9 +2,10 @@
 // calls keep the state they are given; a started or accepted call reports connecting, then (once the far end has
 // answered through the signalling of Signalling.cs and the program has handled connecting) connected, with the called
 // number as vcnumber (and the cloud's meetingId for a meeting), and the far end's video as a one-participant layout
-// with camera control, which layout requests are answered from; recording requests report started and stopped; a
-// SOCKS5 proxy is really tried (connection, greeting, login); statistics name the current call's far end, with zero
-// rates. No conference media is behind it: a call has one far end and no roster.
+// with camera control (and a content tile while the far end sends content), which layout requests are answered from;
+// recording requests report started and stopped; a SOCKS5 proxy is really tried (connection, greeting, login);
+// statistics name the current call's far end, with zero rates. No conference media is behind it: a call has one far
+// end and no roster.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +45,7 @@ namespace WinXYSDK
         private readonly HashSet<int> mRecording = new HashSet<int>();
         private readonly Dictionary<string, bool> mMuteState = new Dictionary<string, bool>();
         private readonly Dictionary<int, DualStreamModeManaged> mDualStreams = new Dictionary<int, DualStreamModeManaged>();
+        private readonly HashSet<int> mFarEndContent = new HashSet<int>();   // calls whose far end sends content (a dual stream)
         private LayoutModeManaged mLayoutMode;
         private UILayoutResourceManaged[] mLayoutResources = new UILayoutResourceManaged[0];
         private CustomLayoutInfoManaged mCustomLayout;
@@ -191,7 +193,8 @@ namespace WinXYSDK
             return current;
         }
 
-        // the current call's far end as a one-participant layout (the remote name base64 of UTF-8, as the engine sends it)
+        // the current call's far end as a one-participant layout (the remote name base64 of UTF-8, as the engine sends it),
+        // its content first while it sends one
         private LayoutChangedInfoManaged currentLayout()
         {
             FarEnd farEnd = currentFarEnd();
@@ -208,6 +211,21 @@ namespace WinXYSDK
             LayoutChangedInfoManaged layout = new LayoutChangedInfoManaged();
             layout.layoutInfos = new SDKLayoutInfoManaged[] { video };
             layout.participantsCount = 1;
+            lock (mLock)
+            {
+                layout.hasContent = layout.showContent = layout.hasVideoContent = mFarEndContent.Contains(farEnd.callIndex);
+            }
+            if (layout.hasContent)
+            {
+                SDKLayoutInfoManaged content = new SDKLayoutInfoManaged();
+                content.participantId = FarEndParticipantId;
+                content.remoteID = farEnd.uri;
+                content.remoteName = video.remoteName;
+                content.dataSourceID = "call" + farEnd.callIndex + "-far-end-content";
+                content.isContent = true;
+                content.layoutVideoState = LayoutVideoStateManaged.LAYOUT_VIDEO_STATE_ACTIVE;
+                layout.layoutInfos = new SDKLayoutInfoManaged[] { content, video };
+            }
             return layout;
         }
 
