@@ -106,19 +106,20 @@ namespace CloudServer
                         {
                             startDrawing(call, leg, type);
                         }
-                        else if (action == "stop" && call.drawings.Remove(type))
+                        else if (action == "stop")
                         {
-                            mStore.log("signalling: " + type + " of call " + id + " stopped by " + conn.session.principal);
-                            foreach (Leg l in call.legs.Where(l => l.joined))
-                            {
-                                send(l, type, new JsonObject { ["action"] = "stop" });
-                            }
+                            stopDrawing(call, leg, type);
                         }
                         break;
                     case "content":
                         foreach (Leg l in call.legs.Where(l => l.joined && l != leg))
                         {
                             send(l, "content", new JsonObject { ["action"] = action });
+                        }
+                        if (action == "stop")
+                        {
+                            // the annotation drawn on that content ends with it
+                            stopDrawing(call, leg, "annotation");
                         }
                         break;
                 }
@@ -238,6 +239,18 @@ namespace CloudServer
             call.drawingOwners[kind] = starter;
             mStore.log("signalling: " + kind + " session=" + key + " opened for call " + starter.id + " by " + starter.conn.session.principal);
             send(starter, kind, drawingStart(kind, key, starter));
+        }
+
+        private void stopDrawing(Call call, Leg by, string kind)
+        {
+            if (call.drawings.Remove(kind))
+            {
+                mStore.log("signalling: " + kind + " of call " + by.id + " stopped by " + by.conn.session.principal);
+                foreach (Leg l in call.legs.Where(l => l.joined))
+                {
+                    send(l, kind, new JsonObject { ["action"] = "stop" });
+                }
+            }
         }
 
         private JsonObject drawingStart(string kind, string key, Leg owner)

@@ -152,13 +152,16 @@ namespace FenmeVex.Tests
         public readonly WinXYSDK.WinXYSDK Engine;
         public readonly WebSocketBase Access;
         public readonly WebSocketBase Whiteboard;
+        public readonly WebSocketBase Annotation;
         public bool WhiteboardBySelf;
+        public bool AnnotationBySelf;
 
         public Phone(Cloud cloud, string account, string password) : base(cloud)
         {
             Login(account, password);
             Access = (WebSocketBase)Lib.New("Module.WebSocket.AccessMgr", Api, null, Db, Obs, WinDeviceType.PC_CLIENT);
             Whiteboard = (WebSocketBase)Lib.New("Module.WebSocket.WhiteboardMgr", Api, Obs, WinDeviceType.PC_CLIENT, "");
+            Annotation = (WebSocketBase)Lib.New("Module.WebSocket.AnnotationMgr", Api, Obs, WinDeviceType.PC_CLIENT);
             Engine = new WinXYSDK.WinXYSDK(new WinXYSDKParamManaged(), (IWinXYSDKCallbacks)new EngineSide(this).GetTransparentProxy(), null);
             Obs.CallMsgReceived = Engine.notifyCallMsgReceived;
             Access.connect(Api.getPushServerUri());
@@ -170,6 +173,7 @@ namespace FenmeVex.Tests
             Engine.shutdown();
             Access.shutdown();
             Whiteboard.shutdown();
+            Annotation.shutdown();
             base.Dispose();
         }
 
@@ -194,6 +198,10 @@ namespace FenmeVex.Tests
                 else if (call.MethodName == "onWhiteboardStateChanged")
                 {
                     Lib.Call(mPhone.Whiteboard, "onWhiteboardStateChanged", args[0], mPhone.WhiteboardBySelf);
+                }
+                else if (call.MethodName == "onAnnotationStateChanged")
+                {
+                    Lib.Call(mPhone.Annotation, "onAnnotationStateChanged", args[0], mPhone.AnnotationBySelf);
                 }
                 mPhone.Obs.Record(call.MethodName, args);
                 return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);

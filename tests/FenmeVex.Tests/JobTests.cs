@@ -363,5 +363,41 @@ namespace FenmeVex.Tests
                 mCloud.WaitLine("upload kind=eventReport", mark);
             }
         }
+
+        [Fact]
+        public void ContentStoppedBySharerClosesAnnotationOnBothSides()
+        {
+            using (Phone alice = new Phone(mCloud, ALICE, ALICE_PWD))
+            using (Phone bob = new Phone(mCloud, BOB, BOB_PWD))
+            {
+                alice.Api.getCallUrlInfo(BOB);
+                MakeCallInfo call = new MakeCallInfo();
+                call.callee_uri = ((CallUrlInfoResponse)alice.Obs.Wait("onRestCallUrlInfo")[1]).callUrl;
+                call.call_index = alice.Engine.generateCallIndex();
+                alice.Engine.startCall(JsonUtil.toJson(call));
+                AcceptCallInfo accept = new AcceptCallInfo();
+                accept.call_index = ((IncomingCallInfoManaged)bob.Obs.Wait("onCallInvitation")[0]).callIndex;
+                bob.Engine.acceptCall(JsonUtil.toJson(accept));
+                callState(alice, CallStateManaged.CALL_STATE_CONNECTED);
+                bob.Obs.Wait("onVideoStreamChanged");   // Alice's video, once connected
+
+                // Alice shares her screen and annotates it: her content joins Bob's layout, the annotation opens on both
+                alice.Engine.dualStreamStart(call.call_index, DualStreamModeManaged.DUAL_STREAM_MODE_BOTH, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
+                LayoutChangedInfoManaged shared = (LayoutChangedInfoManaged)bob.Obs.Wait("onVideoStreamChanged")[0];
+                Assert.True(shared.hasContent && shared.showContent && shared.hasVideoContent);
+                Assert.Equal("10001@DESK", shared.layoutInfos.Single(t => t.isContent).remoteID);
+                alice.AnnotationBySelf = true;
+                alice.Engine.annotationStart(call.call_index);
+                alice.Obs.Wait("onAnnotationOpened");
+                bob.Obs.Wait("onAnnotationOpened");
+
+                // her stop ends the content and the annotation on it for both
+                alice.Engine.dualStreamStop(call.call_index, DualStreamModeManaged.DUAL_STREAM_MODE_BOTH, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
+                alice.Obs.Wait("onAnnotationClosed");
+                bob.Obs.Wait("onAnnotationClosed");
+                LayoutChangedInfoManaged stopped = (LayoutChangedInfoManaged)bob.Obs.Wait("onVideoStreamChanged")[0];
+                Assert.False(stopped.hasContent || stopped.layoutInfos.Any(t => t.isContent));
+            }
+        }
     }
 }
