@@ -122,7 +122,6 @@ namespace CloudServer
             route(app, "GET", P + "meetingrooms/{shareCode}/callUrlInfo", true, shareCodeCallInfo);
             route(app, "GET", P + "page/client/shareConference/info", true, shareConference);
             route(app, "GET", P + "buffet/room/cloudMeetingNum", true, cloudMeetingNum);
-            route(app, "POST", "/api/rest/v2/page/{action}", true, meetingControl);
             route(app, "GET", P + "recording/authorization", true, recordAuthorization);
             route(app, "GET", "/api/rest/v1/scheduledevents", true, scheduleList);
             route(app, "POST", "/api/rest/v1/scheduledevents", true, scheduleCreate);
@@ -856,21 +855,6 @@ namespace CloudServer
                 ["jdUrl"] = Store.str(m, "shareUrl"),
                 ["attribute"] = Store.str(m, "attribute")
             });
-        }
-
-        private Reply meetingControl(Req r)
-        {
-            string action = r.rv("action");
-            if (action != "handup" && action != "handdown" && action != "mute")
-            {
-                return notFound("page action");
-            }
-            if ((mStore.meetingById(r.q("meetingId")) ?? mStore.meetingByNumber(r.q("meetingId"))) == null)
-            {
-                return notFound("meeting");
-            }
-            mStore.log("meeting " + r.q("meetingId") + ": " + action + " by " + r.q("di"));
-            return ok(new JsonObject());
         }
 
         private Reply recordAuthorization(Req r)

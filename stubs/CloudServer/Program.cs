@@ -75,9 +75,10 @@ namespace CloudServer
             api.map(app);
             Pages pages = new Pages(store, api);
             pages.map(app);
-            new Votes(store, api, pages).map(app);
+            Chairman chairman = new Chairman(store, api, new Signalling(store, push, whiteboard, annotation));
+            chairman.map(app);
+            new Votes(store, api, pages, chairman).map(app);
             Reminders reminders = new Reminders(store);
-            new Signalling(store, push, whiteboard, annotation);
             app.MapFallback(new RequestDelegate(ctx =>
             {
                 Reply r = Api.error(404, 404, "no such path");

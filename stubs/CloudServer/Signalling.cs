@@ -7,6 +7,7 @@
 // "end" (reason), "whiteboard"/"annotation" (action, and for a start the drawing socket's url, ownerUri, ownerName:
 // first to the starter, to the other members once the starter has started the session on it) and "content" (action).
 // The cloud keeps who is in each two-party call and each meeting, and one drawing session of each kind per call.
+// A meeting's chairman mode goes to its members as "confMgmt" (isChairmanMode, muteIsDisabled, operation): Chairman.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +16,7 @@ using System.Text.Json.Nodes;
 
 namespace CloudServer
 {
-    public class Signalling
+    public partial class Signalling
     {
         // one client in a call, under the call id its engine knows
         private class Leg
@@ -156,6 +157,7 @@ namespace CloudServer
                 room.legs.Add(caller);
                 mStore.log("signalling: " + conn.session.principal + " joined meeting " + number + ", members=" + room.legs.Count);
                 send(caller, "connected", new JsonObject { ["meetingId"] = Store.str(meeting, "id"), ["vcnumber"] = number });
+                joined?.Invoke(meeting, conn.session.principal);
                 return;
             }
 

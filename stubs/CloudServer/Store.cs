@@ -349,6 +349,7 @@ namespace CloudServer
             m["adminUserId"] = adminUserId;
             m["adminDisplayName"] = adminName ?? "";
             m["permanent"] = true;
+            m["chiefModel"] = false;
             m["shareUrl"] = httpBase + "/share/" + number;
             meetings.Add(m);
             return m;

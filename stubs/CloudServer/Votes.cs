@@ -3,7 +3,7 @@
 // which goes to the members as the notifications NotificationMgr reads (VOTE_SIGNATURE_START / _STOP with a
 // ConfMgmtVoteSignature, VOTE_ANSWER_PUBLISH). A registration (voteType 2) is signed through RestAPI's
 // POST /api/rest/v1/en/vote/sign; a vote (voteType 3) is answered on its page (webViewUrl), and the answer is
-// acknowledged with VOTE_SIGNATURE_SACN_USER.
+// acknowledged with VOTE_SIGNATURE_SACN_USER. The page also shows the chairman mode and the raised hands (Chairman.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,13 +18,15 @@ namespace CloudServer
         private readonly Store mStore;
         private readonly Api mApi;
         private readonly Pages mPages;
+        private readonly Chairman mChairman;
         private int mNext = 1;
 
-        public Votes(Store store, Api api, Pages pages)
+        public Votes(Store store, Api api, Pages pages, Chairman chairman)
         {
             mStore = store;
             mApi = api;
             mPages = pages;
+            mChairman = chairman;
         }
 
         public void map(WebApplication app)
@@ -70,7 +72,7 @@ namespace CloudServer
             }
             string number = Store.str(m, "meetingNumber");
             string action = "/page/meetingcontrol/{0}?conferenceNo=" + Pages.arg(number) + "&" + Pages.keyOf(r);
-            StringBuilder b = new StringBuilder("<h4>Members</h4>\n" + mPages.members(number) + "<h4>Votes and registrations</h4>\n<ul>\n");
+            StringBuilder b = new StringBuilder("<h4>Members</h4>\n" + mPages.members(number) + mChairman.controls(m, r) + "<h4>Votes and registrations</h4>\n<ul>\n");
             foreach (JsonObject q in mStore.questionnaires.Where(x => Store.str(x, "number") == number))
             {
                 string id = Store.str(q, "questionnaireId");

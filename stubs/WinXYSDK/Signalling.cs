@@ -3,7 +3,8 @@
 // notifyCallMsgReceived. The messages are plain JSON of the stand-ins' own, each naming its call by "call" (an id the
 // caller's engine gives it): "invite" (uri), "accept", "end" (reason), "whiteboard"/"annotation"/"content" (action
 // start or stop) go out; "invite" (uri, name, deviceType), "connected" (meetingId, vcnumber), "end" (reason),
-// "whiteboard"/"annotation" (action, url, ownerUri, ownerName) and "content" (action) come in.
+// "whiteboard"/"annotation" (action, url, ownerUri, ownerName) and "content" (action) come in, and "confMgmt"
+// (isChairmanMode, muteIsDisabled, operation: a meeting's chairman mode, raised as onConfMgmtStateChanged).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -167,6 +168,9 @@ namespace WinXYSDK
                     content.contentState = text(msg, "action") == "start" ? ContentStateManaged.CONTENT_STATE_RECVING : default(ContentStateManaged);
                     post(() => mObserver.onPictureSharingStateChanged(content));
                     break;
+                case "confMgmt":
+                    onConfMgmt(msg);
+                    break;
             }
         }
 
@@ -218,6 +222,18 @@ namespace WinXYSDK
             annotation.data = data;
             annotation.reason = bySelf || text(msg, "action") != "start" ? default(AnnotationStateReasonManaged) : AnnotationStateReasonManaged.ParticipantStartAnnotation;
             post(() => mObserver.onAnnotationStateChanged(annotation));
+        }
+
+        // the meeting's chairman mode as the call window reads it: self-unmute disabled, and "mute" or "unmute"
+        private void onConfMgmt(Dictionary<string, object> msg)
+        {
+            ConfMgmtInfoManaged info = new ConfMgmtInfoManaged();
+            info.operation = text(msg, "operation");
+            info.chairmanUri = "";
+            info.layoutMode = "";
+            info.isChairmanMode = text(msg, "isChairmanMode") == true.ToString();
+            info.muteIsDisabled = text(msg, "muteIsDisabled") == true.ToString();
+            post(() => mObserver.onConfMgmtStateChanged(info));
         }
     }
 }

@@ -310,6 +310,36 @@ namespace FenmeVex.Tests
             }
         }
 
+        [Fact]
+        public void HandsUpInChairmanMode()
+        {
+            using (Client bob = new Client(mCloud))
+            using (Phone alice = new Phone(mCloud, ALICE, ALICE_PWD))
+            {
+                // Alice joins Bob's meeting, which its data puts in chairman mode: she is muted and can't unmute herself
+                string bobKey = bob.Login(BOB, BOB_PWD).securityKey;
+                MakeCallInfo call = new MakeCallInfo();
+                call.callee_uri = "9100002**8888@CONFERENCE";
+                call.call_index = alice.Engine.generateCallIndex();
+                call.local_type = "DESK";
+                alice.Engine.startCall(JsonUtil.toJson(call));
+                string meetingId = callState(alice, CallStateManaged.CALL_STATE_CONNECTED).meetingId;
+                ConfMgmtInfoManaged muted = (ConfMgmtInfoManaged)alice.Obs.Wait("onConfMgmtStateChanged")[0];
+                Assert.Equal(new object[] { true, true, "mute" }, new object[] { muted.isChairmanMode, muted.muteIsDisabled, muted.operation });
+
+                // she raises her hand, and Bob allows her to speak on the meeting-control page
+                int mark = mCloud.Mark();
+                alice.Api.handsUp(meetingId);
+                mCloud.WaitLine("handup by 10001@DESK", mark);
+                using (WebClient web = new WebClient())
+                {
+                    web.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+                    web.UploadString("http://127.0.0.1:" + mCloud.Port + "/page/meetingcontrol/chairman/allow?conferenceNo=9100002&securityKey=" + bobKey, "POST", "member=u:10001");
+                }
+                Assert.Equal("unmute", ((ConfMgmtInfoManaged)alice.Obs.Wait("onConfMgmtStateChanged")[0]).operation);
+            }
+        }
+
         private static CallStateChangedInfoManaged callState(Phone p, CallStateManaged state)
         {
             return (CallStateChangedInfoManaged)p.Obs.Wait("onCallStateUpdated", s => ((CallStateChangedInfoManaged)s[0]).state == state)[0];
