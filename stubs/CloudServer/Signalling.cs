@@ -142,7 +142,9 @@ namespace CloudServer
             {
                 // the meeting's owner joins it without its password, as the program calls it (DataManager.onCallUrlInfo)
                 bool owner = !conn.session.isRoom && Store.str(meeting, "adminUserId") == conn.session.account.id.ToString();
-                if (Store.str(meeting, "password").Length > 0 && Store.str(meeting, "password") != password && !owner)
+                // and so do the participants of its schedules, joined from a schedule's link, reminder or details page (IsScheduledMeeetingControl)
+                bool scheduled = mStore.schedules.Any(e => Store.str(e, "conferenceNumber") == number && mStore.schedulePrincipals(e).Contains(conn.session.principal));
+                if (Store.str(meeting, "password").Length > 0 && Store.str(meeting, "password") != password && !owner && !scheduled)
                 {
                     send(caller, "end", new JsonObject { ["reason"] = "INVALID_PASSWORD" });
                     return;
