@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace CloudServer
 {
@@ -207,8 +208,16 @@ namespace CloudServer
             {
                 return null;
             }
-            return accounts.FirstOrDefault(a => !a.guest && (a.cellPhone == identifier
+            return accounts.FirstOrDefault(a => !a.guest && (phoneKey(a.cellPhone) == phoneKey(identifier)
                 || (a.email.Length > 0 && string.Equals(a.email, identifier, StringComparison.OrdinalIgnoreCase))));
+        }
+
+        // a phone account is one account with or without its country code: the program sends "+<code>-<number>"
+        // (LoginViewModel RegisterExecute) and its user history keeps the bare number
+        private static string phoneKey(string account)
+        {
+            Match m = Regex.Match(account, @"^\+\d+-(\d+)$");
+            return m.Success ? m.Groups[1].Value : account;
         }
 
         public Account findAccount(long id)
