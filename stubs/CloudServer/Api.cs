@@ -98,6 +98,7 @@ namespace CloudServer
             route(app, "GET", "/api/rest/v1/en/bill/device/{sn}/access/left-time", true, portExpire);
             route(app, "PUT", P + "devices/{id}/reset", true, roomReset);
             route(app, "GET", "/api/rest/version", false, version);
+            route(app, "GET", "/download/{file}", false, download);
             route(app, "GET", P + "userDeviceSitePathConfig", true, getRouteOptions);
             route(app, "POST", P + "userDeviceSitePathConfig", true, setRouteOption);
             route(app, "DELETE", P + "userDeviceSitePathConfig", true, resetRouteOption);
@@ -575,6 +576,21 @@ namespace CloudServer
             string platform = r.q("platform");
             JsonNode v = mStore.arr("versions").FirstOrDefault(x => Store.str(x, "platform") == platform);
             return v == null ? notFound("version of platform " + platform) : ok(v.DeepClone());
+        }
+
+        // the installer that an offered version's appUrl names: a command script that says which version it stands in for
+        // and installs nothing (UpgradeViewModel saves it under the url's file name and starts it)
+        private Reply download(Req r)
+        {
+            JsonNode v = mStore.arr("versions").FirstOrDefault(x => Uri.TryCreate(Store.str(x, "appUrl"), UriKind.Absolute, out Uri u) && u.AbsolutePath == r.ctx.Request.Path.Value);
+            if (v == null)
+            {
+                return notFound("download " + r.ctx.Request.Path);
+            }
+            Reply reply = okText("@echo off\r\nrem stand-in installer from the cloud stand-in: it installs nothing\r\necho Stand-in for version "
+                + Store.str(v, "versionName") + " (" + Store.str(v, "platform") + ", versionCode " + Store.str(v, "versionCode") + "): nothing is installed.\r\n");
+            reply.contentType = "application/octet-stream";
+            return reply;
         }
 
         private string sitePathOf(Session s)
