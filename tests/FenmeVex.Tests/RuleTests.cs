@@ -3,11 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using VellaLix.Module.DataCenter;
 using VellaLix.Module.Log;
 using VellaLix.Module.RestAPI;
 using VellaLix.Service.Types;
 using VellaLix.Utils.Common;
+using WinXYSDK;
 using Xunit;
 
 namespace FenmeVex.Tests
@@ -175,6 +177,59 @@ namespace FenmeVex.Tests
                 Assert.Contains("comments=WinPC_crash_", mCloud.WaitLine("upload kind=log", mark));
                 Assert.Equal(new[] { "crash_upload.dmp" }, Directory.GetFiles(logDir).Select(Path.GetFileName));
                 logs.shutdown();
+            }
+        }
+    }
+
+    [Collection("cloud")]
+    public class AccountAndAdmissionRuleTests
+    {
+        private readonly Cloud mCloud;
+
+        public AccountAndAdmissionRuleTests(Cloud cloud)
+        {
+            mCloud = cloud;
+        }
+
+        private static CallStateChangedInfoManaged dial(Phone p, string uri)
+        {
+            MakeCallInfo call = new MakeCallInfo();
+            call.callee_uri = uri;
+            call.call_index = p.Engine.generateCallIndex();
+            call.local_type = "DESK";
+            p.Engine.startCall(JsonUtil.toJson(call));
+            return (CallStateChangedInfoManaged)p.Obs.Wait("onCallStateUpdated", s => ((CallStateChangedInfoManaged)s[0]).state >= CallStateManaged.CALL_STATE_CONNECTED)[0];
+        }
+
+        // a phone account is one with or without its country code; a locked meeting admits its schedule's participants without the password
+        [Fact]
+        public void CountryCodeAccountsAndScheduleParticipantsOfLockedMeeting()
+        {
+            using (Client c = new Client(mCloud))
+            {
+                c.Api.getVerficationCode("+86-13800000001", false);
+                Assert.Equal(RestAPIResults.NoError, c.Obs.Wait("onRestGetVerficationCodeResult")[0]);
+                string phone = "137" + new Random().Next(10000000, 99999999);
+                int mark = mCloud.Mark();
+                c.Api.getVerficationCode("+86-" + phone, true);
+                Assert.Equal(RestAPIResults.NoError, c.Obs.Wait("onRestGetVerficationCodeResult")[0]);
+                string code = Regex.Match(mCloud.WaitLine("verification code action=register phone=+86-" + phone, mark), @"code=(\d+)").Groups[1].Value;
+                c.Api.vertifyVerficationCode("+86-" + phone, code);
+                Assert.Equal(RestAPIResults.NoError, c.Obs.Wait("onRestVerifyVerficationCodeResult")[0]);
+                c.Api.registerAccount("+86-" + phone, "Erin", "erin-pass-5", "", code);
+                Assert.Equal(RestAPIResults.NoError, c.Obs.Wait("onRestRegisterResult")[0]);
+                c.Login(phone, "erin-pass-5");
+            }
+            using (Phone alice = new Phone(mCloud, "13800000001", "alice-pass-1"))
+            using (Phone carol = new Phone(mCloud, "13800000003", "carol-pass-3"))
+            {
+                // schedule 5000 in Bob's meeting 9100002 (password 8888) has Alice, not Carol
+                alice.Api.getCallUrlInfo("9100002");
+                CallUrlInfoResponse info = (CallUrlInfoResponse)alice.Obs.Wait("onRestCallUrlInfo")[1];
+                Assert.True(info.enablePwd);
+                Assert.Equal(CallStateManaged.CALL_STATE_CONNECTED, dial(alice, info.callUrl).state);
+                CallStateChangedInfoManaged refused = dial(carol, info.callUrl);
+                Assert.Equal(new object[] { CallStateManaged.CALL_STATE_DISCONNECTED, "INVALID_PASSWORD" }, new object[] { refused.state, refused.reason });
             }
         }
     }
