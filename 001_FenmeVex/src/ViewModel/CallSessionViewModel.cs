@@ -812,9 +812,9 @@ namespace FenmeVex.ViewModel
                 return mLoadedCommand ?? (mLoadedCommand = new RelayCommand<Window>(
                     e =>
                     {
-                        Win32.BringWindowToTop(new WindowInteropHelper(e).Handle);
-
                         setSrcWin(e);
+
+                        Win32.BringWindowToTop(new WindowInteropHelper(e).Handle);
 
                         e.Left = (SystemParameters.WorkArea.Width - 854) / 2;
                         e.Top = (SystemParameters.WorkArea.Height - 566) / 2;

@@ -388,7 +388,7 @@ namespace VellaLix.Module.RestAPI
             }
         }
 
-        // The Dispatcher call is kept in its own method, so that the business messages that don't touch WPF are handled where it can't be loaded (Mono).
+        // The Application.Current call is kept in its own method, so that the business messages that don't touch WPF are handled where it can't be loaded (Mono).
         private static void setInDRC(int gain)
         {
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => GalvelioServiceFactory.getGalvelioService().setAudioInDRCParam(gain)));
