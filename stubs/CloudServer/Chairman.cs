@@ -4,7 +4,8 @@
 // (POST /page/meetingcontrol/chairman/{on|off|allow|mute}, allow and mute with the member's principal as "member"),
 // where it sees the raised hands. A member raises and lowers its hand and ends its speaking with
 // POST /api/rest/v2/page/{handup|handdown|mute}?meetingId=..&di=.. (RestAPI's hands up, hands down, end speaking).
-// Each change, and a member's joining a meeting in that mode, goes to the member's engine as the signalling frame
+// Each change, and a member's joining a meeting in that mode, goes to the member's engine (the admin's is not
+// muted) as the signalling frame
 // {"type":"confMgmt","call":id,"isChairmanMode":..,"muteIsDisabled":..,"operation":"mute"|"unmute"|""}.
 using System;
 using System.Collections.Generic;
@@ -45,6 +46,8 @@ namespace CloudServer
             mSignalling = signalling;
             signalling.joined += (m, principal) =>
             {
+                // a hand raised or a permission to speak from an earlier call ends with it
+                membersOf(m).Remove(principal);
                 if (on(m))
                 {
                     tell(m, principal);
@@ -76,6 +79,11 @@ namespace CloudServer
         // the member's state to its clients in the meeting
         private void tell(JsonObject m, string principal)
         {
+            // the admin, who holds the meeting control, is not muted
+            if (principal == "u:" + Store.str(m, "adminUserId"))
+            {
+                return;
+            }
             bool speaking;
             membersOf(m).TryGetValue(principal, out speaking);
             mSignalling.sendInMeeting(m, principal, "confMgmt", new JsonObject

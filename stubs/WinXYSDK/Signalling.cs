@@ -240,7 +240,7 @@ namespace WinXYSDK
             info.layoutMode = "";
             info.isChairmanMode = text(msg, "isChairmanMode") == true.ToString();
             info.muteIsDisabled = text(msg, "muteIsDisabled") == true.ToString();
-            post(() => mObserver.onConfMgmtStateChanged(info));
+            postWhenIdle(() => mObserver.onConfMgmtStateChanged(info));
         }
     }
 }

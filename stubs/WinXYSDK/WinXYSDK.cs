@@ -151,12 +151,18 @@ namespace WinXYSDK
         // the call window it opens (whose Loaded handler makes the timer that connected starts).
         private void reportConnected(int callIndex, string remoteUri, string remoteName, string meetingId)
         {
+            postWhenIdle(() => raiseConnected(callIndex, remoteUri, remoteName, meetingId));
+        }
+
+        // a report that follows connected (a meeting's state given on joining it) waits the same way, so it comes after it
+        private void postWhenIdle(Action action)
+        {
             post(() =>
             {
                 if (mDispatcher == null)
-                    raiseConnected(callIndex, remoteUri, remoteName, meetingId);
+                    action();
                 else
-                    mDispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() => post(() => raiseConnected(callIndex, remoteUri, remoteName, meetingId))));
+                    mDispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() => post(action)));
             });
         }
 
