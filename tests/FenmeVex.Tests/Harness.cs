@@ -13,6 +13,7 @@ using VellaLix.Module.DataCenter;
 using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service.Types;
+using VellaLix.Utils.Common;
 using WinXYSDK;
 using Xunit;
 
@@ -166,6 +167,28 @@ namespace FenmeVex.Tests
             Obs.CallMsgReceived = Engine.notifyCallMsgReceived;
             Access.connect(Api.getPushServerUri());
             Assert.True(((WSConnectionStatus)Obs.Wait("onAccessServerConnChanged")[0]).IsConnected);
+        }
+
+        // starts a call to uri as GalvelioServiceImpl does, and gives its call index
+        public int Dial(string uri)
+        {
+            MakeCallInfo call = new MakeCallInfo();
+            call.callee_uri = uri;
+            call.call_index = Engine.generateCallIndex();
+            call.local_type = "DESK";
+            Engine.startCall(JsonUtil.toJson(call));
+            return call.call_index;
+        }
+
+        // accepts the call that rings
+        public IncomingCallInfoManaged Answer()
+        {
+            IncomingCallInfoManaged invitation = (IncomingCallInfoManaged)Obs.Wait("onCallInvitation")[0];
+            AcceptCallInfo accept = new AcceptCallInfo();
+            accept.call_index = invitation.callIndex;
+            accept.callee_uri = invitation.callInfo.remoteURI;
+            Engine.acceptCall(JsonUtil.toJson(accept));
+            return invitation;
         }
 
         public override void Dispose()

@@ -10,7 +10,6 @@ using VellaLix.Module.Log;
 using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service.Types;
-using VellaLix.Utils.Common;
 using WinXYSDK;
 using Xunit;
 
@@ -280,24 +279,16 @@ namespace FenmeVex.Tests
             {
                 // Alice dials Bob's number: the program looks it up and starts the call as GalvelioServiceImpl does
                 alice.Api.getCallUrlInfo(BOB);
-                MakeCallInfo call = new MakeCallInfo();
-                call.callee_uri = ((CallUrlInfoResponse)alice.Obs.Wait("onRestCallUrlInfo")[1]).callUrl;
-                call.call_index = alice.Engine.generateCallIndex();
-                call.local_type = "DESK";
-                alice.Engine.startCall(JsonUtil.toJson(call));
+                int callIndex = alice.Dial(((CallUrlInfoResponse)alice.Obs.Wait("onRestCallUrlInfo")[1]).callUrl);
 
-                IncomingCallInfoManaged invitation = (IncomingCallInfoManaged)bob.Obs.Wait("onCallInvitation")[0];
+                IncomingCallInfoManaged invitation = bob.Answer();
                 Assert.Equal(new[] { "10001@DESK", "Alice" }, new[] { invitation.callInfo.remoteURI, invitation.callInfo.remoteName });
-                AcceptCallInfo accept = new AcceptCallInfo();
-                accept.call_index = invitation.callIndex;
-                accept.callee_uri = invitation.callInfo.remoteURI;
-                bob.Engine.acceptCall(JsonUtil.toJson(accept));
-                Assert.Equal(call.call_index, callState(alice, CallStateManaged.CALL_STATE_CONNECTED).callIndex);
+                Assert.Equal(callIndex, callState(alice, CallStateManaged.CALL_STATE_CONNECTED).callIndex);
                 Assert.Equal(invitation.callIndex, callState(bob, CallStateManaged.CALL_STATE_CONNECTED).callIndex);
 
                 // a whiteboard that Alice starts opens on both, and her line reaches Bob
                 alice.WhiteboardBySelf = true;
-                alice.Engine.whiteboardStart(call.call_index, "whiteboard");
+                alice.Engine.whiteboardStart(callIndex, "whiteboard");
                 alice.Obs.Wait("onWhiteboardOpened");
                 Assert.Equal(new object[] { 1280, 720 }, bob.Obs.Wait("onWhiteboardOpened").Take(2));
                 Lib.Call(alice.Whiteboard, "startDrawing", "#0000FF", 2, new List<Point> { new Point(0.1, 0.2), new Point(0.3, 0.4) });
@@ -318,11 +309,7 @@ namespace FenmeVex.Tests
             {
                 // Alice joins Bob's meeting, which its data puts in chairman mode: she is muted and can't unmute herself
                 string bobKey = bob.Login(BOB, BOB_PWD).securityKey;
-                MakeCallInfo call = new MakeCallInfo();
-                call.callee_uri = "9100002**8888@CONFERENCE";
-                call.call_index = alice.Engine.generateCallIndex();
-                call.local_type = "DESK";
-                alice.Engine.startCall(JsonUtil.toJson(call));
+                alice.Dial("9100002**8888@CONFERENCE");
                 string meetingId = callState(alice, CallStateManaged.CALL_STATE_CONNECTED).meetingId;
                 ConfMgmtInfoManaged muted = (ConfMgmtInfoManaged)alice.Obs.Wait("onConfMgmtStateChanged")[0];
                 Assert.Equal(new object[] { true, true, "mute" }, new object[] { muted.isChairmanMode, muted.muteIsDisabled, muted.operation });
@@ -401,28 +388,23 @@ namespace FenmeVex.Tests
             using (Phone bob = new Phone(mCloud, BOB, BOB_PWD))
             {
                 alice.Api.getCallUrlInfo(BOB);
-                MakeCallInfo call = new MakeCallInfo();
-                call.callee_uri = ((CallUrlInfoResponse)alice.Obs.Wait("onRestCallUrlInfo")[1]).callUrl;
-                call.call_index = alice.Engine.generateCallIndex();
-                alice.Engine.startCall(JsonUtil.toJson(call));
-                AcceptCallInfo accept = new AcceptCallInfo();
-                accept.call_index = ((IncomingCallInfoManaged)bob.Obs.Wait("onCallInvitation")[0]).callIndex;
-                bob.Engine.acceptCall(JsonUtil.toJson(accept));
+                int callIndex = alice.Dial(((CallUrlInfoResponse)alice.Obs.Wait("onRestCallUrlInfo")[1]).callUrl);
+                bob.Answer();
                 callState(alice, CallStateManaged.CALL_STATE_CONNECTED);
                 bob.Obs.Wait("onVideoStreamChanged");   // Alice's video, once connected
 
                 // Alice shares her screen and annotates it: her content joins Bob's layout, the annotation opens on both
-                alice.Engine.dualStreamStart(call.call_index, DualStreamModeManaged.DUAL_STREAM_MODE_BOTH, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
+                alice.Engine.dualStreamStart(callIndex, DualStreamModeManaged.DUAL_STREAM_MODE_BOTH, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
                 LayoutChangedInfoManaged shared = (LayoutChangedInfoManaged)bob.Obs.Wait("onVideoStreamChanged")[0];
                 Assert.True(shared.hasContent && shared.showContent && shared.hasVideoContent);
                 Assert.Equal("10001@DESK", shared.layoutInfos.Single(t => t.isContent).remoteID);
                 alice.AnnotationBySelf = true;
-                alice.Engine.annotationStart(call.call_index);
+                alice.Engine.annotationStart(callIndex);
                 alice.Obs.Wait("onAnnotationOpened");
                 bob.Obs.Wait("onAnnotationOpened");
 
                 // her stop ends the content and the annotation on it for both
-                alice.Engine.dualStreamStop(call.call_index, DualStreamModeManaged.DUAL_STREAM_MODE_BOTH, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
+                alice.Engine.dualStreamStop(callIndex, DualStreamModeManaged.DUAL_STREAM_MODE_BOTH, DualStreamTypeManaged.DUAL_STREAM_TYPE_SCREENCAPTURE);
                 alice.Obs.Wait("onAnnotationClosed");
                 bob.Obs.Wait("onAnnotationClosed");
                 LayoutChangedInfoManaged stopped = (LayoutChangedInfoManaged)bob.Obs.Wait("onVideoStreamChanged")[0];

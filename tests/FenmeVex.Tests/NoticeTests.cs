@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using VellaLix.Module.RestAPI;
 using VellaLix.Module.WebSocket;
 using VellaLix.Service.Types;
-using VellaLix.Utils.Common;
 using WinXYSDK;
 using Xunit;
 
@@ -99,11 +98,7 @@ namespace FenmeVex.Tests
             {
                 string aliceKey = alice.Login("13800000001", "alice-pass-1").securityKey;
                 // Carol, in no group or schedule of Alice's meeting, is its member by dialling into it
-                MakeCallInfo call = new MakeCallInfo();
-                call.callee_uri = "9100001@CONFERENCE";
-                call.call_index = carol.Engine.generateCallIndex();
-                call.local_type = "DESK";
-                carol.Engine.startCall(JsonUtil.toJson(call));
+                carol.Dial("9100001@CONFERENCE");
                 carol.Obs.Wait("onCallStateUpdated", s => ((CallStateChangedInfoManaged)s[0]).state == CallStateManaged.CALL_STATE_CONNECTED);
 
                 send("/page/meetingcontrol/start?conferenceNo=9100001", aliceKey, "POST", "application/x-www-form-urlencoded", "voteType=2&minutes=5");

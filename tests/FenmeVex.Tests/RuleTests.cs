@@ -193,11 +193,7 @@ namespace FenmeVex.Tests
 
         private static CallStateChangedInfoManaged dial(Phone p, string uri)
         {
-            MakeCallInfo call = new MakeCallInfo();
-            call.callee_uri = uri;
-            call.call_index = p.Engine.generateCallIndex();
-            call.local_type = "DESK";
-            p.Engine.startCall(JsonUtil.toJson(call));
+            p.Dial(uri);
             return (CallStateChangedInfoManaged)p.Obs.Wait("onCallStateUpdated", s => ((CallStateChangedInfoManaged)s[0]).state >= CallStateManaged.CALL_STATE_CONNECTED)[0];
         }
 
