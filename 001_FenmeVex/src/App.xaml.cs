@@ -62,7 +62,7 @@ namespace FenmeVex
                     var loginUserinfo = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().dbSyncGetLoginUserList();
                     AppUIState.getIntance().mSchemeCallURLStr = startArgs;
                     log.Info("---anonymous call--- start Args: " + startArgs);
-                    if (startArgs.IndexOf(ANONYMOUS_KEYWORD) > -1)
+                    if (startArgs.IndexOf(ANONYMOUS_KEYWORD) > -1 && startArgs.IndexOf("torrera-private://joinMeeting") < 0)
                     {
                         if (startArgs.IndexOf("torrera://joinMeeting") > -1)
                         {
