@@ -164,7 +164,7 @@ namespace FenmeVex
                 catch (Exception e)
                 {
                     log.Info("---named pipe---： server exception Message: " + e.Message);
-                    break;
+                    continue;
                 }
             }
         }
