@@ -124,7 +124,7 @@ namespace FenmeVex
         // 匿名登录定制开始，别人打过来匿名会议，如果是登录状态下，直接弹出登陆窗口，如果是未登录状态，弹出等待界面。
         public void SetAnonymousCallErrorHint(bool isLoginFailed)
         {
-            ((LoginViewModel)mLoginWindow.DataContext).AnonCallFailed(false);
+            ((LoginViewModel)mLoginWindow.DataContext).AnonCallFailed(isLoginFailed);
             mLoginWindow.Show();
         }
 
@@ -356,6 +356,7 @@ namespace FenmeVex
             if (mNotifyIcon != null)
             {
                 mNotifyIcon.Visible = false;
+                mNotifyIcon.Dispose();
                 mNotifyIcon = null;
             }
         }
@@ -423,6 +424,7 @@ namespace FenmeVex
                 catch (Exception)
                 {
                     log.Error(String.Format("Scheme---------- parseUrl error - url : {0}", url));
+                    return;
                 }
                 Uri uri = new Uri(url);
                 string callNumber = "";
