@@ -177,7 +177,7 @@ namespace FenmeVex
                     DataManager.GetInstance().ShowCalendar = uiCfg.showCalendar;
                     DataManager.GetInstance().ShowRecordInCall = uiCfg.showRecordInCall;
                     DataManager.GetInstance().ShowInviteCall = uiCfg.showInviteCall;
-                    DataManager.GetInstance().ShowWhiteboard = uiCfg.showInviteCall;
+                    DataManager.GetInstance().ShowWhiteboard = uiCfg.showWhiteboard;
                     DataManager.GetInstance().ShowImageShare = uiCfg.showImageShare;
 
                     DataManager.GetInstance().ShowUserName = uiCfg.showUserName;
@@ -227,11 +227,11 @@ namespace FenmeVex
                     if (devConfig.config.allowGalvelioNumberCall != null)
                     {
                         var allowGalvelioNumberCall = devConfig.config.allowGalvelioNumberCall.Replace(" ", "");
-                        if (!string.IsNullOrEmpty(devConfig.config.allowGalvelioNumberCall))
+                        if (!string.IsNullOrEmpty(allowGalvelioNumberCall))
                         {
                             try
                             {
-                                int index = int.Parse(devConfig.config.allowGalvelioNumberCall);
+                                int index = int.Parse(allowGalvelioNumberCall);
                                 if (index >= 0)
                                 {
                                     DataManager.GetInstance().CanBeCalledIndex = index;
@@ -325,6 +325,10 @@ namespace FenmeVex
         public void onRestGetDefaultSite(object resp, RestAPIResults result)
         {
             AutonetTestServer autotest_server = resp as AutonetTestServer;
+            if (autotest_server == null)
+            {
+                return;
+            }
 
             if (NetTestList != null && NetTestList.Count > 0)
             {
@@ -337,6 +341,10 @@ namespace FenmeVex
         public void onRestGetMeetingNum(object resp, RestAPIResults result)
         {
             var meetingObj = resp as CloudMeetingNum;
+            if (meetingObj == null)
+            {
+                return;
+            }
             DataManager.GetInstance().CloudMeetingNumVO = meetingObj;
             DataManager.GetInstance().CloudMeetingNum = meetingObj.number;
         }
