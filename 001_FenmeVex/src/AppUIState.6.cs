@@ -27,7 +27,9 @@ namespace FenmeVex {
         public void onAccessServerUIStateNotify(string uiStateInfo) {
 			log.Info("onAccessServerUIStateNotify  :" + uiStateInfo);
 			mAppDispatcher.BeginInvoke(new Action(() => {
-				var infoBool = (Dictionary<string, bool>)JsonUtil.toObject(uiStateInfo, typeof(Dictionary<string, bool>));
+				var infoAll = (Dictionary<string, object>)JsonUtil.toObject(uiStateInfo, typeof(Dictionary<string, object>));
+				var infoBool = infoAll == null ? null : new Dictionary<string, bool>();
+				if (infoAll != null) foreach (var kv in infoAll) if (kv.Value is bool) infoBool[kv.Key] = (bool)kv.Value;
 				if (infoBool != null) {
 					if (infoBool.ContainsKey("showLive")) {
 						DataManager.GetInstance().ShowLive = infoBool["showLive"];
@@ -349,6 +351,10 @@ namespace FenmeVex {
         }
 
         private void onIncomingCallUrlInfo_priv(CallUrlInfoResponse info, RestAPIResults result) {
+            if (info == null) {
+                log.Info("onIncomingCallUrlInfo_priv info is null");
+                return;
+            }
             SelectedDevice = new DeviceInfo(string.Format("{0}", info.deviceId),
                                             info.displayName, info.number, info.avatar, info.numberType, "", false);
 			CallSession currentCallSession = DataManager.GetInstance().ActiveCallSession;
