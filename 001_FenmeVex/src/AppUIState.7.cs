@@ -810,9 +810,11 @@ namespace FenmeVex
         {
             try
             {
-                Ping autoPing = new Ping();
-                PingReply pingReply = autoPing.Send(strIP, 1000);
-                return pingReply.Status == IPStatus.Success;
+                using (Ping autoPing = new Ping())
+                {
+                    PingReply pingReply = autoPing.Send(strIP, 1000);
+                    return pingReply.Status == IPStatus.Success;
+                }
             }
             catch
             {
