@@ -41,6 +41,7 @@ namespace FenmeVex
         private static readonly log4net.ILog log = LogManager.GetLogger(typeof(AppUIState).Name);
         private static volatile object lockObj = new object();
         private static volatile object ChildwindowlockObj = new object();
+        private static readonly object mAutoRecallLock = new object();
 
         //BW test
         public void NetTestStart()
@@ -229,7 +230,7 @@ namespace FenmeVex
         {
             if (url != null && url.Length > 0) 
             {
-                BitmapImage headerImg = PortraitMgr.getInstance().getPortait(url, onUserIamgeDownloadCompleted,true);
+                BitmapImage headerImg = PortraitMgr.getInstance().getPortait(url, (u, localFileName) => mAppDispatcher.BeginInvoke(new Action(() => setMeetingUserImage(key, decodeImage(localFileName)))),true);
                 setMeetingUserImage(key,headerImg);
             }
         }
@@ -316,7 +317,7 @@ namespace FenmeVex
         }
         private void onHandleRecallRecord(object source, ElapsedEventArgs e)
         {
-            lock (mAutoRecallInfo)
+            lock (mAutoRecallLock)
             {
                 log.Info("onHandleRecallRecord - " + JsonUtil.toJson(mAutoRecallInfo));
                 GalvelioServiceFactory.getGalvelioService().dbUpdateAutoRecallInfo(mAutoRecallInfo);
@@ -328,7 +329,7 @@ namespace FenmeVex
             if (!DataManager.GetInstance().ClientConfigs.enableCallRecovery)
                 return;
 
-            lock (mAutoRecallInfo)
+            lock (mAutoRecallLock)
             {
                 mAutoRecallInfo.mLastIncallTime = DateTime.Now.Ticks;
                 mAutoRecallInfo.mVcNumber = callInfo.vcNumber;
@@ -346,9 +347,13 @@ namespace FenmeVex
             if (!DataManager.GetInstance().ClientConfigs.enableCallRecovery)
                 return;
 
-            mAutoRecallInfo = GalvelioServiceFactory.getGalvelioService().dbGetAutoRecallInfo();
-            if (mAutoRecallInfo == null)
+            var recallInfo = GalvelioServiceFactory.getGalvelioService().dbGetAutoRecallInfo();
+            if (recallInfo == null)
                 return;
+            lock (mAutoRecallLock)
+            {
+                mAutoRecallInfo = recallInfo;
+            }
 
             TimeSpan ts = new TimeSpan(DateTime.Now.Ticks - mAutoRecallInfo.mLastIncallTime);
 
@@ -366,9 +371,12 @@ namespace FenmeVex
                     mAnonymousCall = false;
                     PrepareToMakeCall(callNumber, false, true);
                     log.Info("recall-------------callNumber: " + mAutoRecallInfo.mVcNumber);
-                    mAutoRecallInfo.mRetryCount++;
-                    mAutoRecallInfo.mRecoveryingCall = true;
-                    GalvelioServiceFactory.getGalvelioService().dbUpdateAutoRecallInfo(mAutoRecallInfo);
+                    lock (mAutoRecallLock)
+                    {
+                        mAutoRecallInfo.mRetryCount++;
+                        mAutoRecallInfo.mRecoveryingCall = true;
+                        GalvelioServiceFactory.getGalvelioService().dbUpdateAutoRecallInfo(mAutoRecallInfo);
+                    }
                 }
                 else
                 {
@@ -425,18 +433,20 @@ namespace FenmeVex
                 callingTipTimer.Stop();
                 callingTipTimer.Close();
                 callingTipTimer = null;
-                isIncommingCall = false;
             }
+            isIncommingCall = false;
         }
 
         private void startSyncRemoteVolumeTimer()
         {
             if (mSyncRemoteVolumeTimer == null)
+            {
                 mSyncRemoteVolumeTimer = new Timer();
+                mSyncRemoteVolumeTimer.Elapsed += new ElapsedEventHandler(onHandleSyncRemoteVolume);
+            }
             mSyncRemoteVolumeTimer.AutoReset = true;
             mSyncRemoteVolumeTimer.Interval = 500;
             mSyncRemoteVolumeTimer.Enabled = true;
-            mSyncRemoteVolumeTimer.Elapsed += new ElapsedEventHandler(onHandleSyncRemoteVolume);
             mSyncRemoteVolumeTimer.Start();
         }
 
