@@ -173,6 +173,7 @@ namespace FenmeVex
 
                 int i = 1;
                 string mTitle = String.Empty;
+                mSiteItemList = value;
                 mRouteItemList.Clear();
                 foreach (SiteItem item in value)
                 {
