@@ -338,14 +338,14 @@ namespace FenmeVex.View
                 {
                     System.Threading.Thread.Sleep(1000);
 
-                    int offsetX = (int)AppUIState.getIntance().AnnotationWindow.Left;
-                    int offsetY = (int)AppUIState.getIntance().AnnotationWindow.Top;
-
                     System.Windows.Window mainWnd = System.Windows.Application.Current.MainWindow;
                     PresentationSource ps = PresentationSource.FromVisual(mainWnd);
                     Matrix m = ps.CompositionTarget.TransformToDevice;
                     double dpiFactorWidth = m.M11;
                     double dpiFactorHeight = m.M22;
+
+                    int offsetX = (int)(AppUIState.getIntance().AnnotationWindow.Left * dpiFactorWidth);
+                    int offsetY = (int)(AppUIState.getIntance().AnnotationWindow.Top * dpiFactorHeight);
 
                     int sourceWidth = (int)(AppUIState.getIntance().AnnotationWindow.Width * dpiFactorWidth);
                     int sourceHeight = (int)(AppUIState.getIntance().AnnotationWindow.Height * dpiFactorHeight);
@@ -363,6 +363,8 @@ namespace FenmeVex.View
             catch (Exception ex)
             {
                 AnnotationToolbar.log.Error(ex);
+                this.Visibility = Visibility.Visible;
+                MessageBox.Show(this, ex.Message);
             }
         }
     }
