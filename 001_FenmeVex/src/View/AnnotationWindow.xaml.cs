@@ -373,6 +373,11 @@ namespace FenmeVex.View
                     }
                 }
 
+                if (!mIsFirstAlreadySend)
+                {
+                    string colorStr = ConvertToRGBAColorString(mInkCanvas.DefaultDrawingAttributes.Color);
+                    GalvelioServiceFactory.getGalvelioService().startAnnotationDrawing(colorStr, (int)mInkCanvas.DefaultDrawingAttributes.Width, new List<Point>(mDrawingPointList));
+                }
                 GalvelioServiceFactory.getGalvelioService().continueAnnotationDrawing(drawingList, true);
 
                 mIsFirstAlreadySend = false;
