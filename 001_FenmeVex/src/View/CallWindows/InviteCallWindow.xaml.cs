@@ -55,7 +55,7 @@ namespace FenmeVex.View.CallWindows
 
         private void Window_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyStates == Keyboard.GetKeyStates(Key.F4) && Keyboard.Modifiers == ModifierKeys.Alt)
+            if ((e.Key == Key.System ? e.SystemKey : e.Key) == Key.F4 && Keyboard.Modifiers == ModifierKeys.Alt)
                 e.Handled = true;
         }
 
