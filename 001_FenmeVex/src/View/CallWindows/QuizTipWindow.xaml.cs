@@ -37,6 +37,7 @@ namespace FenmeVex.View.CallWindows
             InitializeComponent();
             mTimer.Interval = TimeSpan.FromSeconds(1);
             mTimer.Tick += MTimer_Tick;
+            Closed += (s, e) => mTimer.Stop();
         }
 
         public void SetVo(ConfMgmtVoteSignature vo)
