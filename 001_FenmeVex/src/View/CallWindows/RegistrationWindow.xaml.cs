@@ -35,6 +35,7 @@ namespace FenmeVex.View.CallWindows
             InitializeComponent();
             mTimer.Interval = TimeSpan.FromSeconds(1);
             mTimer.Tick += MTimer_Tick;
+            Closed += (s, e) => mTimer.Stop();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -98,7 +99,7 @@ namespace FenmeVex.View.CallWindows
             mDuration -= 1;
 
 
-            if (mDuration == 0)
+            if (mDuration <= 0)
             {
                 AppUIState.getIntance().CloseRegistrationWindow();
             }
