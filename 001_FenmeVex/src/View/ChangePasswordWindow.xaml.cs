@@ -117,6 +117,7 @@ namespace FenmeVex.View
         private void tbNewPassword_LostFocus(object sender, RoutedEventArgs e)
         {
             int passwdLength = tbNewPassword.Password.Length;
+            mNewPasswordEnsureCorrect = (tbNewPassword.Password == tbNewPasswordEnsure.Password);
 
             if (AppUIState.getIntance().PasswordEnhancementMode)
             {
