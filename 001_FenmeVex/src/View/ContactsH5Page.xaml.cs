@@ -242,6 +242,9 @@ namespace FenmeVex.View
 
     public class WebBrowserHelper
     {
+        [DllImport("wininet.dll", SetLastError = true)]
+        private static extern bool FindCloseUrlCache(IntPtr hEnumHandle);
+
         /// <summary>
         /// Deletes every WinINet cache group first, then every cache entry; it keeps no state
         /// between calls.
@@ -259,6 +262,8 @@ namespace FenmeVex.View
                     var result = Win32.FindNextUrlCacheGroup(entriesHandle, ref groupId, IntPtr.Zero);
                     if (!result) break;
                 }
+            if (entriesHandle != IntPtr.Zero)
+                FindCloseUrlCache(entriesHandle);
 
             var cacheEntryInfoBufferSizeInitial = 0;
             // Sizing call: with no buffer and size 0 it fails and writes the needed byte count
@@ -295,6 +300,7 @@ namespace FenmeVex.View
                         // the loop.
                         if (!result) break;
                     }
+                    FindCloseUrlCache(entriesHandle);
                 }
                 // cacheEntryInfoBuffer always holds the current pointer, so this also frees a
                 // buffer moved by ReAllocHGlobal.
