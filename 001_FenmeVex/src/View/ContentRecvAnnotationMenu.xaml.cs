@@ -53,7 +53,7 @@ namespace FenmeVex.View
                             if (topMargin.Top < 0)
                             {
                                 topMargin.Top += 28;
-                                if (topMargin.Top > 0)
+                                if (topMargin.Top >= 0)
                                 {
                                     topMargin.Top = 10;
                                     this.managerBarTimerCnt = 0;
