@@ -32,7 +32,6 @@ namespace FenmeVex.View
         private void Window_Closed(object sender, EventArgs e)
         {
             AppUIState.getIntance().SetMainWindowShadow(1.0);
-            Close();
         }
 
         private void Cancel_Button_Click(object sender, RoutedEventArgs e)
