@@ -41,6 +41,7 @@ namespace FenmeVex.View
 
         private string APP_ID = "www.vendor.example"; //快捷方式ID，用于升级之前有快捷方式的设备把快捷方式ID更新
         private NameValueCollection nvc;
+        private bool mNotifyCallIssued;
 
         public LoginWindow()
         {
@@ -138,7 +139,7 @@ namespace FenmeVex.View
                 cbMicControl.IsChecked = DataManager.GetInstance().InCallMicMute;
                 cbCameraControl.IsChecked = DataManager.GetInstance().InCallVideoMute;
                 AnonymousCallNotify();
-                if (AppUIState.getIntance().StraightJoinAnonMeeting)
+                if (AppUIState.getIntance().StraightJoinAnonMeeting && !mNotifyCallIssued)
                 {
                     AnonymousCall_Click(null, null);
                 }
@@ -215,7 +216,7 @@ namespace FenmeVex.View
         {
             string protocol;
             try { nvc = AppUtils.ParseUrl(url, out protocol); }
-            catch (Exception) { log.Error(string.Format("Scheme---------- parseUrl error - url : {0}", url)); }
+            catch (Exception) { log.Error(string.Format("Scheme---------- parseUrl error - url : {0}", url)); return; }
             Uri uri = new Uri(url);
             string callNumber = "";
             string callPwd = "";
@@ -366,7 +367,7 @@ namespace FenmeVex.View
                 cbMicControl.IsChecked = DataManager.GetInstance().InCallMicMute;
                 cbCameraControl.IsChecked = DataManager.GetInstance().InCallVideoMute;
                 AnonymousCallNotify();
-                if (AppUIState.getIntance().StraightJoinAnonMeeting)
+                if (AppUIState.getIntance().StraightJoinAnonMeeting && !mNotifyCallIssued)
                 {
                     AnonymousCall_Click(null, null);
                 }
@@ -395,12 +396,13 @@ namespace FenmeVex.View
         public void AnonymousCallNotify()
         {
             log.Info("---jdoe---: AnonymousCallNotify");
+            mNotifyCallIssued = false;
 
             string addrStr = Common.StringHandle.AnalysisCommon(AppUIState.getIntance().mAnonFulllStr, "addr=");
             string displayName;
 
             //匿名呼叫 服务器地址处理
-            if (addrStr != null && addrStr.Length > 0)
+            if (addrStr != null && addrStr.Length > 0 && AppUtils.IsBase64Formatted(addrStr))
             {
                 Byte[] outputb = Convert.FromBase64String(addrStr);
                 UTF8Encoding encoder = new UTF8Encoding(false);
@@ -434,6 +436,7 @@ namespace FenmeVex.View
                     ((LoginViewModel)this.DataContext).AnonymousName = DisplayNameTB.Text;
                     log.Info("AnonymousCallNotify name: " + displayName + ", base64:" + DisplayNameTB.Text + "===");
                     AnonymousCall_Click(null, null);
+                    mNotifyCallIssued = true;
                 }
                 catch (Exception e)
                 {
@@ -503,7 +506,7 @@ namespace FenmeVex.View
 
         private void TitleBar_MouseMove(object sender, MouseEventArgs e)
         {
-            if ((e.LeftButton == MouseButtonState.Pressed) && (e.GetPosition(e.OriginalSource as FrameworkElement).Y < Top + 80))
+            if ((e.LeftButton == MouseButtonState.Pressed) && (e.GetPosition(this).Y < 80))
                 this.DragMove();
         }
         #endregion
