@@ -34,6 +34,7 @@ namespace FenmeVex.View
         private object pageObj = null;
         private bool exitAppOnClosed = true;
         private bool mBKickout = false;
+        private bool mClosedHandled = false;
 
         public bool mIsShow = false;
         public bool mIsClosed = false;
@@ -301,6 +302,9 @@ namespace FenmeVex.View
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            if (mClosedHandled)
+                return;
+            mClosedHandled = true;
             mIsShow = false;
             mIsClosed = true;
             GalvelioServiceFactory.getGalvelioService().dbUpdateAppSettings(AppUIState.getIntance().AppSettingsInfo);
