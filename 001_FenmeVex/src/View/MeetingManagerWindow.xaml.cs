@@ -207,7 +207,7 @@ namespace FenmeVex.View
                         Random random = new Random();
                         int randomNumber = random.Next(1000, 9999);
                         string encodedRoomNumber = System.Web.HttpUtility.UrlEncode(AppUIState.getIntance().MeetingRoomNumber, System.Text.Encoding.GetEncoding("GB2312"));
-                        string optionMeetingID = "&" + randomNumber + "&locale=" + AppUtils.sH5Locale;
+                        string optionMeetingID = encodedRoomNumber + "&" + randomNumber + "&locale=" + AppUtils.sH5Locale;
 
 
                         if ((AppUIState.getIntance().ScheduledMeeetingId != String.Empty)
