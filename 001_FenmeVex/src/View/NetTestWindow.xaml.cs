@@ -260,6 +260,10 @@ namespace FenmeVex.View
         {
             AppUIState.getIntance().SetMainWindowShadow(1.0);
             AppUIState.getIntance().NetTestStop();
+            if (mTimer != null)
+            {
+                mTimer.Stop();
+            }
             this.Close();
         }
         private void BtnMainClose_Click(object sender, RoutedEventArgs e)
