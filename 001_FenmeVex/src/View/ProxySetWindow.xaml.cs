@@ -146,7 +146,7 @@ namespace FenmeVex.View
                         AppUtils.ClearWebbrowserProxy();
                     }
                     //手动设置代理IP
-                    else if (tempProxyType != mProxyInfo.type && tempProxyType == 1 || tempProxyType == mProxyInfo.type && (ProxyHostTB.Text != mProxyInfo.host || ProxyPortTB.Text != mProxyInfo.port.ToString()))
+                    else if (tempProxyType != mProxyInfo.type && tempProxyType == 1 || tempProxyType == mProxyInfo.type && tempProxyType == 1 && (ProxyHostTB.Text != mProxyInfo.host || ProxyPortTB.Text != mProxyInfo.port.ToString()))
                     {
                         mIsCfgChanged = true;
                         mProxyInfo.type = tempProxyType;
