@@ -183,6 +183,7 @@ namespace FenmeVex.View
             }
             else if (tbRegisterPassword.Text.Length < 6 || tbRegisterPassword.Text.Length > 16)
             {
+                this.tbRegisterNameErrorHint.Visibility = Visibility.Hidden;
                 this.tbRegisterPasswordErrorHint.Visibility = Visibility.Visible;
             }
             else
@@ -215,6 +216,7 @@ namespace FenmeVex.View
             }
             else if(tbForgotPassword.Text.Length <= 0)
             {
+                this.tbVerificationCodeInputErrorHint.Visibility = Visibility.Hidden;
                 this.tbResetPasswdInputErrorHint.Visibility = Visibility.Visible;
             }
             else
