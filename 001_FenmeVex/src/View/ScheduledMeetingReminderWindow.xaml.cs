@@ -67,7 +67,7 @@ namespace FenmeVex.View
         private DateTime ConvertIntDateTime(double d)
         {
             DateTime time = DateTime.MinValue;
-            time = System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)).AddMilliseconds(d);
+            time = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(d).ToLocalTime();
             return time;
         }
 
