@@ -73,7 +73,7 @@ namespace FenmeVex.View
             }
             set
             {
-                softwareCloudVersion = value;
+                DataManager.GetInstance().SoftWareVersion = value;
             }
         }
 
