@@ -166,6 +166,7 @@ namespace FenmeVex.View
             }
             int i = 0;
 
+            videoInDeviceList = Array.FindAll(videoInDeviceList, d => !d.symbolicLink.Equals(AppUIState.getIntance().SharingLocalCameraLink));
             for (i = 0; i < videoInDeviceList.Length; i++)
             {
                 if (videoInDeviceList[i].symbolicLink.Equals(AppUIState.getIntance().SharingLocalCameraLink))
