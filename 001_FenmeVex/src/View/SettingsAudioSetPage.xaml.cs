@@ -80,11 +80,13 @@ namespace FenmeVex.View
                 switch (type)
                 {
                     case MediaDevTypeManaged.AUDIO_CAPTURE:
-                        mAppSettngsInfo.audioInID = string.Empty;
+                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE), d => d.symbolicLink.Equals(mAppSettngsInfo.audioInID)))
+                            mAppSettngsInfo.audioInID = string.Empty;
                         CheckAudioInDevice();
                         break;
                     case MediaDevTypeManaged.AUDIO_RENDER:
-                        mAppSettngsInfo.audioOutID = string.Empty;
+                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_RENDER), d => d.symbolicLink.Equals(mAppSettngsInfo.audioOutID)))
+                            mAppSettngsInfo.audioOutID = string.Empty;
                         CheckAudioOutDevice();
                         break;
                 }
@@ -299,7 +301,7 @@ namespace FenmeVex.View
                 return;
             }
 
-            if (selectIndex > audioInDeviceList.Length)
+            if (selectIndex >= audioInDeviceList.Length)
             {
                 return;
             }
@@ -325,7 +327,7 @@ namespace FenmeVex.View
                 return;
             }
 
-            if (selectIndex > audioOutDeviceList.Length)
+            if (selectIndex >= audioOutDeviceList.Length)
             {
                 return;
             }
