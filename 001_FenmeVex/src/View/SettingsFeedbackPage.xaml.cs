@@ -103,6 +103,10 @@ namespace FenmeVex.View
             FeedbackHintBd.Visibility = Visibility.Visible;
             this.tbFeedback.Text = "";
             this.mTimerCounter = 0;
+            if (null != mTimer)
+            {
+                mTimer.Stop();
+            }
             this.mTimer = new DispatcherTimer();
             mTimer.Tick += new EventHandler(DateAndTimerEvent);
             mTimer.Interval = new TimeSpan(0, 0, 0, 1);//时间间隔为1秒
