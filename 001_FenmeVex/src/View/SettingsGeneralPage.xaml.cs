@@ -145,6 +145,7 @@ namespace FenmeVex.View
             if (result == RestAPIResults.NoError)
             {
                 mUserProfile.email = tbEmail.Text;
+                mUserProfile.validate = false;
                 AppUIState.getIntance().UserProfile = mUserProfile;
 
                 AppUIState.getIntance().SetMainWindowShadow(0.7);
@@ -262,8 +263,8 @@ namespace FenmeVex.View
                 if (dbConfig != null && dbConfig.mUserSelectedSiteCode.Count > 0 
                     && AppUIState.getIntance().LoginUserInfo != null)
                 {
-                    GalvelioServiceFactory.getGalvelioService().dbDeleteServerRouteInfo();
                     selectPathid = dbConfig.mUserSelectedSiteCode[AppUIState.getIntance().LoginUserInfo.Name];
+                    GalvelioServiceFactory.getGalvelioService().dbDeleteServerRouteInfo();
                 }
                 else
                 {
