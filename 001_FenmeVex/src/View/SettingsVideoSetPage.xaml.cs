@@ -85,7 +85,9 @@ namespace FenmeVex.View
 
             if (evt == MediaDevEventManaged.REMOVED)
             {
-                mAppSettngsInfo.videoInID = string.Empty;
+                MediaDevInfoManaged[] remainDevList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE);
+                if (!System.Array.Exists(remainDevList, d => d.symbolicLink.Equals(mAppSettngsInfo.videoInID)))
+                    mAppSettngsInfo.videoInID = string.Empty;
                 CheckVideoInDevice();
                 SetAppSettingsInfo();
             }
@@ -188,7 +190,7 @@ namespace FenmeVex.View
             {
                 return;
             }
-            if (selectIndex > videoInDeviceList.Length)
+            if (selectIndex >= videoInDeviceList.Length)
             {
                 return;
             }
