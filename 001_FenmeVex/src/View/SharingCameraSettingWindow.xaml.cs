@@ -65,7 +65,7 @@ namespace FenmeVex.View
 
             videoInDeviceList = VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE);
 
-            if (videoInDeviceList.Length == 0 || videoInDeviceList == null)
+            if (videoInDeviceList == null || videoInDeviceList.Length == 0)
             {
                 log.Info("InitAudioInDeviceList audioInDeviceList is null");
                 return;
@@ -98,8 +98,11 @@ namespace FenmeVex.View
             if (selectIndex > videoInDeviceList.Length)
                 return;
 
-            if (AppUIState.getIntance().CallType != UIDialType.Audio && videoInDeviceList[selectIndex].symbolicLink.Equals(mAppSettngsInfo.videoInID))
-                selectIndex++;
+            for (int j = 0; j <= selectIndex && j < videoInDeviceList.Length; j++)
+            {
+                if (AppUIState.getIntance().CallType != UIDialType.Audio && videoInDeviceList[j].symbolicLink.Equals(mAppSettngsInfo.videoInID))
+                    selectIndex++;
+            }
 
             mSharingCameraLink = videoInDeviceList[selectIndex].symbolicLink;
         }
