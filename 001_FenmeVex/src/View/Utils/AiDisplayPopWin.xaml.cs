@@ -175,7 +175,7 @@ namespace FenmeVex.View.Utils
                 {
                     this.mUserNameInfoTB.FontSize = 32;
                     this.mBdInfo.Background = imgbrLarge;
-                    mBdInfo.MaxWidth = 330;
+                    mBdInfo.MaxWidth = 341;
                     mBdInfo.Width = 341;
                     mBdInfo.Height = 156;
                 }
