@@ -80,7 +80,7 @@ namespace FenmeVex.View.Utils
         public static bool IsMobNum(string inputString)
         {
             bool isNumber = false;
-            isNumber = Regex.IsMatch(inputString, @"^[1][3-8]+\d{9}$");
+            isNumber = Regex.IsMatch(inputString, @"^[1][3-8]\d{9}$");
             return isNumber;
         }
 
@@ -102,6 +102,10 @@ namespace FenmeVex.View.Utils
             struct_IPI.dwAccessType = 1;
             struct_IPI.proxy = System.IntPtr.Zero;
             struct_IPI.proxyBypass = System.IntPtr.Zero;
+            IntPtr intptrStruct = Marshal.AllocCoTaskMem(Marshal.SizeOf(struct_IPI));
+            Marshal.StructureToPtr(struct_IPI, intptrStruct, false);
+            Win32.InternetSetOption(IntPtr.Zero, 38, intptrStruct, Marshal.SizeOf(struct_IPI));
+            Marshal.FreeCoTaskMem(intptrStruct);
             Win32.InternetSetOption(IntPtr.Zero, 37, IntPtr.Zero, 0);
             Win32.InternetSetOption(IntPtr.Zero, 39, IntPtr.Zero, 0);
         }
@@ -125,7 +129,11 @@ namespace FenmeVex.View.Utils
             // Converting structure to IntPtr
             Marshal.StructureToPtr(struct_IPI, intptrStruct, true);
 
-            return Win32.InternetSetOption(IntPtr.Zero, 38, intptrStruct, Marshal.SizeOf(struct_IPI));
+            bool result = Win32.InternetSetOption(IntPtr.Zero, 38, intptrStruct, Marshal.SizeOf(struct_IPI));
+            Marshal.FreeCoTaskMem(intptrStruct);
+            Marshal.FreeHGlobal(struct_IPI.proxy);
+            Marshal.FreeHGlobal(struct_IPI.proxyBypass);
+            return result;
 
         }
         #endregion
