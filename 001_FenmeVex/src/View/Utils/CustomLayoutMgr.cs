@@ -426,7 +426,7 @@ namespace FenmeVex.View.Utils
         public bool UpdateRequiredStream()
         {
             if ((int)AppUIState.getIntance().CallType == (int)WinXYSDK.CallModeManaged.CALLMODE_CHAT
-                && (!mRosterInfo.recvingVideoContent && !mRosterInfo.recvingPictureContent))
+                && (mRosterInfo == null || (!mRosterInfo.recvingVideoContent && !mRosterInfo.recvingPictureContent)))
             { return true; }
 
             List<WinXYSDK.CustomLayoutElementManaged> newList = null;
