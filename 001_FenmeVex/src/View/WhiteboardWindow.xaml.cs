@@ -248,10 +248,12 @@ namespace FenmeVex.View
                 if (mInkCanvas.EditingMode == InkCanvasEditingMode.Ink)
                 {
                     List<Point> pointData = new List<Point>();
+                    pointData.AddRange(mDrawingPointList);
+                    mDrawingPointList.Clear();
                     StylusPointCollection pointList = e.Stroke.StylusPoints;
-                    for (int i = pointList.Count - 1; i > 0; i--)
+                    if (pointList.Count > 0)
                     {
-                        Point point = ConvertToRatioPoint(new Point(pointList[i].X, pointList[i].Y));
+                        Point point = ConvertToRatioPoint(new Point(pointList[pointList.Count - 1].X, pointList[pointList.Count - 1].Y));
                         if (pointData.Count == 0)
                         {
                             pointData.Add(point);
@@ -262,10 +264,6 @@ namespace FenmeVex.View
                             {
                                 pointData.Add(point);
                             }
-                        }
-                        if (pointData.Count >= 4)
-                        {
-                            break;
                         }
                     }
 
