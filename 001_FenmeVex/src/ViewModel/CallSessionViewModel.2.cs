@@ -350,6 +350,7 @@ namespace FenmeVex.ViewModel
                     {
                         mLecturePid = (int)mStreamInfo.layoutInfos.ElementAt(0).participantId;
                         ClearAllAiPopWin();
+                        lastShowAiDisplayPopList.Clear();
                     }
                     // Local results do not change lecture overlays, so the previous shown list is
                     // restored unchanged and nothing is redrawn.
@@ -389,10 +390,27 @@ namespace FenmeVex.ViewModel
         /// </summary>
         private void UpdateFacePopWin(AIParamManaged aiParam, ref List<AiDisplayPopWin> oldList)
         {
-            // No parameters or no faces leaves oldList untouched, so the caller's previous windows
-            // are neither reshown nor cleared.
+            // No parameters or no faces hides this participant's previous windows into the pool
+            // and returns the other windows in oldList to the shown list.
             if (aiParam == null || aiParam.positionVec.Length == 0)
             {
+                foreach (AiDisplayPopWin old in oldList)
+                {
+                    if (old == null)
+                        continue;
+                    if (aiParam != null && old.pid == aiParam.participantId)
+                    {
+                        old.FaceAreaPostion = null;
+                        old.pid = -2;
+                        old.Hide();
+                        mCurHideAiDisplayPop.Add(old);
+                    }
+                    else
+                    {
+                        mCurShowAiDisplayPopList.Add(old);
+                    }
+                }
+                oldList.Clear();
                 return;
             }
             List<AiDisplayPopWin> update = new List<AiDisplayPopWin>();
@@ -676,13 +694,13 @@ namespace FenmeVex.ViewModel
             // maximize caps it at the working area, leaving the taskbar visible.
             if (mFullScreenState) // switch to fullscreen
             {
-                srcWin.MaxWidth = screen.Bounds.Width;
-                srcWin.MaxHeight = screen.Bounds.Height;
+                srcWin.MaxWidth = screen.Bounds.Width * src.CompositionTarget.TransformFromDevice.M11;
+                srcWin.MaxHeight = screen.Bounds.Height * src.CompositionTarget.TransformFromDevice.M22;
             }
             else
             {
-                srcWin.MaxWidth = screen.WorkingArea.Width;
-                srcWin.MaxHeight = screen.WorkingArea.Height;
+                srcWin.MaxWidth = screen.WorkingArea.Width * src.CompositionTarget.TransformFromDevice.M11;
+                srcWin.MaxHeight = screen.WorkingArea.Height * src.CompositionTarget.TransformFromDevice.M22;
             }
             WindowState = WindowState.Maximized;
 
@@ -1037,8 +1055,9 @@ namespace FenmeVex.ViewModel
                     break;
 
                 case WindowState.Maximized:
+                    bool wasFullScreen = mFullScreenState;
                     mFullScreenState = fullScreen;
-                    if (fullScreen && (mFullScreenState ==false))
+                    if (fullScreen && (wasFullScreen ==false))
 					{	
 						switch2FullScreenState();
 					}
