@@ -782,9 +782,9 @@ namespace FenmeVex.ViewModel
                     case UILayoutContentRecvMode.MULTI_PIC_CONTENT_HIGH_PRIORITY:
                     case UILayoutContentRecvMode.MULTI_PIC_ACTIVE_HIGH_PRIORITY:
                         {
-                            // With this prefix, the keys for multi-picture content receiving equal
-                            // the speaker-view keys for the same count, for example
-                            // LecturerMode_2_3_4 in both.
+                            // With this prefix, the keys for multi-picture content receiving share
+                            // the speaker-view prefix, and the receive mode is appended so each
+                            // priority gets its own key.
                             mode = "LecturerMode_"; // 必须是LecturerMode_,“videoCell”这个强绑定的公共函数了
                             switch (layoutNumber)
                             {
@@ -792,6 +792,8 @@ namespace FenmeVex.ViewModel
                                     mode += layoutNumber;
                                     break;
                                 case 2:
+                                    mode += layoutNumber;
+                                    break;
                                 case 3:
                                 case 4:
                                     mode += "2_3_4";
@@ -808,6 +810,7 @@ namespace FenmeVex.ViewModel
                                     mode += "default";
                                     break;
                             }
+                            mode += "_" + contentLayoutMode;
                         }
                         break;
                     case UILayoutContentRecvMode.TWO_PIC_PIP:
