@@ -158,6 +158,7 @@ namespace FenmeVex.ViewModel
                 AdjustRecordBtnVisibility();
                 recorder += (string)Application.Current.FindResource("recordStop");
             }
+            HintResourceStringShow(recorder, MsgIncallShowState.MsgIncallShow);
         }
 
         /// <summary>
