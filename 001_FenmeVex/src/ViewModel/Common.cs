@@ -342,20 +342,23 @@ namespace FenmeVex.ViewModel
         void download(string url, string fileName, Action<string, string> action)
         {
             WebRequest webRequest = null;
+            bool partial = false;
             try
             {
                 System.Uri uri = new System.Uri(url);
                 webRequest = WebRequest.Create(uri);
-                // -1 means no timeout, so GetResponse waits as long as the server takes.
-                webRequest.Timeout = -1;
+                // 100000 ms is the platform's default request timeout, so GetResponse cannot wait forever.
+                webRequest.Timeout = 100000;
                 WebResponse response = webRequest.GetResponse();
                 using (Stream stream = response.GetResponseStream())
                 {
                     using (FileStream fs = new FileStream(fileName, FileMode.Create))
                     {
+                        partial = true;
                         stream.CopyTo(fs);
                         fs.Flush();
                     }
+                    partial = false;
 
                     // Runs after the file stream has been flushed and closed, so the callback can
                     // open the file.
@@ -367,6 +370,16 @@ namespace FenmeVex.ViewModel
                 log.Info("downloadPortrait fail with ", e);
                 // This catch also covers the success callback: if action throws after a good
                 // write, it is called again here with an empty path.
+                if (partial)
+                {
+                    try
+                    {
+                        File.Delete(fileName);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
                 action(url, "");
             }
             finally
