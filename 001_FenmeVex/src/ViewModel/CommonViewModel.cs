@@ -271,7 +271,7 @@ namespace FenmeVex.ViewModel
             MediaFileInfoManaged mediaFileInfo = GalvelioServiceFactory.getGalvelioService().getMediaFileType(fileName);
 
             //屏幕共享：不大于1080P
-            if (mediaFileInfo.width > 1920 && mediaFileInfo.height > 1080)
+            if (mediaFileInfo.width > 1920 || mediaFileInfo.height > 1080)
             {
                 log.Error("sharing media file resulution large than 1080p, height: " + mediaFileInfo.height + " width: " + mediaFileInfo.width);
 
