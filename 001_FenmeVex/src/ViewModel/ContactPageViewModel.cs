@@ -1231,7 +1231,13 @@ namespace FenmeVex.ViewModel
 
         private void OnTimedFailureCleanEvent(object source, ElapsedEventArgs e)
         {
-            CallState = UserCallState.CallStateInit;
+            AppUIState.getIntance().AppDispatcher.BeginInvoke(new Action(() =>
+            {
+                if (source == failureCleanTimer)
+                {
+                    CallState = UserCallState.CallStateInit;
+                }
+            }));
         }
 
         private void stopFailureStartTimer()
@@ -1251,7 +1257,8 @@ namespace FenmeVex.ViewModel
             
             Devices.Clear();
             callRecord.Clear();
-            CurrentRecord = null;
+            currentRecord = null;
+            RaisePropertyChanged("CurrentRecord");
             SearchString = String.Empty;
             CallState = UserCallState.CallStateInit;
             ServerConnected = true;
