@@ -688,7 +688,7 @@ namespace FenmeVex.ViewModel
                 Object value = Application.Current.FindResource("CtlParticipatefBtnTxt");
                 Object valueOwner = Application.Current.FindResource("CtlConfBtnTxt");
 
-                if (vcNumber.Equals(DataManager.GetInstance().MyCloudMeetingNumber))
+                if ((vcNumber != null) && vcNumber.Equals(DataManager.GetInstance().MyCloudMeetingNumber))
                 {
                     HostBtnTxt = (String)valueOwner;
                     AppUIState.getIntance().IsMeetingOwner = true;
