@@ -1,6 +1,6 @@
 /*
  * A contact or device record compared by value. The three constructors differ in input handling.
- * The first stores strings as given apart from turning a null password into empty. The second and
+ * The first also replaces every null string with empty and leaves NeedPassword false. The second and
  * third replace every null string with empty, and the third also derives the device type from a
  * text tag. Equals and GetHashCode use all seven fields and call methods on each string, so every
  * string field must be non-null when they run.
@@ -23,14 +23,14 @@ namespace FenmeVex.ViewModel
         public EDeviceType Type { get; set; }
 
         /// <summary>
-        /// Only the password is null-guarded here, and NeedPassword is always false.
+        /// Every null string is replaced with empty here, and NeedPassword is always false.
         /// </summary>
         public DeviceInfo(string id, string displayName, string number, string url, EDeviceType type, string password)
         {
-            Id = id;
-            DisplayName = displayName;
-            Number = number;
-            PortrailUrl = url;
+            Id = id == null ? string.Empty : id;
+            DisplayName = displayName == null ? string.Empty : displayName;
+            Number = number == null ? string.Empty : number;
+            PortrailUrl = url == null ? string.Empty : url;
             Type = type;
             Password = password == null ? string.Empty : password;
             NeedPassword = false;
