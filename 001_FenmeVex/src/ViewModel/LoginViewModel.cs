@@ -662,7 +662,7 @@ namespace FenmeVex.ViewModel
                 }
 
                 int compatIndex = UsersInfo.ElementAt(index).Name.IndexOf("-");
-                if (UsersInfo.ElementAt(index).Name.IndexOf("+") != -1 && compatIndex != -1 && UsersInfo.ElementAt(index).Name.Substring(compatIndex).Equals(current.Name))
+                if (UsersInfo.ElementAt(index).Name.IndexOf("+") != -1 && compatIndex != -1 && UsersInfo.ElementAt(index).Name.Substring(compatIndex + 1).Equals(current.Name))
                 {
                     userList.RemoveAt(index);
                 }
@@ -804,6 +804,7 @@ namespace FenmeVex.ViewModel
                 userInfo.userID = info.Name;
                 userInfo.autoLogin = info.AutoLogin;
                 userInfo.storePassword = info.StorePassword;
+                userInfo.date = info.LoginDate;
                 if (info.StorePassword)
                 {
                     userInfo.password = PasswordProtection.protect(info.Password);
