@@ -72,7 +72,7 @@ namespace FenmeVex.ViewModel
                         AppUIState.getIntance().MediaSharingFilePath = openFileDialog.FileName;
                         DualStreamModeManaged dualStreamMode = DualStreamModeManaged.DUAL_STREAM_MODE_PICTURE_ONLY;
                         MediaFileInfoManaged fileInfo = GalvelioServiceFactory.getGalvelioService().getMediaFileType(openFileDialog.FileName);
-                        if (fileInfo.width > 1920 && fileInfo.height > 1080)
+                        if (fileInfo.width > 1920 || fileInfo.height > 1080)
                         {
                             log.Error("sharing media file resulution large than 1080, height: " + fileInfo.height + " width: " + fileInfo.width);
                             MessageHint(Application.Current.FindResource("MEDIA_SHARING_VIDEO_OUTOFRANGE") as string);
