@@ -73,8 +73,8 @@ namespace VellaLix.Module.Log
         private void doUpload(string comment, bool fromConsole)
         { 
             mCurLogType = LogType.LOG_TYPE_APP;
-            startZipUploadLogs(comment);
             uploadFromNconsole = fromConsole;
+            startZipUploadLogs(comment);
         }
 
         public void updateLogServer(string logServer)
@@ -89,7 +89,7 @@ namespace VellaLix.Module.Log
                 IsLogServerValid = true;
                 if (File.Exists(STR_LOG_UPLOAD_ZIP_PATH))
                 {
-                    startZipUploadLogs(mComments);
+                    mHandler.postAction(() => { startZipUploadLogs(mComments); });
                 }
                 uploadLastCrashLog();
                 
@@ -220,23 +220,23 @@ namespace VellaLix.Module.Log
                 logLevelInstr = STR_CLIENT_TYPE + "_crash_" + VersionUtil.getSoftwareVersion() + "_" + comments;
             if(STR_CLIENT_TYPE == "Bruce")
             {
-                urlWithData = urlWithData + "&comments=" + logLevelInstr + "&dataType=log" +
+                urlWithData = urlWithData + "&comments=" + encodeQueryValue(logLevelInstr) + "&dataType=log" +
                     "&deviceType=" + mDeviceType +
                     "&deviceId=" + mRestAPI.getProvision().deviceId +
                     "&number=" + mRestAPI.getProvision().id +
                     "&SN=" + mRestAPI.GetGalvelioRoomSN() +
-                    "&userDisplayName=" + mRestAPI.getProvision().displayName +
-                    "&deviceDisplayName=" + mRestAPI.getProvision().displayName;
+                    "&userDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName) +
+                    "&deviceDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName);
             }
             else
             {
-                urlWithData = urlWithData + "&comments=" + logLevelInstr + "&dataType=log" +
+                urlWithData = urlWithData + "&comments=" + encodeQueryValue(logLevelInstr) + "&dataType=log" +
                     "&deviceType=" + mDeviceType+
                     "&userId=" + mRestAPI.getProvision().id +
                     "&number=" + mRestAPI.getProvision().id +
-                    "&account=" + mRestAPI.loginRequest.account +
-                    "&userDisplayName=" + mRestAPI.getProvision().displayName +
-                    "&deviceDisplayName=" + mRestAPI.getProvision().displayName;
+                    "&account=" + encodeQueryValue(mRestAPI.loginRequest.account) +
+                    "&userDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName) +
+                    "&deviceDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName);
             }
             if (withLog)
             {
@@ -244,7 +244,8 @@ namespace VellaLix.Module.Log
                 {
                     try
                     {
-                        FileStream fs = new FileStream(STR_LOG_UPLOAD_ZIP_PATH, FileMode.Open, FileAccess.Read);
+                        using (FileStream fs = new FileStream(STR_LOG_UPLOAD_ZIP_PATH, FileMode.Open, FileAccess.Read))
+                        {
                         if((fs.Length) > 300L * 1024 * 1024)
                         {
                             fs.Close();
@@ -269,15 +270,19 @@ namespace VellaLix.Module.Log
                                 }
                             }
                             log.Warn("upload log failed: beyond max log size 300M.");
+                            mCallbacks.onLogUploadResult(mCurLogType, false, -1);
                             return;
                         }
                         dataBuffer = new byte[fs.Length];
                         fs.Read(dataBuffer, 0, dataBuffer.Length);
                         fs.Close();
+                        }
                     }
                     catch (Exception e)
                     {
                         log.Info("upload log exception:" + e);
+                        mCallbacks.onLogUploadResult(mCurLogType, false, -1);
+                        return;
                     }
 
                 }
@@ -298,6 +303,10 @@ namespace VellaLix.Module.Log
                     handleLogUploadResult(httpResponse); }, 120, null
                 );
             }
+        }
+        private static string encodeQueryValue(string value)
+        {
+            return Uri.EscapeDataString(value ?? string.Empty);
         }
         private void handleLogUploadResult(HttpResponse httpResponse)
         {
@@ -443,10 +452,12 @@ namespace VellaLix.Module.Log
         {
             if (File.Exists(file))
             {
+                bool uploaded = false;
                 try
                 {
                     bool flag = true;
-                    FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read);
+                    using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
+                    {
                     mAEDataToSendTotalLen = (long)fs.Length;
                     mAEDataSendLen = 0;
                     long HTTPPostMaxLen = 40 * 1024 * 1024;
@@ -468,14 +479,18 @@ namespace VellaLix.Module.Log
                         sent += dataToRead;
                     } while (sent < mAEDataToSendTotalLen);
                     fs.Close();
+                    }
                     if (flag)
                     {
+                        uploaded = true;
                         Directory.Delete(mAEDataPath, true);
                     }
                 }
                 catch (Exception e)
                 {
                     log.Info("upload audio diagnosis exception:" + e);
+                    if (!uploaded)
+                        mCallbacks.onLogUploadResult(mCurLogType, false, -1);
                 }
 
             }
@@ -500,23 +515,23 @@ namespace VellaLix.Module.Log
             string logLevelInstr = STR_CLIENT_TYPE + "_feedback_" + VersionUtil.getSoftwareVersion() + "_" + comments;
             if (STR_CLIENT_TYPE == "Bruce")
             {
-                urlWithData = urlWithData + "&comments=" + logLevelInstr + "&dataType=audio data" +
+                urlWithData = urlWithData + "&comments=" + encodeQueryValue(logLevelInstr) + "&dataType=audio data" +
                     "&deviceType=" + mDeviceType +
                     "&deviceId=" + mRestAPI.getProvision().deviceId +
                     "&number=" + mRestAPI.getProvision().id +
                     "&SN=" + mRestAPI.GetGalvelioRoomSN() +
-                    "&userDisplayName=" + mRestAPI.getProvision().displayName +
-                    "&deviceDisplayName=" + mRestAPI.getProvision().displayName;
+                    "&userDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName) +
+                    "&deviceDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName);
             }
             else
             {
-                urlWithData = urlWithData + "&comments=" + logLevelInstr + "&dataType=audio data" +
+                urlWithData = urlWithData + "&comments=" + encodeQueryValue(logLevelInstr) + "&dataType=audio data" +
                     "&deviceType=" + mDeviceType +
                     "&userId=" + mRestAPI.getProvision().id +
                     "&number=" + mRestAPI.getProvision().id +
-                    "&account=" + mRestAPI.loginRequest.account +
-                    "&userDisplayName=" + mRestAPI.getProvision().displayName +
-                    "&deviceDisplayName=" + mRestAPI.getProvision().displayName;
+                    "&account=" + encodeQueryValue(mRestAPI.loginRequest.account) +
+                    "&userDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName) +
+                    "&deviceDisplayName=" + encodeQueryValue(mRestAPI.getProvision().displayName);
             }
             log.Info("<--audio diagnosis upload--> urlWithData:" + urlWithData);
             HttpPost httpPost = new HttpPost(ResourceHelper.CreateUri(urlWithData));
