@@ -94,7 +94,8 @@ namespace VellaLix.Module.RestAPI
                     }
                     if (eventInfo.type == NotificationDefs.Type.DEVICE_REMOVED)
                     {
-                        handleUserDeviceChanged(DeviceUpdateOp.DEVICE_REMOVED, contentObject.galvelioId, "", "");
+                        if (contentObject != null)
+                            handleUserDeviceChanged(DeviceUpdateOp.DEVICE_REMOVED, contentObject.galvelioId, "", "");
                     }
                     else if (eventInfo.type == NotificationDefs.Type.DEVICE_ADDED)
                     {
@@ -107,16 +108,19 @@ namespace VellaLix.Module.RestAPI
                     }
                     else if (eventInfo.type == NotificationDefs.Type.GALVELIO_CHANGED)
                     {
-                        handleUserDeviceChanged(DeviceUpdateOp.DEVICE_MODIFY_NAME, contentObject.galvelioId, "", contentObject.galvelioName);
+                        if (contentObject != null)
+                            handleUserDeviceChanged(DeviceUpdateOp.DEVICE_MODIFY_NAME, contentObject.galvelioId, "", contentObject.galvelioName);
                     }
                     else if (eventInfo.type == NotificationDefs.Type.GALVELIO_AVATAR_CHANGED)
                     {
-                        handleUserDeviceChanged(DeviceUpdateOp.DEVICE_MODIFY_AVTAR, contentObject.galvelioId, contentObject.avatar, "");
+                        if (contentObject != null)
+                            handleUserDeviceChanged(DeviceUpdateOp.DEVICE_MODIFY_AVTAR, contentObject.galvelioId, contentObject.avatar, "");
                     }
 
                     else if (eventInfo.type == NotificationDefs.Type.FRIEND_UPDATED)
                     {
-                        handleFriendUpdated(contentObject);
+                        if (contentObject != null)
+                            handleFriendUpdated(contentObject);
                     }
                     else if (eventInfo.type == NotificationDefs.Type.UPDATE_CLOUD_CONFERENCE)
                     {
@@ -226,7 +230,7 @@ namespace VellaLix.Module.RestAPI
                         catch (Exception e)
                         {
                             log.Error("VOTE_SIGNATURE_START, JsonUtil error: " + e.ToString());
-                            return;
+                            continue;
                         }
                         if (confMgmtVoteSignature != null)
                         {
@@ -244,7 +248,7 @@ namespace VellaLix.Module.RestAPI
                         catch (Exception e)
                         {
                             log.Error("VOTE_SIGNATURE_STOP, JsonUtil error: " + e.ToString());
-                            return;
+                            continue;
                         }
                         if (confMgmtVoteSignature != null)
                         {
@@ -261,7 +265,7 @@ namespace VellaLix.Module.RestAPI
                         catch (Exception e)
                         {
                             log.Error("VOTE_SIGNATURE_SACN_USER, JsonUtil error: " + e.ToString());
-                            return;
+                            continue;
                         }
                         if (confMgmtVoteSignatureUser != null)
                         {
@@ -278,7 +282,7 @@ namespace VellaLix.Module.RestAPI
                         catch (Exception e)
                         {
                             log.Error("VOTE_ANSWER_PUBLISH, JsonUtil error: " + e.ToString());
-                            return;
+                            continue;
                         }
                         if (confMgmtAnswerPublish != null)
                         {
