@@ -20,12 +20,16 @@ namespace VellaLix.Module.RestAPI
 		public CPUSpec() {
 			try {
 				SelectQuery sq = new SelectQuery("select Name,MaxClockSpeed,NumberOfCores,NumberOfLogicalProcessors from Win32_Processor  ");
-				ManagementObjectSearcher searcher = new ManagementObjectSearcher(sq);
-				foreach (ManagementObject mo in searcher.Get()) {
-					CPU_Name = mo.Properties["Name"].Value.ToString();
-					CPU_MaxClockSpeed = int.Parse(mo.Properties["MaxClockSpeed"].Value.ToString());
-					CPU_NumberOfCores = int.Parse(mo.Properties["NumberOfCores"].Value.ToString());
-					CPU_NumberOfLogicalProcessors = int.Parse(mo.Properties["NumberOfLogicalProcessors"].Value.ToString());
+				using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(sq))
+				using (ManagementObjectCollection moc = searcher.Get()) {
+					foreach (ManagementObject mo in moc) {
+						using (mo) {
+							CPU_Name = mo.Properties["Name"].Value.ToString();
+							CPU_MaxClockSpeed = int.Parse(mo.Properties["MaxClockSpeed"].Value.ToString());
+							CPU_NumberOfCores = int.Parse(mo.Properties["NumberOfCores"].Value.ToString());
+							CPU_NumberOfLogicalProcessors = int.Parse(mo.Properties["NumberOfLogicalProcessors"].Value.ToString());
+						}
+					}
 				}
 			} catch (System.Exception ex) {
 				log.Error("Failed to get CPU spec:ex=" + ex.ToString());
