@@ -219,7 +219,7 @@ namespace VellaLix.Module.RestAPI
 
         public Uri getUnbind(Int64 deviceId, string deviceSn)
         {
-            string path = string.Format(mPathPrefix + "galvelio/{0}/unbindItself", userid);
+            string path = string.Format(mPathPrefix + "galvelio/{0}/unbindItself", deviceId);
             string query = string.Format("deviceSn={0}&&securityKey={1}", deviceSn, mSecureKey);
             return httpUri(mServer, path, query, null);
         }
@@ -363,6 +363,7 @@ namespace VellaLix.Module.RestAPI
 
         public Uri getAiUserInfo()
         {
+            if (mServerCofig == null) return null;
             string path = "/ai/face/user-info";
             return httpUri(mServerCofig.matrixApplicationServer, path, null , null);
         }
@@ -549,7 +550,7 @@ namespace VellaLix.Module.RestAPI
 
         public Uri getContactInfo(string phoneNumber)
         {
-            string query = string.Format("phone={0}&securityKey={1}", phoneNumber, mSecureKey);
+            string query = string.Format("phone={0}&securityKey={1}", Uri.EscapeDataString(phoneNumber ?? ""), mSecureKey);
             return httpUri(mServer, mPathPrefix + "users/query", query, null);
         }
 
@@ -774,7 +775,7 @@ namespace VellaLix.Module.RestAPI
 
         public Uri getSDKUser(string extId, string displayName, string extUserId) {
             string path = mPathPrefix + "sdk/user?extId={0}&displayName={1}";
-            string query = string.Format(path, extId, displayName);
+            string query = string.Format(path, extId, Uri.EscapeDataString(displayName ?? ""));
             if (extUserId != null && extUserId.Length > 0) {
                 query += "&externalUserId=" + extUserId;
             }
@@ -1084,6 +1085,7 @@ namespace VellaLix.Module.RestAPI
         //投票Url
         public Uri getVoteUrl()
         {
+            if (mServerCofig == null) return null;
             return httpUri(mServerCofig.shortConnectUrl, "", "", null);
         }
 
