@@ -200,6 +200,8 @@ namespace VellaLix.Module.WebSocket
 
         protected override void onWSDisconnectedHandle(WSError code, string reason)
         {
+            mLastDisconnectCode = code;
+            mLastDisconnectMessage = reason;
             WSConnectionStatus wsStatus = new WSConnectionStatus(false, code, String.Empty);
             mCallbacks.onAccessServerConnChanged(wsStatus);
         }
