@@ -65,7 +65,13 @@ namespace VellaLix.Module.WebSocket
                 string[] slist = prop.Split('x');
                 if (slist.Length >= 2)
                 {
-                    bRet = int.TryParse(slist[0], out width) && int.TryParse(slist[1], out height);
+                    int w, h;
+                    if (int.TryParse(slist[0], out w) && int.TryParse(slist[1], out h))
+                    {
+                        width  = w;
+                        height = h;
+                        bRet = true;
+                    }
                 }
             }
 
