@@ -269,15 +269,20 @@ namespace VellaLix.Module.WebSocket
                                             AND NOT PNPDeviceID LIKE 'ROOT\\%'");
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(selectQuery);
-                ManagementObjectCollection collection = searcher.Get();
-                foreach (var item in collection)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(selectQuery))
+                using (ManagementObjectCollection collection = searcher.Get())
                 {
-                    Dictionary<string, string> adapter = new Dictionary<string, string>();
-                    adapter["GUID"] = item["GUID"] as string;
-                    adapter["Description"] = item["Description"] as string;
+                    foreach (var item in collection)
+                    {
+                        using (item)
+                        {
+                            Dictionary<string, string> adapter = new Dictionary<string, string>();
+                            adapter["GUID"] = item["GUID"] as string;
+                            adapter["Description"] = item["Description"] as string;
 
-                    mPhysicalAdapters.Add(adapter);
+                            mPhysicalAdapters.Add(adapter);
+                        }
+                    }
                 }
             }
             catch (Exception e)
@@ -359,6 +364,10 @@ namespace VellaLix.Module.WebSocket
             {
                 logger.Info("handleNetworkAddressChangedCallback: Network changed, reconnect websocket");
                 wsDisconnect(WSError.E_NO_NEWTWORK, "network disconnected.");
+                if (available)
+                {
+                    scheduleReconnection(true);
+                }
             }
             else if (available)
             {
@@ -506,17 +515,19 @@ namespace VellaLix.Module.WebSocket
         public void Send(String msg)
         {
             logger.Debug("sendMessage: " + msg);
-            if (mWebSocket != null)
+            WebSocket4Net.WebSocket ws = mWebSocket;
+            if (ws != null)
             {
-                mWebSocket.Send(msg);
+                ws.Send(msg);
             }
         }
 
         public void Send(byte[] data, int offset, int length)
         {
-            if (mWebSocket != null)
+            WebSocket4Net.WebSocket ws = mWebSocket;
+            if (ws != null)
             {
-                mWebSocket.Send(data, offset, length);
+                ws.Send(data, offset, length);
                 logger.Info(String.Format("websocket senddata length {0}", length));
             }
         }
