@@ -7,7 +7,7 @@ namespace VellaLix.Service.Types
         public int mCameraZoomPos = 0;
         public string mCurPosImageCapturePath = string.Empty;
 
-        public string ToString()
+        public override string ToString()
         {
             return "DBCameraPresetInfo, Pan:" + mCameraPanPos + ", Tilt: " + mCameraTiltPos + ", zoom: " + mCameraZoomPos;
         }
