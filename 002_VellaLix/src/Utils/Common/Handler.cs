@@ -20,6 +20,7 @@ namespace VellaLix.Utils.Common
         private string mName;
         private Stopwatch mStopWatch;
         private bool mRunning = true;
+        private bool mExited = false;
 
         public Handler(string name)
         {
@@ -67,6 +68,20 @@ namespace VellaLix.Utils.Common
                     Monitor.Pulse(item);
                 }
             }
+            List<TaskItem> pending;
+            lock (mTaskQueue)
+            {
+                mExited = true;
+                pending = new List<TaskItem>(mTaskQueue);
+                mTaskQueue.Clear();
+            }
+            foreach (TaskItem p in pending)
+            {
+                lock (p)
+                {
+                    Monitor.Pulse(p);
+                }
+            }
             log.Warn("Loop Thread[" + mName + "] exit");
         }
 
@@ -96,6 +111,14 @@ namespace VellaLix.Utils.Common
             lock (messageItem)
             {
                 postItem(messageItem, 0);
+                lock (mTaskQueue)
+                {
+                    if (mExited)
+                    {
+                        mTaskQueue.Remove(messageItem);
+                        return;
+                    }
+                }
                 Monitor.Wait(messageItem);
             }
         }
