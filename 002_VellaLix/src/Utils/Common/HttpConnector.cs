@@ -278,6 +278,11 @@ namespace VellaLix.Utils.Common
 
                 if (request.Data != null)
                 {
+                    if (onDataSendLen != null)
+                    {
+                        webRequest.AllowWriteStreamBuffering = false;
+                    }
+
                     sendToServerStream = webRequest.GetRequestStream();
 
                     if (onDataSendLen == null)
@@ -286,7 +291,6 @@ namespace VellaLix.Utils.Common
                     }
                     else
                     {
-                        webRequest.AllowWriteStreamBuffering = false;
                         long start = 0;
                         long PER_DATA_SIZE = 4 * 1024;
                         do{
