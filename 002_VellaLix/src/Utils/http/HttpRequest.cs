@@ -71,10 +71,10 @@ namespace VellaLix.Utils.http
 		    string head = "n-ua: " + GetNuaHeaderVal();
 
 		    try {        
-			    RegistryKey baseKey = Environment.Is64BitOperatingSystem
+			    using (RegistryKey baseKey = Environment.Is64BitOperatingSystem
 					    ? RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-					    : RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
-			    RegistryKey subKey = baseKey.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer");
+					    : RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
+			    using (RegistryKey subKey = baseKey.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer")) {
 			    String version = subKey.GetValue("Version") as String;
 			    String svcVersion = subKey.GetValue("svcVersion") as String;
 			    if (version == null && svcVersion == null) {
@@ -87,6 +87,7 @@ namespace VellaLix.Utils.http
 				    }
 			    }
                 head += "\r\nbrowser-version: " + version;
+			    }
 		    } catch (Exception) {
 			    log.Warn("failed to get browser version.");
 		    }
@@ -98,7 +99,7 @@ namespace VellaLix.Utils.http
         
 
         public static void setHeader(string name, string value) {
-		    DEFAULT_HEADERS.Add(name,value);
+		    DEFAULT_HEADERS[name] = value;
 	    }
 
 	    public HttpRequest(Uri uri) {
