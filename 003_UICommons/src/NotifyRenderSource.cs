@@ -51,7 +51,7 @@ namespace UICommons
         private void OnParentVideoCellSizeChanged(object sender, SizeChangedEventArgs e)
         {
             FrameworkElement parentFE = Parent as FrameworkElement;
-            if (parentFE != null)
+            if (parentFE != null && mRoundImageEllipse != null)
             {
                 double max = parentFE.ActualWidth;
                 double min = parentFE.ActualHeight;
