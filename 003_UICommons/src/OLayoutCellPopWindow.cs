@@ -58,7 +58,7 @@ namespace UICommons
         public void UpdatePopWinContent(FrameworkElement content)
         {
             mContent = content;
-            if(Content!=content)
+            if(Content!=content && CanShow && mParentFe != null && mParentFe.Visibility == Visibility.Visible && (mParentFe.IsLoaded ||(mParentFe.Parent !=null && ((mParentFe.Parent as FrameworkElement).IsLoaded))) && mParentFe.ActualHeight > 2 && mParentFe.ActualWidth > 2)
             {
                 Content = content;
                 OnParentFeSizeChanged(mParentFe, null);
