@@ -220,7 +220,7 @@ namespace FenmeVex
 
         private void onMeetingCallUrlInfo_priv(CallUrlInfoResponse urlInfo, RestAPIResults result)
         {
-            if (result == RestAPIResults.NoError)
+            if (result == RestAPIResults.NoError && urlInfo != null)
             {
                 SetRemoteHeaderUserImage(urlInfo.callUrl,urlInfo.avatar);
             }
