@@ -351,10 +351,14 @@ namespace FenmeVex.View
             if (!e.Stroke.ContainsPropertyData(mlinePropertyid) && mInkCanvas.EditingMode == InkCanvasEditingMode.Ink)
             {
                 List<Point> drawingList = new List<Point>();
-                StylusPointCollection pointList = e.Stroke.StylusPoints;
-                for (int i = pointList.Count - 1; i > 0; i--)
+                if (mIsFirstAlreadySend)
                 {
-                    Point newRatioPoint = ConvertToRatioPoint(new Point(pointList[i].X, pointList[i].Y));
+                    drawingList.AddRange(mDrawingPointList);
+                }
+                StylusPointCollection pointList = e.Stroke.StylusPoints;
+                if (pointList.Count > 0)
+                {
+                    Point newRatioPoint = ConvertToRatioPoint(new Point(pointList[pointList.Count - 1].X, pointList[pointList.Count - 1].Y));
                     if (drawingList.Count == 0)
                     {
                         drawingList.Add(newRatioPoint);
@@ -365,11 +369,6 @@ namespace FenmeVex.View
                         {
                             drawingList.Add(newRatioPoint);
                         }
-                    }
-
-                    if (drawingList.Count >= 4)
-                    {
-                        break;
                     }
                 }
 
