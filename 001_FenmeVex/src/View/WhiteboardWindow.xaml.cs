@@ -247,6 +247,24 @@ namespace FenmeVex.View
             {
                 if (mInkCanvas.EditingMode == InkCanvasEditingMode.Ink)
                 {
+                    if (!mIsFirstAlreadySend)
+                    {
+                        string colorStr = ConvertToRGBAColorString(mInkCanvas.DefaultDrawingAttributes.Color);
+                        if (isToolBarPaused)
+                        {
+                            DrawData drawData = new DrawData();
+                            drawData.colorStr = colorStr;
+                            drawData.width = mInkCanvas.DefaultDrawingAttributes.Width;
+                            drawData.pointDataList = new List<Point>(mDrawingPointList);
+                            pauseDrawDataList.Add(drawData);
+                        }
+                        else
+                        {
+                            VellaLix.Service.GalvelioServiceFactory.getGalvelioService().startDrawing(colorStr, (int)mInkCanvas.DefaultDrawingAttributes.Width, new List<Point>(mDrawingPointList));
+                        }
+                        mDrawingPointList.Clear();
+                    }
+
                     List<Point> pointData = new List<Point>();
                     pointData.AddRange(mDrawingPointList);
                     mDrawingPointList.Clear();
