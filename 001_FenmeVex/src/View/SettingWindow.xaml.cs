@@ -48,13 +48,16 @@ namespace FenmeVex.View
                 switch (type)
                 {
                     case MediaDevTypeManaged.AUDIO_CAPTURE:
-                        mAppSettngsInfo.audioInID = string.Empty;
+                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE), d => d.symbolicLink.Equals(mAppSettngsInfo.audioInID)))
+                            mAppSettngsInfo.audioInID = string.Empty;
                         break;
                     case MediaDevTypeManaged.AUDIO_RENDER:
-                        mAppSettngsInfo.audioOutID = string.Empty;
+                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_RENDER), d => d.symbolicLink.Equals(mAppSettngsInfo.audioOutID)))
+                            mAppSettngsInfo.audioOutID = string.Empty;
                         break;
                     case MediaDevTypeManaged.VIDEO_CAPTURE:
-                        mAppSettngsInfo.videoInID = string.Empty;
+                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE), d => d.symbolicLink.Equals(mAppSettngsInfo.videoInID)))
+                            mAppSettngsInfo.videoInID = string.Empty;
                         break;
                 }
             }
