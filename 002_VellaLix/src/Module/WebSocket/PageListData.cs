@@ -26,8 +26,12 @@ namespace VellaLix.Module.WebSocket
                         string[] slist = page.prop.Split('x');
                         if (slist.Length >= 2)
                         {
-                            int.TryParse(slist[0], out width);
-                            int.TryParse(slist[1], out height);
+                            int w, h;
+                            if (int.TryParse(slist[0], out w) && int.TryParse(slist[1], out h))
+                            {
+                                width  = w;
+                                height = h;
+                            }
                             break;
                         }
                     }
