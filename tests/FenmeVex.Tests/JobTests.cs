@@ -201,6 +201,14 @@ namespace FenmeVex.Tests
                 Assert.True(((WSConnectionStatus)alice.Obs.Wait("onAccessServerConnChanged")[0]).IsConnected);
                 mCloud.WaitLine("\"floor\":0", mark);
 
+                // the program reconnects the push socket when the server config comes: the new register tells why the last one closed
+                int again = mCloud.Mark();
+                access.disconnect();
+                access.connect(alice.Api.getPushServerUri());
+                Assert.False(((WSConnectionStatus)alice.Obs.Wait("onAccessServerConnChanged")[0]).IsConnected);
+                Assert.True(((WSConnectionStatus)alice.Obs.Wait("onAccessServerConnChanged")[0]).IsConnected);
+                Assert.Contains("\"lastDisconnectMessage\":\"normal stop websocket.\"", mCloud.WaitLine("lastDisconnectMessage", again));
+
                 // Bob schedules a meeting with Alice (the cloud's web page does that, so straight to the stand-in)
                 using (WebClient web = new WebClient())
                 {
