@@ -354,6 +354,10 @@ namespace FenmeVex.Tests
                 logs.uploadLog("slow video");
                 Assert.Equal(new object[] { LogType.LOG_TYPE_APP, true, 200 }, c.Obs.Wait("onLogUploadResult").Take(3));
                 Assert.Contains("user=10001 dataType=log comments=WinPC_feedback_", mCloud.WaitLine("upload kind=log", mark));
+                mark = mCloud.Mark();
+                logs.uploadLog("audio & video");
+                Assert.Equal(true, c.Obs.Wait("onLogUploadResult")[1]);
+                Assert.EndsWith("_audio & video", mCloud.WaitLine("upload kind=log", mark));
 
                 c.Api.Logout(ALICE);
                 c.Obs.Wait("onRestLogoutResult");

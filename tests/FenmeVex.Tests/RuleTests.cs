@@ -130,7 +130,8 @@ namespace FenmeVex.Tests
         [Theory]
         [InlineData(0, new long[] { 5, 3 }, 5)]
         [InlineData(10, new long[] { 5 }, 10)]
-        public void EveryNotificationIsDeliveredAndTheFloorOnlyRises(long floor, long[] stamps, long expected)
+        [InlineData(0, new long[] { 7 }, 9, "{\"type\":\"DEVICE_REMOVED\",\"timestamp\":9},")]
+        public void EveryNotificationIsDeliveredAndTheFloorOnlyRises(long floor, long[] stamps, long expected, string first = "")
         {
             string dir = Lib.TempDir();
             Obs obs = new Obs();
@@ -139,7 +140,7 @@ namespace FenmeVex.Tests
             object access = Lib.New("Module.WebSocket.AccessMgr", new RestAPI(obs, db, WinDeviceType.PC_CLIENT), null, db, obs, WinDeviceType.PC_CLIENT);
             string events = string.Join(",", stamps.Select(t => "{\"type\":\"SCHEDULED_EVENT_CREATED\",\"timestamp\":" + t + ",\"content\":\"{\\\"title\\\":\\\"t" + t + "\\\"}\"}"));
 
-            Lib.Call(access, "onMessage", 3, "{\"events\":[" + events + "]}");
+            Lib.Call(access, "onMessage", 3, "{\"events\":[" + first + events + "]}");
             foreach (long t in stamps)
             {
                 obs.Wait("onAccessServerScheduleEventNotify", r => ((ScheduledEvent)r[0]).title == "t" + t, 1);
