@@ -247,11 +247,31 @@ namespace FenmeVex.View
             {
                 if (mInkCanvas.EditingMode == InkCanvasEditingMode.Ink)
                 {
-                    List<Point> pointData = new List<Point>();
-                    StylusPointCollection pointList = e.Stroke.StylusPoints;
-                    for (int i = pointList.Count - 1; i > 0; i--)
+                    if (!mIsFirstAlreadySend)
                     {
-                        Point point = ConvertToRatioPoint(new Point(pointList[i].X, pointList[i].Y));
+                        string colorStr = ConvertToRGBAColorString(mInkCanvas.DefaultDrawingAttributes.Color);
+                        if (isToolBarPaused)
+                        {
+                            DrawData drawData = new DrawData();
+                            drawData.colorStr = colorStr;
+                            drawData.width = mInkCanvas.DefaultDrawingAttributes.Width;
+                            drawData.pointDataList = new List<Point>(mDrawingPointList);
+                            pauseDrawDataList.Add(drawData);
+                        }
+                        else
+                        {
+                            VellaLix.Service.GalvelioServiceFactory.getGalvelioService().startDrawing(colorStr, (int)mInkCanvas.DefaultDrawingAttributes.Width, new List<Point>(mDrawingPointList));
+                        }
+                        mDrawingPointList.Clear();
+                    }
+
+                    List<Point> pointData = new List<Point>();
+                    pointData.AddRange(mDrawingPointList);
+                    mDrawingPointList.Clear();
+                    StylusPointCollection pointList = e.Stroke.StylusPoints;
+                    if (pointList.Count > 0)
+                    {
+                        Point point = ConvertToRatioPoint(new Point(pointList[pointList.Count - 1].X, pointList[pointList.Count - 1].Y));
                         if (pointData.Count == 0)
                         {
                             pointData.Add(point);
@@ -262,10 +282,6 @@ namespace FenmeVex.View
                             {
                                 pointData.Add(point);
                             }
-                        }
-                        if (pointData.Count >= 4)
-                        {
-                            break;
                         }
                     }
 
