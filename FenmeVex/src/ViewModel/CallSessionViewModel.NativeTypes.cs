@@ -3,7 +3,7 @@
  * maximised, keeps a copy of the application picked for sharing in the shared app state, stops a
  * recording, and swaps paired normal and disabled button visibilities. The resize commands are
  * created once and reused, and all drag and cursor work is handed to mResizer. The Win32
- * structures describe native monitor and size data for the window message hook set up by hl. A
+ * structures describe native monitor and size data for the window message hook set up by AddWindowProcHook. A
  * collection extension removes all items matching a condition.
  */
 using System;
@@ -277,7 +277,7 @@ namespace FenmeVex.ViewModel
             ContentNormalBtnVisible = Visibility.Visible;
         }
 
-        private void hl()
+        private void AddWindowProcHook()
         {
             // The call window must already have a window handle for HwndSource.FromHwnd to find a
             // source to add the hook to.

@@ -220,9 +220,9 @@ namespace FenmeVex.ViewModel
         
         public ICommand Window_SourceInitialized
         {
-            // Runs hl when the native window source is ready; the WM_GETMINMAXINFO hook in
+            // Runs AddWindowProcHook when the native window source is ready; the WM_GETMINMAXINFO hook in
             // WindowProc depends on that handle existing.
-            get { return window_SourceInitialized ?? (window_SourceInitialized = new RelayCommand(hl)); }
+            get { return window_SourceInitialized ?? (window_SourceInitialized = new RelayCommand(AddWindowProcHook)); }
         }
         
         public ICommand OpenMediaFilecmd
