@@ -234,9 +234,9 @@ namespace FenmeVex.View
                 {
                     Point pt = mContentRecvViewBorder.PointToScreen(new Point(0, 0));
                     System.Windows.PresentationSource src = System.Windows.PresentationSource.FromVisual(this);
-                    Point DPI1ToSuHEI = src.CompositionTarget.TransformFromDevice.Transform(pt);
-                    rect.X = DPI1ToSuHEI.X;
-                    rect.Y = DPI1ToSuHEI.Y;
+                    Point topLeftInDips = src.CompositionTarget.TransformFromDevice.Transform(pt);
+                    rect.X = topLeftInDips.X;
+                    rect.Y = topLeftInDips.Y;
                     rect.Width = mContentRecvViewBorder.ActualWidth;
                     rect.Height = mContentRecvViewBorder.ActualHeight;
                 }

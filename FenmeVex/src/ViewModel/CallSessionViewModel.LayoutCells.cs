@@ -1086,16 +1086,16 @@ namespace FenmeVex.ViewModel
             }
             mLayoutNumber = GetLayoutNumber(mStreamInfo);
 
-            bool mLKmustack = false;
+            bool layoutCountCut = false;
             // In a local parallel session with more than two tiles, when no content is being sent
             // and the roster returns a main-venue element, the count is cut to 2, or to 3 if
             // content is being received. For example, four remote streams give 5 tiles, which
             // drops to 2.
             if(DataManager.GetInstance().IsLocalParallelSession && mLayoutNumber > 2 && !mIsContentSendLayout)
             {
-                if(mCustomLayoutMgr.GetainVenuesRosterElemId() != -1)
+                if(mCustomLayoutMgr.GetMainVenuesRosterElemId() != -1)
                 {
-                    mLKmustack = true;
+                    layoutCountCut = true;
                     mLayoutNumber = mIsContentRecv == true? 3 : 2;
                     
                 }
@@ -1116,7 +1116,7 @@ namespace FenmeVex.ViewModel
                 DrawCameraVideoLayout(false);
             }
             //clean local elem
-            if (mLKmustack == true)
+            if (layoutCountCut == true)
             {
                 // The streams left out by the cut are cleared afterwards. With the full count 5
                 // and mLayoutNumber 2, ClearRemoteElem runs for 2, 3 and 4, each time with 5.

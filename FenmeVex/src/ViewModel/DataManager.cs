@@ -2524,19 +2524,19 @@ namespace FenmeVex.ViewModel
                 Encoding t =   StringEncoding.DetectStringEncoding(info.data, out wbStateInfo,1000);
                 log.Info("onWhiteboardStateChanged  WhiteboardStateInfoManaged data json data : " + wbStateInfo);
                 info.data = wbStateInfo;
-                WhiteboardUrlData sju = JsonUtil.toObject(info.data, typeof(WhiteboardUrlData)) as WhiteboardUrlData;
-                if (sju != null)
+                WhiteboardUrlData whiteboardUrlData = JsonUtil.toObject(info.data, typeof(WhiteboardUrlData)) as WhiteboardUrlData;
+                if (whiteboardUrlData != null)
                 {
-                    if (!string.IsNullOrEmpty(sju.ownerName))
+                    if (!string.IsNullOrEmpty(whiteboardUrlData.ownerName))
                     {
 
-                        string wtmpinfo = string.Empty;
-                        if(StringEncoding.DetectStringEncoding(sju.ownerName,out wtmpinfo,1000) != Encoding.Default)
+                        string decodedOwnerName = string.Empty;
+                        if(StringEncoding.DetectStringEncoding(whiteboardUrlData.ownerName,out decodedOwnerName,1000) != Encoding.Default)
                         {
-                            sju.ownerName = wtmpinfo;
+                            whiteboardUrlData.ownerName = decodedOwnerName;
                         }
 
-                        WhiteBoardownerName = sju.ownerName;
+                        WhiteBoardownerName = whiteboardUrlData.ownerName;
                     }
                 }
             }

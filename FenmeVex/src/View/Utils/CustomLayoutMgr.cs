@@ -381,7 +381,7 @@ namespace FenmeVex.View.Utils
             return null;
         }
 
-        public int GetainVenuesRosterElemId()
+        public int GetMainVenuesRosterElemId()
         {
             int iRet = -1;
 
@@ -448,7 +448,7 @@ namespace FenmeVex.View.Utils
                     { newList.Add(CreateHighLevelLayoutElement(mForceId, maxRecvReslution)); }
                     newItemsCount -= 1;
                 }
-                else if (DataManager.GetInstance().IsLocalParallelSession && GetainVenuesRosterElemId() != -1 && !DataManager.GetInstance().SharingLocalContent)
+                else if (DataManager.GetInstance().IsLocalParallelSession && GetMainVenuesRosterElemId() != -1 && !DataManager.GetInstance().SharingLocalContent)
                 {
                     if (mRosterInfo.recvingVideoContent || mRosterInfo.recvingPictureContent)
                     {
@@ -458,7 +458,7 @@ namespace FenmeVex.View.Utils
                             {
                                 newList.Add(CreateHighLevelLayoutElement((int)mRosterInfo.contentSenderPid, 1080));
                             }
-                            newList.Add(CreateHighLevelLayoutElement(GetainVenuesRosterElemId(), 180));
+                            newList.Add(CreateHighLevelLayoutElement(GetMainVenuesRosterElemId(), 180));
                         }
                         else if (DataManager.GetInstance().ContentRecvLayoutMode == UILayoutContentRecvMode.MULTI_PIC_ACTIVE_HIGH_PRIORITY)
                         {
@@ -466,7 +466,7 @@ namespace FenmeVex.View.Utils
                             {
                                 newList.Add(CreateHighLevelLayoutElement((int)mRosterInfo.contentSenderPid, 180));
                             }
-                            newList.Add(CreateHighLevelLayoutElement(GetainVenuesRosterElemId(), maxRecvReslution));
+                            newList.Add(CreateHighLevelLayoutElement(GetMainVenuesRosterElemId(), maxRecvReslution));
                         }
                         else if (DataManager.GetInstance().ContentRecvLayoutMode == UILayoutContentRecvMode.CONTENT_ONLY)
                         {
@@ -481,7 +481,7 @@ namespace FenmeVex.View.Utils
                             {
                                 newList.Add(CreateHighLevelLayoutElement((int)mRosterInfo.contentSenderPid ,1080));
                             }
-                            newList.Add(CreateHighLevelLayoutElement(GetainVenuesRosterElemId(), 180));
+                            newList.Add(CreateHighLevelLayoutElement(GetMainVenuesRosterElemId(), 180));
                         }
                         else
                         {
@@ -489,12 +489,12 @@ namespace FenmeVex.View.Utils
                             {
                                 newList.Add(CreateHighLevelLayoutElement((int)mRosterInfo.contentSenderPid, 1080));
                             }
-                            newList.Add(CreateHighLevelLayoutElement(GetainVenuesRosterElemId(), maxRecvReslution));
+                            newList.Add(CreateHighLevelLayoutElement(GetMainVenuesRosterElemId(), maxRecvReslution));
                         }
                     }
                     else
                     {
-                        newList.Add(CreateHighLevelLayoutElement(GetainVenuesRosterElemId(), maxRecvReslution));
+                        newList.Add(CreateHighLevelLayoutElement(GetMainVenuesRosterElemId(), maxRecvReslution));
                     }
                 }
                 else if (DataManager.GetInstance().SharingLocalContent)
@@ -616,9 +616,9 @@ namespace FenmeVex.View.Utils
                 }
                 else
                 {
-                    if (DataManager.GetInstance().IsLocalParallelSession && GetainVenuesRosterElemId() != -1)
+                    if (DataManager.GetInstance().IsLocalParallelSession && GetMainVenuesRosterElemId() != -1)
                     {
-                        newList.Add(CreateHighLevelLayoutElement(GetainVenuesRosterElemId(), maxRecvReslution));
+                        newList.Add(CreateHighLevelLayoutElement(GetMainVenuesRosterElemId(), maxRecvReslution));
                         newItemsCount -= 1;
                     }
                     else

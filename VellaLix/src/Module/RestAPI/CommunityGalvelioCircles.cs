@@ -115,11 +115,11 @@ namespace VellaLix.Module.RestAPI
             if (nemos != null)
             {
                 list = new List<UserDevice>(nemos.Count);
-                foreach (CommunityUserDevice cup in nemos)
+                foreach (CommunityUserDevice communityDevice in nemos)
                 {
-                    UserDevice user = cup.galvelio;
-                    user.privacy = cup.hasPrivacy();
-                    list.Add(user);
+                    UserDevice device = communityDevice.galvelio;
+                    device.privacy = communityDevice.hasPrivacy();
+                    list.Add(device);
                 }
             }
             return list;

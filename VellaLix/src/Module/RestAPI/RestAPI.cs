@@ -1192,10 +1192,10 @@ namespace VellaLix.Module.RestAPI
                 reportResult.test[0].reason = "UNREACHABLE";
             }
 
-            ConnectTestReportCallBackData cbrwData = new ConnectTestReportCallBackData();
-            cbrwData.reportResult = reportResult;
-            cbrwData.retry = 0;
-            sendConnectTestReport(cbrwData);
+            ConnectTestReportCallBackData reportCbData = new ConnectTestReportCallBackData();
+            reportCbData.reportResult = reportResult;
+            reportCbData.retry = 0;
+            sendConnectTestReport(reportCbData);
         }
 
         private void sendConnectTestReport(ConnectTestReportCallBackData reportResultData)
