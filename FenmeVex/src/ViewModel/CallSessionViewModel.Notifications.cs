@@ -944,7 +944,7 @@ namespace FenmeVex.ViewModel
             if (mIsContentSendLayout == isContentSend)
                 return;
             mIsContentSendLayout = isContentSend;
-            NormalWindow();   //PTT-7436
+            NormalWindow();
             // Every real change resets the window to its minimum size from resources, after it has
             // been restored from minimized.
             Width = (double)Application.Current.FindResource("minCallSessionWindowWidth");
