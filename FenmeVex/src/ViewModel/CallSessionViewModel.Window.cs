@@ -987,7 +987,7 @@ namespace FenmeVex.ViewModel
 
         private void updateColumnGalvelioLiveWidth(double width)
         {
-            ColumnGalvelioLive.Width = new GridLength((double)width);
+            ColumnGalvelioLive.Width = new GridLength(width);
 
         }
 

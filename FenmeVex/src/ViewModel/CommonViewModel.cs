@@ -778,8 +778,7 @@ namespace FenmeVex.ViewModel
             if (hIcon == IntPtr.Zero) return null;
 
             var myIcon = System.Drawing.Icon.FromHandle(hIcon);
-            var x = Imaging.CreateBitmapSourceFromHIcon(myIcon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            return x;
+            return Imaging.CreateBitmapSourceFromHIcon(myIcon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }
 
         public static IntPtr GetClassLongPtr(HandleRef hWnd, int nIndex)

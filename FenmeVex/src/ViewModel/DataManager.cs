@@ -2521,7 +2521,7 @@ namespace FenmeVex.ViewModel
             try
             {
                 string wbStateInfo;
-                Encoding t =   StringEncoding.DetectStringEncoding(info.data, out wbStateInfo,1000);
+                StringEncoding.DetectStringEncoding(info.data, out wbStateInfo,1000);
                 log.Info("onWhiteboardStateChanged  WhiteboardStateInfoManaged data json data : " + wbStateInfo);
                 info.data = wbStateInfo;
                 WhiteboardUrlData whiteboardUrlData = JsonUtil.toObject(info.data, typeof(WhiteboardUrlData)) as WhiteboardUrlData;

@@ -105,7 +105,7 @@ namespace VellaLix.Service
             }
             var isIntelAvailable = mNativeMedia.IsIntelMediaSDKAvailable();
             IconDataManaged icon = null;
-            var cret = mNativeMedia.Startup(this, true, mRestAPI.getProvision().maxRecvVideo, isIntelAvailable, icon);
+            mNativeMedia.Startup(this, true, mRestAPI.getProvision().maxRecvVideo, isIntelAvailable, icon);
             if (icon != null && icon.data != IntPtr.Zero) System.Runtime.InteropServices.Marshal.FreeHGlobal(icon.data);
 
             //update UIResources
@@ -451,7 +451,7 @@ namespace VellaLix.Service
                 VideoCaptureCapabilityManaged maxCapability = mNativeMedia.GetMaxCameraCapability(chooseDevParams.vidCapOrdinal);
                 if (maxCapability != null)
                 {
-                    provision.maxFrameRatePvtxCapture = (Int32)(60);
+                    provision.maxFrameRatePvtxCapture = 60;
                     provision.maxResolutionPvtxCapture = maxCapability.width.ToString() + "_" + maxCapability.height.ToString();
                     updateConfig();
                 }

@@ -458,7 +458,7 @@ namespace VellaLix.Module.Log
                     bool flag = true;
                     using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
                     {
-                    mAEDataToSendTotalLen = (long)fs.Length;
+                    mAEDataToSendTotalLen = fs.Length;
                     mAEDataSendLen = 0;
                     long HTTPPostMaxLen = 40 * 1024 * 1024;
                     long sent = 0;

@@ -1140,8 +1140,7 @@ namespace VellaLix.Module.RestAPI
             reportResult.sequence = cbData.sequence;
             reportResult.type = mUris.deviceType();
             reportResult.test = new ConnectTestResultReport.testResult[1];
-            ConnectTestResultReport.testResult tres = new ConnectTestResultReport.testResult();
-            reportResult.test[0] = tres;
+            reportResult.test[0] = new ConnectTestResultReport.testResult();
             reportResult.test[0].addr = cbData.testTarget.addr;
             reportResult.test[0].result = "FAILURE";
             reportResult.test[0].reason = "";
