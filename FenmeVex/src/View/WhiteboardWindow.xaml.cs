@@ -249,19 +249,7 @@ namespace FenmeVex.View
                 {
                     if (!mIsFirstAlreadySend)
                     {
-                        string colorStr = ConvertToRGBAColorString(mInkCanvas.DefaultDrawingAttributes.Color);
-                        if (isToolBarPaused)
-                        {
-                            DrawData drawData = new DrawData();
-                            drawData.colorStr = colorStr;
-                            drawData.width = mInkCanvas.DefaultDrawingAttributes.Width;
-                            drawData.pointDataList = new List<Point>(mDrawingPointList);
-                            pauseDrawDataList.Add(drawData);
-                        }
-                        else
-                        {
-                            VellaLix.Service.GalvelioServiceFactory.getGalvelioService().startDrawing(colorStr, (int)mInkCanvas.DefaultDrawingAttributes.Width, new List<Point>(mDrawingPointList));
-                        }
+                        StartOrQueueDrawing(ConvertToRGBAColorString(mInkCanvas.DefaultDrawingAttributes.Color), new List<Point>(mDrawingPointList));
                         mDrawingPointList.Clear();
                     }
 
@@ -367,18 +355,7 @@ namespace FenmeVex.View
                             colorStr = this.mColorDictionary[WhiteboardColorType.White].RgbaStr;
                         }
 
-                        if (isToolBarPaused)
-                        {
-                            DrawData drawData = new DrawData();
-                            drawData.colorStr = colorStr;
-                            drawData.width = mInkCanvas.DefaultDrawingAttributes.Width;
-                            drawData.pointDataList = pointData;
-                            pauseDrawDataList.Add(drawData);
-                        }
-                        else
-                        {
-                            VellaLix.Service.GalvelioServiceFactory.getGalvelioService().startDrawing(colorStr, (int)mInkCanvas.DefaultDrawingAttributes.Width, pointData);
-                        }
+                        StartOrQueueDrawing(colorStr, pointData);
 
                         mIsFirstAlreadySend = true;
                     }
@@ -400,6 +377,25 @@ namespace FenmeVex.View
                     //处理本地引起的本地onDrawLine通知
                     mIgnoreSelfLineFromServer = true;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Sends a line's start (colour, width, first points), or queues it while the toolbar is paused
+        /// </summary>
+        private void StartOrQueueDrawing(string colorStr, List<Point> pointData)
+        {
+            if (isToolBarPaused)
+            {
+                DrawData drawData = new DrawData();
+                drawData.colorStr = colorStr;
+                drawData.width = mInkCanvas.DefaultDrawingAttributes.Width;
+                drawData.pointDataList = pointData;
+                pauseDrawDataList.Add(drawData);
+            }
+            else
+            {
+                VellaLix.Service.GalvelioServiceFactory.getGalvelioService().startDrawing(colorStr, (int)mInkCanvas.DefaultDrawingAttributes.Width, pointData);
             }
         }
 
