@@ -172,10 +172,6 @@ namespace FenmeVex.View
             videoInDeviceList = Array.FindAll(videoInDeviceList, d => !d.symbolicLink.Equals(AppUIState.getIntance().SharingLocalCameraLink));
             for (i = 0; i < videoInDeviceList.Length; i++)
             {
-                if (videoInDeviceList[i].symbolicLink.Equals(AppUIState.getIntance().SharingLocalCameraLink))
-                {
-                    continue;
-                }
                 videoDeviceComboBox.Items.Add(new ViewModel.CameraListItem(videoInDeviceList[i]));
             }
             videoDeviceComboBox.SelectedIndex = 0;
