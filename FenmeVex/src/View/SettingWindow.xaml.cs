@@ -6,6 +6,7 @@ using log4net;
 using VellaLix.Service;
 using VellaLix.Service.Types;
 using WinXYSDK;
+using FenmeVex.View.Utils;
 
 namespace FenmeVex.View
 {
@@ -48,15 +49,15 @@ namespace FenmeVex.View
                 switch (type)
                 {
                     case MediaDevTypeManaged.AUDIO_CAPTURE:
-                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE), d => d.symbolicLink.Equals(mAppSettngsInfo.audioInID)))
+                        if (!AppUtils.HasMediaDev(MediaDevTypeManaged.AUDIO_CAPTURE, mAppSettngsInfo.audioInID))
                             mAppSettngsInfo.audioInID = string.Empty;
                         break;
                     case MediaDevTypeManaged.AUDIO_RENDER:
-                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_RENDER), d => d.symbolicLink.Equals(mAppSettngsInfo.audioOutID)))
+                        if (!AppUtils.HasMediaDev(MediaDevTypeManaged.AUDIO_RENDER, mAppSettngsInfo.audioOutID))
                             mAppSettngsInfo.audioOutID = string.Empty;
                         break;
                     case MediaDevTypeManaged.VIDEO_CAPTURE:
-                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE), d => d.symbolicLink.Equals(mAppSettngsInfo.videoInID)))
+                        if (!AppUtils.HasMediaDev(MediaDevTypeManaged.VIDEO_CAPTURE, mAppSettngsInfo.videoInID))
                             mAppSettngsInfo.videoInID = string.Empty;
                         break;
                 }

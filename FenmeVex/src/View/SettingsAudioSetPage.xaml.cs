@@ -6,6 +6,7 @@ using VellaLix.Service.Types;
 using System;
 using System.Timers;
 using WinXYSDK;
+using FenmeVex.View.Utils;
 
 namespace FenmeVex.View
 {
@@ -80,12 +81,12 @@ namespace FenmeVex.View
                 switch (type)
                 {
                     case MediaDevTypeManaged.AUDIO_CAPTURE:
-                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_CAPTURE), d => d.symbolicLink.Equals(mAppSettngsInfo.audioInID)))
+                        if (!AppUtils.HasMediaDev(MediaDevTypeManaged.AUDIO_CAPTURE, mAppSettngsInfo.audioInID))
                             mAppSettngsInfo.audioInID = string.Empty;
                         CheckAudioInDevice();
                         break;
                     case MediaDevTypeManaged.AUDIO_RENDER:
-                        if (!Array.Exists(GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.AUDIO_RENDER), d => d.symbolicLink.Equals(mAppSettngsInfo.audioOutID)))
+                        if (!AppUtils.HasMediaDev(MediaDevTypeManaged.AUDIO_RENDER, mAppSettngsInfo.audioOutID))
                             mAppSettngsInfo.audioOutID = string.Empty;
                         CheckAudioOutDevice();
                         break;

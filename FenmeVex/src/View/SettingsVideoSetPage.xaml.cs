@@ -6,6 +6,7 @@ using VellaLix.Service.Types;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using WinXYSDK;
+using FenmeVex.View.Utils;
 
 namespace FenmeVex.View
 {
@@ -85,8 +86,7 @@ namespace FenmeVex.View
 
             if (evt == MediaDevEventManaged.REMOVED)
             {
-                MediaDevInfoManaged[] remainDevList = GalvelioServiceFactory.getGalvelioService().GetMediaDevList(MediaDevTypeManaged.VIDEO_CAPTURE);
-                if (!System.Array.Exists(remainDevList, d => d.symbolicLink.Equals(mAppSettngsInfo.videoInID)))
+                if (!AppUtils.HasMediaDev(MediaDevTypeManaged.VIDEO_CAPTURE, mAppSettngsInfo.videoInID))
                     mAppSettngsInfo.videoInID = string.Empty;
                 CheckVideoInDevice();
                 SetAppSettingsInfo();

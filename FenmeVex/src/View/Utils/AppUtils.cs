@@ -250,6 +250,14 @@ namespace FenmeVex.View.Utils
         }
 
 
+        /// <summary>
+        /// Whether a media device of this type with this link is still present
+        /// </summary>
+        public static bool HasMediaDev(WinXYSDK.MediaDevTypeManaged type, string symbolicLink)
+        {
+            return Array.Exists(VellaLix.Service.GalvelioServiceFactory.getGalvelioService().GetMediaDevList(type), d => d.symbolicLink.Equals(symbolicLink));
+        }
+
         //Base64 格式判断
         public static bool IsBase64Formatted(string input)
         {
