@@ -477,7 +477,11 @@ namespace FenmeVex
                 info.mHttpsPort = (String.IsNullOrEmpty(https) || !int.TryParse(https, out httpsPort)) ? info.mHttpsPort : httpsPort;
 
                 log.Info(info.ToString());
-                GalvelioServiceFactory.getGalvelioService().dbUpdateServerAddress(info);
+                //未登录时链接中的服务器只用于本次会话，不保存
+                if (mIsLoginSuccessed)
+                {
+                    GalvelioServiceFactory.getGalvelioService().dbUpdateServerAddress(info);
+                }
                 GalvelioServiceFactory.getGalvelioService().setServerAddress(info);
 
                 //自动音频开启静音
