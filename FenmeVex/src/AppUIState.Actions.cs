@@ -544,8 +544,8 @@ namespace FenmeVex
                     if (isAnono)
                     {
                         getIntance().mQuitWhenCallFinish = mQuitWhenCallFinish;
-                        DataManager.GetInstance().InCallMicMute = autoAudioMute;
-                        DataManager.GetInstance().InCallVideoMute = autoVideoMute;
+                        DataManager.GetInstance().InCallMicMute |= autoAudioMute;
+                        DataManager.GetInstance().InCallVideoMute |= autoVideoMute;
                         getIntance().mAnonFulllStr = url;
                         getIntance().mAnonCodeStr = SchemeCallNumber;
                         getIntance().mAnonymousLogin = true;
@@ -571,8 +571,8 @@ namespace FenmeVex
                         IsScheduledMeeetingControl = false;
                         CallSessionMode = UICallSessionMode.CallOnly;
                         mAnonymousCall = false;
-                        DataManager.GetInstance().InCallMicMute = autoAudioMute;
-                        DataManager.GetInstance().InCallVideoMute = autoVideoMute;
+                        DataManager.GetInstance().InCallMicMute |= autoAudioMute;
+                        DataManager.GetInstance().InCallVideoMute |= autoVideoMute;
                         PrepareToMakeCall(SchemeCallNumber, false, true);
                         log.Info("Scheme call----------- normal");
                     }

@@ -326,8 +326,8 @@ namespace FenmeVex.View
 
             AppUIState.getIntance().mQuitWhenCallFinish = AppUIState.getIntance().mQuitWhenCallFinish;
 
-            DataManager.GetInstance().InCallMicMute = autoAudioMute;
-            DataManager.GetInstance().InCallVideoMute = autoVideoMute;
+            DataManager.GetInstance().InCallMicMute |= autoAudioMute;
+            DataManager.GetInstance().InCallVideoMute |= autoVideoMute;
 
             /************** 下面为 本次会话临时保存 ********************/
             //url格式修改, 直接使用url字符串相关信息拼凑
