@@ -53,6 +53,7 @@ namespace FenmeVex.View
 
                 buy.Visibility = Visibility.Visible;
             }
+            mCloudMeetingRoom = AppUIState.getIntance().CloudMeetingRoom;
             GalvelioServiceFactory.getGalvelioService().restGetcloudMeetingNum(mCloudMeetingRoom.meetingNumber);
 
             list = new List<string>();
@@ -63,8 +64,6 @@ namespace FenmeVex.View
             }
             list.Add((string)Application.Current.FindResource("cloudMeetingSetAllowCallInNonAnonymous"));
             AllowCallInCB.ItemsSource = list;
-
-            mCloudMeetingRoom = AppUIState.getIntance().CloudMeetingRoom;
 
             tbCloudMeetingName.Text = mCloudMeetingRoom.displayName;
             tbCloudMeetingCallPassword.Text = mCloudMeetingRoom.password;
