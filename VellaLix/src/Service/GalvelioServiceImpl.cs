@@ -650,7 +650,7 @@ namespace VellaLix.Service
                 mRestAPI.setProvisionRemoteSDKConfig(deviceConfigs.config.RemoteSDKConfig);
             }
 
-            if (mRestAPI.setFaceDetectEnable(deviceConfigs.config.enableFaceDetect) ||
+            if (mRestAPI.setFaceDetectEnable(deviceConfigs.config.enableFaceDetect) |
                 mRestAPI.setEnableIce(deviceConfigs.config.enableIce))
             {
                 mediaConfigChange = true;
