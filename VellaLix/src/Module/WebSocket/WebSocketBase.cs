@@ -183,9 +183,8 @@ namespace VellaLix.Module.WebSocket
             {
                 var httpConnectProxy = new SuperSocket.ClientEngine.Proxy.HttpConnectProxy(proxy, mProxyRecvBufferSize);
                 mWebSocket.Proxy = httpConnectProxy;
-                //AllowNameMismatchCertificate = True 语句是让客户端不检查服务端证书中的网址是否与实际一致。
-                //如果去掉该句，走DC WSS接入时可能会失败，这是因为DC证书是通过网址发放的，而接入部署时网址会变化。
-                mWebSocket.Security.AllowNameMismatchCertificate = true;
+                //AllowNameMismatchCertificate = false 语句是让客户端检查服务端证书中的网址是否与实际一致。
+                mWebSocket.Security.AllowNameMismatchCertificate = false;
             }
 
             // handle websocket event
